@@ -1,0 +1,12 @@
+#!/usr/bin/env bash
+# Builds everything and runs all tests: the net48 assemblies under Mono, the windows under Xvfb.
+set -uo pipefail
+cd "$(dirname "$0")/.."
+export MONO_IOMAP=all
+dotnet build fiscal.sln || exit 1
+log=$(mktemp)
+xvfb-run -a dotnet test tests/testes.csproj --no-build 2>&1 | tee "$log"
+status=${PIPESTATUS[0]}
+sed -nE 's/.*Failed: +([0-9]+), Passed: +([0-9]+), Skipped: +([0-9]+).*/tests: \2 passed, \1 failed, \3 skipped/p' "$log"
+rm -f "$log"
+exit $status
