@@ -4,6 +4,7 @@
 //
 // example.exe [chave:valor=dado ...] ProgId Metodo [argumento ...]
 //   chave:valor=dado   writes HKCU\chave value "valor" (for example nfse\eMail:Porta=25)
+//   an argument for a string[] is written a|b|c, one for a string[,] a|b#c|d (rows split by #)
 using System;
 using System.IO;
 using System.Linq;
@@ -51,11 +52,25 @@ namespace example
                 return 2;
             }
             object[] valores = metodo.GetParameters()
-                .Select((p, n) => Convert.ChangeType(argumentos[n], p.ParameterType.IsByRef ? p.ParameterType.GetElementType() : p.ParameterType))
+                .Select((p, n) => Converter(argumentos[n], p.ParameterType.IsByRef ? p.ParameterType.GetElementType() : p.ParameterType))
                 .ToArray();
             object retorno = metodo.Invoke(Activator.CreateInstance(tipo), valores);
             Console.WriteLine(retorno);
             return 0;
+        }
+
+        static object Converter(string texto, Type tipo)
+        {
+            if (tipo == typeof(string[]))
+                return texto.Split('|');
+            if (tipo != typeof(string[,]))
+                return Convert.ChangeType(texto, tipo, System.Globalization.CultureInfo.InvariantCulture);
+            string[][] linhas = texto.Split('#').Select(l => l.Split('|')).ToArray();
+            var tabela = new string[linhas.Length, linhas.Max(l => l.Length)];
+            for (int l = 0; l < linhas.Length; l++)
+                for (int c = 0; c < linhas[l].Length; c++)
+                    tabela[l, c] = linhas[l][c];
+            return tabela;
         }
     }
 }

@@ -41,6 +41,8 @@ namespace testes
     static class Ambiente
     {
         public static readonly string Raiz = AcharRaiz();
+        /// <summary>Série do certificado de cliente que stubs/certificados.sh instalou.</summary>
+        public static readonly string Serie = File.ReadAllText(Path.Combine(Raiz, "stubs", "certificados", "out", "serial.txt")).Trim();
 
         static string AcharRaiz()
         {

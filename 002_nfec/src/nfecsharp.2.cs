@@ -13,10 +13,7 @@ using System.Web.Services;
 using System.ServiceModel;
 
 namespace nfec
-{    [System.Runtime.InteropServices.ComVisible(true),
-   System.Runtime.InteropServices.ClassInterface(
-   System.Runtime.InteropServices.ClassInterfaceType.AutoDual),
-   System.Runtime.InteropServices.ProgId("nfec.nfecsharp")]
+{
 
     public partial class nfecsharp : nfec.Infecsharp
     {

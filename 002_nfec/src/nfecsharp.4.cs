@@ -268,7 +268,7 @@ namespace nfec
                     StringBuilder strNFEnvio = new StringBuilder();
 
                     strNFEnvio.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-                    strNFEnvio.Append("<enviNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + nfe.GetValue("verProc") + "\">");
+                    strNFEnvio.Append("<enviNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + nfe.GetValue("VerProc") + "\">");
                     strNFEnvio.Append("<idLote>" + String.Format("{0:D12}", idLote) + "</idLote>");
                     strNFEnvio.Append("<indSinc>" + nfe.GetValue("indSinc") + "</indSinc>");
 
@@ -489,7 +489,7 @@ namespace nfec
                             Obj_StreamWriter.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                             // Configured version 1.10 is sent as 1.07. Every other verProc value
                             // is passed through unchanged.
-                            Obj_StreamWriter.WriteLine("<inutNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + ((nfe.GetValue("verProc").ToString() == "1.10") ? "1.07" : nfe.GetValue("verProc").ToString()) + "\">");
+                            Obj_StreamWriter.WriteLine("<inutNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + ((nfe.GetValue("VerProc").ToString() == "1.10") ? "1.07" : nfe.GetValue("VerProc").ToString()) + "\">");
                             Obj_StreamWriter.WriteLine("<infInut Id=\"" + idInutilizacao + "\">");
                             Obj_StreamWriter.WriteLine("<tpAmb>" + nfe.GetValue("Ambiente").ToString() + "</tpAmb>");
                             Obj_StreamWriter.WriteLine("<xServ>INUTILIZAR</xServ>");

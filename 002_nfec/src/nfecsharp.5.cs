@@ -166,7 +166,7 @@ namespace nfec
                     // verProc 1.10 maps to cancel-schema version 1.07. Any other value is used as
                     // it is.
                     sw.WriteLine("<cancNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" +
-                        (key.GetValue("verProc").ToString() == "1.10" ? "1.07" : key.GetValue("verProc").ToString()) + "\">");
+                        (key.GetValue("VerProc").ToString() == "1.10" ? "1.07" : key.GetValue("VerProc").ToString()) + "\">");
                     sw.WriteLine("<infCanc Id=\"ID" + chNFe + "\">");
                     sw.WriteLine("<tpAmb>" + key.GetValue("Ambiente").ToString() + "</tpAmb>");
                     sw.WriteLine("<xServ>CANCELAR</xServ>");
@@ -541,7 +541,7 @@ namespace nfec
                         }
                         var conteudo = new StringBuilder();
                         conteudo.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-                        conteudo.Append("<nfeProc xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + key.GetValue("verProc") + "\">");
+                        conteudo.Append("<nfeProc xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + key.GetValue("VerProc") + "\">");
                         var isr = new StreamReader(impnfe);
                         while (!isr.EndOfStream)
                         {
@@ -551,7 +551,7 @@ namespace nfec
                             conteudo.Append(isr.ReadLine().Remove(0, 38));
                         }
                         isr.Close();
-                        conteudo.Append("<protNFe versao=\"" + key.GetValue("verProc") + "\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
+                        conteudo.Append("<protNFe versao=\"" + key.GetValue("VerProc") + "\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
                         conteudo.Append(novoarq);
                         conteudo.Append("</protNFe>");
                         conteudo.Append("</nfeProc>");
