@@ -24,9 +24,12 @@ namespace testes
         public Servidor()
         {
             processo = Process.Start(new ProcessStartInfo("dotnet",
-                "\"" + Path.Combine(Ambiente.Raiz, "stubs", "servidor", "bin", "Debug", "servidor.dll") + "\" --porta 0 --inscricao " + Inscricao + " --hash " + Hash)
+                "\"" + Path.Combine(Ambiente.Raiz, "stubs", "servidor", "bin", "Debug", "servidor.dll") + "\" --porta 0 --inscricao " + Inscricao + " --hash " + Hash +
+                " --ca \"" + Path.Combine(Ambiente.Raiz, "stubs", "certificados", "out") + "\"")
             { UseShellExecute = false, RedirectStandardOutput = true });
             Endereco = processo.StandardOutput.ReadLine().Split(' ').Last();
+            // The tax authorities' addresses in the code stay as they are: the stand-in is their proxy.
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(Endereco, true);
         }
 
         public void Dispose()

@@ -7,7 +7,8 @@ namespace servidor
 {
     /// <summary>
     /// Just enough HTTP/1.1 for the clients of the four libraries: request line, headers, a body
-    /// by Content-Length or chunked, "Expect: 100-continue", and replies with Content-Length.
+    /// by Content-Length or chunked, "Expect: 100-continue", and replies with Content-Length. A
+    /// request line in proxy form (absolute URI) is taken as its path.
     /// </summary>
     static class Http
     {
@@ -30,6 +31,7 @@ namespace servidor
             if (string.IsNullOrEmpty(linha)) return false;
             string[] partes = linha.Split(' ');
             req = new Requisicao { Metodo = partes[0], Caminho = partes.Length > 1 ? partes[1] : "/" };
+            if (Uri.TryCreate(req.Caminho, UriKind.Absolute, out Uri uri) && uri.Scheme.StartsWith("http")) req.Caminho = uri.PathAndQuery;
             while (!string.IsNullOrEmpty(linha = LerLinha(fluxo)))
             {
                 int i = linha.IndexOf(':');
@@ -67,6 +69,14 @@ namespace servidor
             byte[] bytes = Encoding.ASCII.GetBytes(cabecalho);
             fluxo.Write(bytes, 0, bytes.Length);
             fluxo.Write(corpo, 0, corpo.Length);
+            fluxo.Flush();
+        }
+
+        /// <summary>The answer to CONNECT, before the tunnel's TLS.</summary>
+        public static void Conectado(Stream fluxo)
+        {
+            byte[] bytes = Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n");
+            fluxo.Write(bytes, 0, bytes.Length);
             fluxo.Flush();
         }
 
