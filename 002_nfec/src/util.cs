@@ -122,6 +122,12 @@ namespace nfec
         /// </summary>
         public static bool ValidarXML(string xmlPath, string xsdPath)
         {
+            return ValidarXML(xmlPath, xsdPath, PathPrincipal() + @"\nfe\retornos\retValidacao.txt");
+        }
+
+        /// <summary>Valida o XML (arquivo, ou o próprio texto) e grava os erros no relatório dado.</summary>
+        public static bool ValidarXML(string xml, string xsdPath, string relatorio)
+        {
             bool valido = true;
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.ValidationType = ValidationType.Schema;
@@ -130,14 +136,14 @@ namespace nfec
             {
                 valido = false;
                 XmlReader leitor = sender as XmlReader;
-                using (StreamWriter linhas = new StreamWriter(PathPrincipal() + @"\nfe\retornos\retValidacao.txt", true))
+                using (StreamWriter linhas = new StreamWriter(relatorio, true))
                 {
                     linhas.WriteLine("* '" + (leitor == null ? "" : leitor.NamespaceURI + ":" + leitor.LocalName) + "' - " + args.Message.Replace("'", "\""));
                     linhas.WriteLine("Posicao: " + args.Exception.LinePosition);
                     linhas.WriteLine("Linha: " + args.Exception.LineNumber);
                 }
             };
-            using (XmlReader reader = XmlReader.Create(xmlPath, settings))
+            using (XmlReader reader = xml.TrimStart().StartsWith("<") ? XmlReader.Create(new StringReader(xml), settings) : XmlReader.Create(xml, settings))
                 while (reader.Read()) ;
             return valido;
         }
@@ -155,14 +161,27 @@ namespace nfec
         /// </summary>
         public string AssinarXML(string pathArquivo, string serie, string tagURI)
         {
-            X509Certificate2 certificado = new Certificado().BuscaNroSerie(serie, false, false);
             XmlDocument doc = new XmlDocument();
             doc.Load(pathArquivo);
 
             XmlElement elemento = (XmlElement)doc.GetElementsByTagName(tagURI)[0];
             if (elemento == null)
                 return "A tag " + tagURI + " não foi encontrada no arquivo " + pathArquivo;
+            Assinar(elemento, (XmlElement)elemento.ParentNode, new Certificado().BuscaNroSerie(serie, false, false));
 
+            string destino = PathPrincipal() + @"\nfe\arquivos\assinado\" + Path.GetFileNameWithoutExtension(pathArquivo) + "-assinado.xml";
+            File.WriteAllText(destino, (doc.FirstChild is XmlDeclaration ? "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" : "") +
+                doc.DocumentElement.OuterXml);
+            return "Arquivo assinado com sucesso.\r\n" + destino;
+        }
+
+        /// <summary>
+        /// Assina o elemento pelo seu Id (RSA-SHA1, envelopada, C14N, com o certificado em
+        /// KeyInfo) e acrescenta a assinatura ao elemento pai dado.
+        /// </summary>
+        public static void Assinar(XmlElement elemento, XmlElement pai, X509Certificate2 certificado)
+        {
+            XmlDocument doc = elemento.OwnerDocument;
             SignedXml signedXml = new SignedXml(doc);
             signedXml.SigningKey = certificado.PrivateKey;
             signedXml.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA1Url;
@@ -175,12 +194,7 @@ namespace nfec
             keyInfo.AddClause(new KeyInfoX509Data(certificado));
             signedXml.KeyInfo = keyInfo;
             signedXml.ComputeSignature();
-            elemento.ParentNode.AppendChild(doc.ImportNode(signedXml.GetXml(), true));
-
-            string destino = PathPrincipal() + @"\nfe\arquivos\assinado\" + Path.GetFileNameWithoutExtension(pathArquivo) + "-assinado.xml";
-            File.WriteAllText(destino, (doc.FirstChild is XmlDeclaration ? "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" : "") +
-                doc.DocumentElement.OuterXml);
-            return "Arquivo assinado com sucesso.\r\n" + destino;
+            pai.AppendChild(doc.ImportNode(signedXml.GetXml(), true));
         }
 
         /// <summary>Confere cada assinatura do arquivo com o certificado que ela traz.</summary>

@@ -45,9 +45,9 @@ namespace nfseAbrasf
                 {
                     File.Delete(PathRetorno);
                 }
-                bRetorno = util.ValidarXml(dadosXML, PathPrincipal, (PathPrincipal == string.Empty ? Application.StartupPath : PathPrincipal) + @"\" + nomeSchema + schema, tag);
+                bRetorno = util.ValidarXml(dadosXML, PathPrincipal, (PathPrincipal == string.Empty ? Application.StartupPath : PathPrincipal) + @"\" + schema, tag);
 
-                if (bRetorno && File.Exists(PathRetorno))
+                if (!bRetorno && File.Exists(PathRetorno))
                 {
                     StreamReader s = new StreamReader(PathRetorno);
                     StringBuilder sRetorno = new StringBuilder();
@@ -1215,7 +1215,7 @@ namespace nfseAbrasf
                             #region Assinar
                             fileEnvio = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>";
                             fileEnvio += "<SubstituirNfseEnvio xmlns=\"http://www.abrasf.org.br/nfse.xsd\">";
-                            fileEnvio += "<SubstituicaoNfse Id=\"" + CNPJ + NumeroRPS + "\">";
+                            fileEnvio += "<SubstituicaoNfse Id=\"Sub" + CNPJ + NumeroRPS + "\">";
 
                             XmlDocument xDoc1 = new XmlDocument();
                             xDoc1.LoadXml(stringXMLPedidoCancel);

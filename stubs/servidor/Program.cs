@@ -30,6 +30,7 @@ namespace servidor
 
             new NfseTransmissao(config.GetValueOrDefault("inscricao", "123456"), config.GetValueOrDefault("hash", "HASH")).Registrar(Operacoes);
             new Sefaz().Registrar(Operacoes);
+            new Abrasf().Registrar(Operacoes);
             string ca = config.GetValueOrDefault("ca") ?? PastaCa();
             if (ca == null || !Tls.Carregar(ca)) Console.Error.WriteLine("servidor: sem a AC de teste (--ca), CONNECT recusado");
 
