@@ -24,6 +24,7 @@ namespace nfseAbrasf
             txtNota.Multiline = true;
             txtNota.ReadOnly = true;
             txtNota.Dock = DockStyle.Fill;
+            txtNota.TabStop = false;
             txtNota.Font = new Font(FontFamily.GenericMonospace, 10);
             Controls.Add(txtNota);
             ClientSize = new Size(520, 200);

@@ -34,6 +34,7 @@ namespace nfsec
             Controls.Add(txtMsg);
             Controls.Add(btnOk);
             AcceptButton = btnOk;
+            ActiveControl = btnOk;
             StartPosition = FormStartPosition.CenterScreen;
             ResumeLayout(false);
             PerformLayout();
