@@ -162,6 +162,7 @@ namespace testes
         public void Cadastro_distribuicao_destinatario_download_e_recepcao()
         {
             Assert.Contains("<cStat>111</cStat>", util.NfeCadastro("SP", "12345678000195", Ambiente.Serie, false));
+            Assert.Contains("<cStat>111</cStat>", util.NfeCadastro("RS", "12345678000195", Ambiente.Serie, false));   // v2, with nfeCabecMsg
 
             string chave = NFeAssinada("SP", 1);
             string dist = Path.Combine(pasta, "nfe", "arquivos", "DistribuicaoDFe.xml");
