@@ -5,7 +5,8 @@ cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
 dotnet build fiscal.sln || exit 1
 bash stubs/certificados.sh > /dev/null || exit 1
-for saida in tests/bin/Debug example/bin/Debug; do sh stubs/nfedel/build.sh "$saida" || exit 1; done
+sh stubs/impressora.sh > /dev/null || exit 1
+for saida in tests/bin/Debug example/bin/Debug; do sh stubs/nfedel/build.sh "$saida" && sh stubs/SAT/build.sh "$saida" || exit 1; done
 log=$(mktemp)
 xvfb-run -a dotnet test tests/testes.csproj --no-build 2>&1 | tee "$log"
 status=${PIPESTATUS[0]}

@@ -70,7 +70,7 @@ namespace belvovia
         private rendarix.frmMsgProcessando _frmMsgProcessando;
         private rendarix.util Utilitarios;
         /// <summary>
-        /// Buffer shared between the log-extraction worker thread and the UI progress handler; it
+        /// Buffer the log-extraction worker fills and hands to the UI progress handler as a copy; it
         /// is cleared and refilled for each log entry, so each progress report shows at most one
         /// line.
         /// </summary>
@@ -281,7 +281,7 @@ namespace belvovia
                         // The +5 offset makes the reported percentage pass 100 near the end; e.g.
                         // with 10 entries the last pass reports (9+5)*100/10 = 140.
                         // ProgressChanged only updates the bar for values up to 100.
-                        worker.ReportProgress(((itemLinha + 5) * 100) / arrayResultado.Length);
+                        worker.ReportProgress(((itemLinha + 5) * 100) / arrayResultado.Length, textoLog.ToString());
                         // A 1 ms pause each pass gives the UI thread time to handle the queued
                         // progress messages.
                         System.Threading.Thread.Sleep(1);
@@ -330,9 +330,7 @@ namespace belvovia
 
         private void backgroundWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            // Runs on the UI thread, but textoLog may already have been cleared or refilled by the
-            // worker for a later entry, so a line can be shown twice or skipped.
-            _frmMsg.txtMsg.AppendText(textoLog.ToString());
+            _frmMsg.txtMsg.AppendText((string)e.UserState);
             if (e.ProgressPercentage <= 100)
             {
                 _frmMsg.Message = "Processando, aguarde... " + e.ProgressPercentage.ToString() + "%";
@@ -474,9 +472,7 @@ namespace belvovia
                         }
                         //Convert base 64 > array bytes
                         string base64 = arrayProc[5];
-                        // ASCII decoding turns every non-ASCII byte into '?', so accented
-                        // characters in the returned XML are lost in the saved file.
-                        Encoding UTF8 = new ASCIIEncoding();
+                        Encoding UTF8 = new UTF8Encoding();
                         string decodedString = UTF8.GetString(Convert.FromBase64String(base64));
                         string NomeArquivo = CaminhoPath + "\\" + arrayProc[8] + ".xml";
                         // Opened in append mode, so repeating a test with the same field-8 value
@@ -638,7 +634,7 @@ namespace belvovia
                     }
                     //Convert base 64 > array bytes
                     string base64 = Arrayretorno[6];
-                    Encoding UTF8 = new ASCIIEncoding();
+                    Encoding UTF8 = new UTF8Encoding();
                     string decodedString = UTF8.GetString(Convert.FromBase64String(base64));
                     string NomeArquivo = CaminhoPath + "\\" + Arrayretorno[8] + ".xml";
                     // Append mode: resending a document with the same key adds a second XML root
@@ -658,7 +654,7 @@ namespace belvovia
             }
         }
         /// <summary>
-        /// Cancels the last sale: loads the stored sale from this month's procNFCE folder and the
+        /// Cancels the last sale: loads the stored sale from this month's procNFCe folder and the
         /// cancellation request canc-&lt;key&gt;.xml, sends them to the device and saves the reply
         /// as &lt;key&gt;-cancel.xml. Success is 07000; 07007 is returned as "Rejeitada".
         /// </summary>
@@ -699,12 +695,12 @@ namespace belvovia
                 {
                     // The sale file is looked up under the current month's folder, so it is found
                     // only when the cancellation happens in the same month as the sale.
-                    xmlGer.Load(CaminhoPathPrincipal + "\\nfce\\Arquivos\\procNFCE\\" + string.Format("{00:MMyyyy}", DateTime.Now) + "\\" + chNFCe + ".xml");
+                    xmlGer.Load(CaminhoPathPrincipal + "\\nfce\\Arquivos\\procNFCe\\" + string.Format("{00:MMyyyy}", DateTime.Now) + "\\" + chNFCe + ".xml");
                 }
                 catch (Exception ex)
                 {
                     rkApp.Close();
-                    return "Erro||" + ex.Message + "\r\nCaminho XML " + CaminhoPathPrincipal + "\\nfce\\Arquivos\\procNFCE\\" + string.Format("{00:MMyyyy}", DateTime.Now) + "\\" + chNFCe + ".xml";
+                    return "Erro||" + ex.Message + "\r\nCaminho XML " + CaminhoPathPrincipal + "\\nfce\\Arquivos\\procNFCe\\" + string.Format("{00:MMyyyy}", DateTime.Now) + "\\" + chNFCe + ".xml";
                 }
                 try
                 {
@@ -721,14 +717,14 @@ namespace belvovia
                 ps_LocalArqEnvio = rkApp.GetValue("PathPrincipal").ToString();
                 try
                 {
-                    xmlGer.Load(rkApp.GetValue("PathPrincipal").ToString() + "\\nfce\\Arquivos\\procNFCE\\" + string.Format("{00:MMyyyy}", DateTime.Now) + "\\" + chNFCe + ".xml");
+                    xmlGer.Load(rkApp.GetValue("PathPrincipal").ToString() + "\\nfce\\Arquivos\\procNFCe\\" + string.Format("{00:MMyyyy}", DateTime.Now) + "\\" + chNFCe + ".xml");
                 }
                 catch (Exception ex)
                 {
                     rkApp.Close();
-                    // The error text shows the Gerados path built from arqXml, not the procNFCE
+                    // The error text shows the Gerados path built from arqXml, not the procNFCe
                     // path that failed to load.
-                    return "Erro||" + ex.Message + "\r\nCaminho XML " + rkApp.GetValue("PathPrincipal").ToString() + "\\nfce\\Arquivos\\Gerados\\" + arqXml + ".xml";
+                    return "Erro||" + ex.Message + "\r\nCaminho XML " + ps_LocalArqEnvio + "\\nfce\\Arquivos\\Gerados\\" + arqXml + ".xml";
                 }
                 try
                 {
@@ -737,7 +733,7 @@ namespace belvovia
                 catch (Exception)
                 {
                     rkApp.Close();
-                    return "Erro||Arquivo XML não encontrado. Caminho " + rkApp.GetValue("PathPrincipal").ToString() + "\\nfce\\Arquivos\\Gerados\\canc-" + chNFCe + ".xml";
+                    return "Erro||Arquivo XML não encontrado. Caminho " + ps_LocalArqEnvio + "\\nfce\\Arquivos\\Gerados\\canc-" + chNFCe + ".xml";
                 }
             }
             arqXml_I = xmlGer.InnerXml;
@@ -824,7 +820,7 @@ namespace belvovia
                     }
                     //Convert base 64 > array bytes
                     string base64 = Arrayretorno[6];
-                    Encoding UTF8 = new ASCIIEncoding();
+                    Encoding UTF8 = new UTF8Encoding();
                     string decodedString = UTF8.GetString(Convert.FromBase64String(base64));
                     // Appends "-cancel" so the reply does not overwrite the sale file of the same
                     // key in the same folder.
@@ -874,7 +870,7 @@ namespace belvovia
 
                 foreach (XmlNode node in elemList)
                 {
-                    valorSubTotal = Convert.ToDouble(node.ChildNodes.Item(1).InnerText.Replace(".", ",")) + Convert.ToDouble(node.ChildNodes.Item(7).InnerText.Replace(".", ",")) - Convert.ToDouble(node.ChildNodes.Item(2).InnerText.Replace(".", ","));
+                    valorSubTotal = Convert.ToDouble(node.ChildNodes.Item(1).InnerText, System.Globalization.CultureInfo.InvariantCulture) + Convert.ToDouble(node.ChildNodes.Item(7).InnerText, System.Globalization.CultureInfo.InvariantCulture) - Convert.ToDouble(node.ChildNodes.Item(2).InnerText, System.Globalization.CultureInfo.InvariantCulture);
                     string linhaSubTotal = String.Format("{0,-20}{1,10}", "Subtotal", rendarix.util.FormataValor(valorSubTotal.ToString(), 2).Replace(".", ","));
                     msg.Append(linhaSubTotal);
                 }
@@ -889,7 +885,7 @@ namespace belvovia
                         elemList = xmlDoc.GetElementsByTagName("vDescSubtot");
                         if (elemList.Count > 0)
                         {
-                            valorDesconto = Convert.ToDouble(elemList.Item(0).InnerText.Replace(".", ","));
+                            valorDesconto = Convert.ToDouble(elemList.Item(0).InnerText, System.Globalization.CultureInfo.InvariantCulture);
                             if (valorDesconto > 0)
                             {
                                 // Each printed discount or surcharge line adds 10 to the shared
@@ -904,7 +900,7 @@ namespace belvovia
                         elemList = xmlDoc.GetElementsByTagName("vAcresSubtot");
                         if (elemList.Count > 0)
                         {
-                            valorAcrescimo = Convert.ToDouble(elemList.Item(0).InnerText.Replace(".", ","));
+                            valorAcrescimo = Convert.ToDouble(elemList.Item(0).InnerText, System.Globalization.CultureInfo.InvariantCulture);
                             if (valorAcrescimo > 0)
                             {
                                 linha += 10;
@@ -1405,9 +1401,7 @@ namespace belvovia
                         multiploArquivoAnexos.Add(multiploAnexos[i].ToString().Trim());
                     }
                 }
-                // The port goes through Convert.ToInt16, so a value above 32767 throws and the
-                // method returns false.
-                SmtpClient _SmtpClient = new SmtpClient(rkApp.GetValue("ServidorSMTP").ToString(), (int)Convert.ToInt16(rkApp.GetValue("Porta")));
+                SmtpClient _SmtpClient = new SmtpClient(rkApp.GetValue("ServidorSMTP").ToString(), Convert.ToInt32(rkApp.GetValue("Porta")));
                 _SmtpClient.EnableSsl = (rkApp.GetValue("SSL").ToString() == "1") ? true : false;
                 _SmtpClient.Credentials = new System.Net.NetworkCredential(rkApp.GetValue("eMail").ToString(), rkApp.GetValue("Senha").ToString());
                 MailMessage _MailMessage = new MailMessage();

@@ -156,11 +156,11 @@ namespace rendarix
 
                 // x is the length of the item's first part: sequence, code and description cut to
                 // 40. y is the length of the quantity, unit price and bracketed value part.
-                x = Convert.ToInt16(string.Format("{0:00}", i + 1) + " " + codigo + " " + util.CortaTexto(util.LimpaTexto(prod[i, 2]), 40)).Length;
+                x = Convert.ToInt16((string.Format("{0:00}", i + 1) + " " + codigo + " " + util.CortaTexto(util.LimpaTexto(prod[i, 2]), 40)).Length);
 
-                y = Convert.ToInt16(util.FormataValor(prod[i, 6], 3) + prod[i, 5] + " X " + Convert.ToString(util.FormataValor(prod[i, 7], 2)) + " (" + Convert.ToString(util.FormataValor(prod[i, 11], 2)) + ") ").Length;
+                y = Convert.ToInt16((util.FormataValor(prod[i, 6], 3) + prod[i, 5] + " X " + Convert.ToString(util.FormataValor(prod[i, 7], 2)) + " (" + Convert.ToString(util.FormataValor(prod[i, 11], 2)) + ") ").Length);
 
-                Total = Convert.ToDouble(util.FormataValor(prod[i, 13], 2).Replace(".", ","));
+                Total = Convert.ToDouble(util.FormataValor(prod[i, 13], 2), System.Globalization.CultureInfo.InvariantCulture);
                 // Receipt lines are 49 columns wide. When the item text plus its total would reach
                 // 49, the quantity part moves to a second line.
                 if (x + y + Total.ToString().Length >= 49)
@@ -187,7 +187,7 @@ namespace rendarix
                 if ((prod[i, 9].Length > 0) && (Convert.ToDouble(prod[i, 9]) > 0))
                 {
                     linha = linha + 10;
-                    desc = Convert.ToDouble(prod[i, 9].Replace(".", ","));
+                    desc = Convert.ToDouble(prod[i, 9], System.Globalization.CultureInfo.InvariantCulture);
                     linha = linha + 10;
                     produtos.Append("\n");
                     // Label padded left to 39 and value padded right to 10 fill exactly 49
@@ -199,7 +199,7 @@ namespace rendarix
                 if ((prod[i, 10].Length > 0) && (Convert.ToDouble(prod[i, 10]) > 0))
                 {
                     linha = linha + 10;
-                    acre = Convert.ToDouble(prod[i, 10].Replace(".", ","));
+                    acre = Convert.ToDouble(prod[i, 10], System.Globalization.CultureInfo.InvariantCulture);
                     // Teste holds the length of the whole product buffer so far, not of the
                     // current line.
                     if (Teste > 41)
@@ -225,7 +225,7 @@ namespace rendarix
                 else
                 {
                     linha = linha + 10;
-                    int LinhaTest = Convert.ToInt16(util.FormataValor(prod[i, 6], 2) + prod[i, 5] + " X " + Convert.ToString(util.FormataValor(prod[i, 7], 2)) + " " + "(" + Convert.ToString(util.FormataValor(prod[i, 11], 2)) + ") ").Length;
+                    int LinhaTest = Convert.ToInt16((util.FormataValor(prod[i, 6], 2) + prod[i, 5] + " X " + Convert.ToString(util.FormataValor(prod[i, 7], 2)) + " " + "(" + Convert.ToString(util.FormataValor(prod[i, 11], 2)) + ") ").Length);
                     // The pad width is computed so the total ends at the right edge of the line.
                     // With x + y = 30, the width is 50 - 32 = 18.
                     if (x + y >= 45)
