@@ -47,14 +47,7 @@ namespace servidor
                     numero = ++ultimaNota;
                     notas[numero] = codigo;
                 }
-                retorno = new XElement("Retorno",
-                    new XElement("Nota",
-                        new XElement("InscricaoMunicipal", inscricao),
-                        new XElement("NumeroNota", numero),
-                        new XElement("DataEmissao", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss")),
-                        new XElement("Situacao", "Normal"),
-                        new XElement("CodigoVerificacao", codigo)),
-                    new XElement("Mensagem", "Nota fiscal " + numero + " gerada com sucesso")).ToString(SaveOptions.DisableFormatting);
+                retorno = Retorno(numero, "DataEmissao", "Normal", codigo, "gerada");
             }
             return new XElement(Ns + "GerarNotaFiscalResponse",
                 new XElement(Ns + "GerarNotaFiscalResult", retorno),
@@ -78,18 +71,24 @@ namespace servidor
                     else if (!canceladas.Add(numero))
                         erro = "Nota fiscal " + numero + " ja cancelada";
                     else
-                        retorno = new XElement("Retorno",
-                            new XElement("Nota",
-                                new XElement("InscricaoMunicipal", inscricao),
-                                new XElement("NumeroNota", numero),
-                                new XElement("DataCancelamento", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss")),
-                                new XElement("Situacao", "Cancelada"),
-                                new XElement("CodigoVerificacao", codigo)),
-                            new XElement("Mensagem", "Nota fiscal " + numero + " cancelada com sucesso")).ToString(SaveOptions.DisableFormatting);
+                        retorno = Retorno(numero, "DataCancelamento", "Cancelada", codigo, "cancelada");
                 }
             }
             return new XElement(Ns + "CancelarNotaFiscalResponse",
                 new XElement(Ns + "CancelarNotaFiscalResult", retorno ?? Erros(erro)));
+        }
+
+        /// <summary>The reply for a note: Nota (read by position) and Mensagem.</summary>
+        string Retorno(int numero, string data, string situacao, string codigo, string feito)
+        {
+            return new XElement("Retorno",
+                new XElement("Nota",
+                    new XElement("InscricaoMunicipal", inscricao),
+                    new XElement("NumeroNota", numero),
+                    new XElement(data, DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss")),
+                    new XElement("Situacao", situacao),
+                    new XElement("CodigoVerificacao", codigo)),
+                new XElement("Mensagem", "Nota fiscal " + numero + " " + feito + " com sucesso")).ToString(SaveOptions.DisableFormatting);
         }
 
         /// <summary>Checks the credentials and that the note's XML is well formed.</summary>
