@@ -118,10 +118,14 @@ if [ -d "$btls" ]; then
 fi
 cert-sync --quiet --user ca.crt >/dev/null
 
-# CurrentUser "My": add client.pfx unless it is there; drop other certificates with its subject.
-if [ "$(limpa_store My "CN=$cn_cliente" client.crt)" = 0 ]; then
-  certmgr -add -c -p "$senha" My client.pfx >/dev/null
-fi
+# CurrentUser "My": add client.pfx unless it is there with its private key (certmgr -list -v
+# says "Private Key: True"; without the key no signature and no TLS client works); drop other
+# certificates with its subject. Adding it again when it is there stores the key.
+sn_rev=$(fold -w2 <<< "$serial" | tac | tr -d '\n')
+com_chave() { [ "$(certmgr -list -c -v My | awk -v sn="$sn_rev" '/Serial Number:/ { s = ($NF == sn) } /Private Key:/ && s { print $NF }')" = True ]; }
+limpa_store My "CN=$cn_cliente" client.crt >/dev/null
+com_chave || certmgr -add -c -p "$senha" My client.pfx >/dev/null
+com_chave || { echo "certificados.sh: the client certificate $serial is in My without its private key" >&2; ls -la "${XDG_CONFIG_HOME:-$HOME/.config}/.mono/keypairs" >&2; exit 1; }
 
 echo "CA: $out/ca.crt (ca.key, ca.pfx); server: $out/server.pfx; client: $out/client.pfx (senha $senha)"
 echo "$serial"

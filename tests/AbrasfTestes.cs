@@ -57,53 +57,59 @@ namespace testes
         [InlineData(Bauru)]
         public void Gera_consulta_substitui_e_cancela(int municipio)
         {
-            var nfse = new Abrasfcsharp();
-            Assert.True(nfse.StatusServico(2, municipio, Ambiente.Serie));
+            using (new Dialogos())
+            {
+                var nfse = new Abrasfcsharp();
+                Assert.True(nfse.StatusServico(2, municipio, Ambiente.Serie));
 
-            string rps = (++numero).ToString();
-            string gerada = Gerar(municipio, rps);
-            Assert.StartsWith("processado||", gerada);
-            string nota = Numero(gerada, municipio);
-            Assert.NotEqual("", nota);
+                string rps = (++numero).ToString();
+                string gerada = Gerar(municipio, rps);
+                Assert.StartsWith("processado||", gerada);
+                string nota = Numero(gerada, municipio);
+                Assert.NotEqual("", nota);
 
-            string consulta = nfse.ConsultarNfseRpsEnvio(2, municipio, Ambiente.Serie, Cnpj, rps, pasta, Consulta(rps), "usuario", "senha");
-            Assert.StartsWith("processado||", consulta);
-            Assert.Contains(nota, File.ReadAllText(consulta.Split(new[] { "||" }, StringSplitOptions.None)[1]));
+                string consulta = nfse.ConsultarNfseRpsEnvio(2, municipio, Ambiente.Serie, Cnpj, rps, pasta, Consulta(rps), "usuario", "senha");
+                Assert.StartsWith("processado||", consulta);
+                Assert.Contains(nota, File.ReadAllText(consulta.Split(new[] { "||" }, StringSplitOptions.None)[1]));
 
-            string novoRps = (++numero).ToString();
-            string substituida = nfse.SubstituirNfseEnvio(2, municipio, pasta, Ambiente.Serie, Cnpj, novoRps, Pedido(nota, municipio),
-                "<Rps xmlns=\"" + A + "\">" + Declaracao("rps" + novoRps, novoRps, municipio) + "</Rps>", "usuario", "senha");
-            Assert.StartsWith("processado||", substituida);
+                string novoRps = (++numero).ToString();
+                string substituida = nfse.SubstituirNfseEnvio(2, municipio, pasta, Ambiente.Serie, Cnpj, novoRps, Pedido(nota, municipio),
+                    "<Rps xmlns=\"" + A + "\">" + Declaracao("rps" + novoRps, novoRps, municipio) + "</Rps>", "usuario", "senha");
+                Assert.StartsWith("processado||", substituida);
 
-            string novaNota = Numero(Gerar(municipio, (++numero).ToString()), municipio);
-            string cancelada = nfse.CancelarNfseEnvio(2, municipio, pasta, "<CancelarNfseEnvio xmlns=\"" + A + "\">" + Pedido(novaNota, municipio) + "</CancelarNfseEnvio>",
-                Ambiente.Serie, Cnpj, novoRps, "usuario", "senha");
-            Assert.StartsWith("processado||", cancelada);
+                string novaNota = Numero(Gerar(municipio, (++numero).ToString()), municipio);
+                string cancelada = nfse.CancelarNfseEnvio(2, municipio, pasta, "<CancelarNfseEnvio xmlns=\"" + A + "\">" + Pedido(novaNota, municipio) + "</CancelarNfseEnvio>",
+                    Ambiente.Serie, Cnpj, novoRps, "usuario", "senha");
+                Assert.StartsWith("processado||", cancelada);
+            }
         }
 
         [Fact]
         public void RPS_recusado_certificado_invalido_e_municipio_desconhecido()
         {
-            string rps = (++numero).ToString();
-            Assert.StartsWith("processado||", Gerar(Indaiatuba, rps));
-            Assert.StartsWith("erro||Código: ", Gerar(Indaiatuba, rps));
-            Assert.Contains(" - Mensagem: ", Gerar(Indaiatuba, rps));
-            Assert.Equal("", Gerar(3550308, (++numero).ToString()));
+            using (new Dialogos())
+            {
+                string rps = (++numero).ToString();
+                Assert.StartsWith("processado||", Gerar(Indaiatuba, rps));
+                Assert.StartsWith("erro||Código: ", Gerar(Indaiatuba, rps));
+                Assert.Contains(" - Mensagem: ", Gerar(Indaiatuba, rps));
+                Assert.Equal("", Gerar(3550308, (++numero).ToString()));
 
-            var invalido = new X509Certificate2(Path.Combine("dados", "certificado-invalido.crt"));
-            var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
-            store.Open(OpenFlags.ReadWrite);
-            store.Add(invalido);
-            try
-            {
-                string retorno = new Abrasfcsharp().CancelarNfseEnvio(2, Bauru, pasta, "<CancelarNfseEnvio xmlns=\"" + A + "\">" + Pedido("1", Bauru) + "</CancelarNfseEnvio>",
-                    invalido.SerialNumber, Cnpj, rps);
-                Assert.StartsWith("erro|| - Mensagem: O certificado digital é inválido ou está vencido.", retorno);
-            }
-            finally
-            {
-                store.Remove(invalido);
-                store.Close();
+                var invalido = new X509Certificate2(Path.Combine("dados", "certificado-invalido.crt"));
+                var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+                store.Open(OpenFlags.ReadWrite);
+                store.Add(invalido);
+                try
+                {
+                    string retorno = new Abrasfcsharp().CancelarNfseEnvio(2, Bauru, pasta, "<CancelarNfseEnvio xmlns=\"" + A + "\">" + Pedido("1", Bauru) + "</CancelarNfseEnvio>",
+                        invalido.SerialNumber, Cnpj, rps);
+                    Assert.StartsWith("erro|| - Mensagem: O certificado digital é inválido ou está vencido.", retorno);
+                }
+                finally
+                {
+                    store.Remove(invalido);
+                    store.Close();
+                }
             }
         }
 
