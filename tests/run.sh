@@ -8,7 +8,8 @@ bash stubs/certificados.sh > /dev/null || exit 1
 sh stubs/impressora.sh > /dev/null || exit 1
 for saida in tests/bin/Debug example/bin/Debug; do sh stubs/nfedel/build.sh "$saida" && sh stubs/SAT/build.sh "$saida" || exit 1; done
 log=$(mktemp)
-xvfb-run -a dotnet test tests/testes.csproj --no-build 2>&1 | tee "$log"
+# A run that hangs (a window no test closes) is stopped after 30 minutes.
+timeout 1800 xvfb-run -a dotnet test tests/testes.csproj --no-build 2>&1 | tee "$log"
 status=${PIPESTATUS[0]}
 sed -nE 's/.*Failed: +([0-9]+), Passed: +([0-9]+), Skipped: +([0-9]+).*/tests: \2 passed, \1 failed, \3 skipped/p' "$log"
 rm -f "$log"
