@@ -88,25 +88,23 @@ serial=$(openssl x509 -in client.crt -noout -serial | cut -d= -f2)
 echo "$serial" > serial.txt
 
 # In the user's store STORE, removes the certificates whose subject contains SUBJECT except the
-# one of CRTFILE; prints 1 if that one is there, else 0. (certmgr -list shows serial numbers
-# with their bytes in reverse order.)
+# one of CRTFILE. (certmgr -list shows serial numbers with their bytes in reverse order.)
 limpa_store() {
-  local store=$1 subject=$2 sn_rev presente=0 sn hash
+  local store=$1 subject=$2 sn_rev sn hash
   sn_rev=$(openssl x509 -in "$3" -noout -serial | cut -d= -f2 | fold -w2 | tac | tr -d '\n')
   while read -r sn hash; do
     [ -n "$hash" ] || continue
-    if [ "$sn" = "$sn_rev" ]; then presente=1; else certmgr -del -c "$store" "$hash" >/dev/null; fi
+    [ "$sn" = "$sn_rev" ] || certmgr -del -c "$store" "$hash" >/dev/null
   done < <(certmgr -list -c "$store" 2>/dev/null | awk -v sub_="$subject" '
     /Serial Number:/ { sn = $NF }
     /Subject Name:/  { s = index($0, sub_) > 0 }
     /Unique Hash:/   { if (s) print sn, $NF; s = 0 }')
-  echo $presente
 }
 
 # Mono's trust stores: cert-sync --user puts the CA into the user's BTLS store
 # (~/.config/.mono/new-certs/Trust) and the legacy one (~/.config/.mono/certs/Trust). CAs made
 # by earlier runs (other OUTDIRs) are removed from both first.
-limpa_store Trust "CN=$cn_ca" ca.crt >/dev/null
+limpa_store Trust "CN=$cn_ca" ca.crt
 btls=${XDG_CONFIG_HOME:-$HOME/.config}/.mono/new-certs/Trust
 if [ -d "$btls" ]; then
   impressao=$(openssl x509 -in ca.crt -noout -fingerprint -sha256)
@@ -123,7 +121,7 @@ cert-sync --quiet --user ca.crt >/dev/null
 # certificates with its subject. Adding it again when it is there stores the key.
 sn_rev=$(fold -w2 <<< "$serial" | tac | tr -d '\n')
 com_chave() { [ "$(certmgr -list -c -v My | awk -v sn="$sn_rev" '/Serial Number:/ { s = ($NF == sn) } /Private Key:/ && s { print $NF }')" = True ]; }
-limpa_store My "CN=$cn_cliente" client.crt >/dev/null
+limpa_store My "CN=$cn_cliente" client.crt
 com_chave || certmgr -add -c -p "$senha" My client.pfx >/dev/null
 com_chave || { echo "certificados.sh: the client certificate $serial is in My without its private key" >&2; ls -la "${XDG_CONFIG_HOME:-$HOME/.config}/.mono/keypairs" >&2; exit 1; }
 
