@@ -1,6 +1,7 @@
 // Does the billing program's part: writes the HKCU values it is given, creates a library's COM
 // class by its ProgId (found by reflection, as there is no COM under Mono), calls the named
-// public method with the given arguments and prints what it returns.
+// public method with the given arguments and prints what it returns. Windows the method leaves
+// open get the message loop the billing program runs, until they are closed.
 //
 // example.exe [chave:valor=dado ...] ProgId Metodo [argumento ...]
 //   chave:valor=dado   writes HKCU\chave value "valor" (for example nfse\eMail:Porta=25)
@@ -9,6 +10,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using Microsoft.Win32;
 
 namespace example
@@ -56,6 +58,11 @@ namespace example
                 .ToArray();
             object retorno = metodo.Invoke(Activator.CreateInstance(tipo), valores);
             Console.WriteLine(retorno);
+            while (Application.OpenForms.Cast<Form>().Any(f => f.Visible))
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
             return 0;
         }
 
