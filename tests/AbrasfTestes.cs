@@ -146,14 +146,16 @@ namespace testes
         [Fact]
         public void ImprimirNFSe_mostra_a_nota()
         {
-            new Abrasfcsharp().ImprimirNFSe(2, Bauru, "CHAVE123", Cnpj, 42, "AB12CD");
+            string gerada = Gerar(Bauru, (++numero).ToString()), nota = Numero(gerada, Bauru);
+            string codigo = nfec.util.RetornaValorTag(gerada.Split(new[] { "||" }, StringSplitOptions.None)[1], "CodigoVerificacao");
+            new Abrasfcsharp().ImprimirNFSe(2, Bauru, "CHAVE123", Cnpj, int.Parse(nota), codigo);
             var form = Application.OpenForms.OfType<frmDanfe>().Single();
             try
             {
                 Assert.True(form.Visible);
-                Assert.Contains("Número da NFS-e: 42", form.txtNota.Text);
+                Assert.Contains("Número da NFS-e: " + nota, form.txtNota.Text);
                 Assert.Contains("Bauru", form.txtNota.Text);
-                Assert.Contains("AB12CD", form.txtNota.Text);
+                Assert.Contains(codigo, form.txtNota.Text);
             }
             finally
             {

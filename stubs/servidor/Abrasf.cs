@@ -49,7 +49,8 @@ namespace servidor
         readonly Dictionary<long, Nota> porNumero = new Dictionary<long, Nota>();
         /// <summary>The Ids that a verified signature of the current message covers, with its certificate.</summary>
         readonly Dictionary<string, X509Certificate2> assinados = new Dictionary<string, X509Certificate2>();
-        long ultima = DateTime.Now.Year * 100000000000L;
+        /// <summary>The last note's number: a running number, as ImprimirNFSe takes it as an int.</summary>
+        long ultima;
 
         public void Registrar(Dictionary<string, Func<XElement, XElement>> operacoes)
         {
