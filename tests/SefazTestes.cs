@@ -182,6 +182,42 @@ namespace testes
                 chave + "</chNFe></downloadNFe>");
             string salvo = util.NFeDownloadNF(Ambiente.Serie, "https://www.nfe.fazenda.gov.br/NfeDownloadNF/NfeDownloadNF.asmx", download, false);
             Assert.Contains("<nfeProc", File.ReadAllText(salvo));
+
+            // DonwloadNFe answers an unknown key with the cStat of the reply's retNFe.
+            File.WriteAllText(download, File.ReadAllText(download).Replace(chave, chave.Substring(0, 30) + "00000000000000"));
+            var recusa = new XmlDocument();
+            recusa.Load(util.NFeDownloadNF(Ambiente.Serie, "https://www.nfe.fazenda.gov.br/NfeDownloadNF/NfeDownloadNF.asmx", download, false));
+            Assert.DoesNotContain("disponibilizado", recusa.InnerXml);
+            Assert.Equal("217", recusa.GetElementsByTagName("retNFe")[0]["cStat"].InnerText);
+        }
+
+        /// <summary>What RecepcaoDPEC and DPECConsulta run: the two proxies with their sceCabecMsg header.</summary>
+        [Fact]
+        public void EPEC_registrado_e_consultado_pelo_numero_e_pela_chave()
+        {
+            string chave = new nfecsharp().ChaveAcessoNFe("SP", "2026-12-14", "12345678000195", 55, 1, ++numero, 4, numero);
+            var envio = new XmlDocument();
+            envio.LoadXml("<envEPEC xmlns=\"" + Ns + "\" versao=\"1.01\"><idLote>1</idLote><infEPEC Id=\"EPEC12345678000195\"><ideDec><cUF>35</cUF><tpAmb>2</tpAmb>" +
+                "<verProc>4.00</verProc><CNPJ>12345678000195</CNPJ><IE>111111111111</IE></ideDec><resNFe><chNFe>" + chave + "</chNFe><CNPJ>11222333000181</CNPJ>" +
+                "<UF>SP</UF><vNF>10.00</vNF><vICMS>0.00</vICMS><vST>0.00</vST></resNFe></infEPEC></envEPEC>");
+            var recepcao = new nfec.servicoDPEC.SCERecepcaoRFB { sceCabecMsgValue = new nfec.servicoDPEC.sceCabecMsg { versaoDados = "1.01" },
+                Url = "https://hom.nfe.fazenda.gov.br/SCERecepcaoRFB/SCERecepcaoRFB.asmx" };
+            recepcao.ClientCertificates.Add(new Certificado().BuscaNroSerie(Ambiente.Serie));
+            string rec = recepcao.sceRecepcaoDPEC(envio.DocumentElement).InnerXml;
+            Assert.Equal("124", Tag(rec, "cStat"));
+
+            string Consulta(string pedido)
+            {
+                var consulta = new nfec.servicoConsultaDPEC.SCEConsultaRFB { sceCabecMsgValue = new nfec.servicoConsultaDPEC.sceCabecMsg { versaoDados = "1.01" },
+                    Url = "https://hom.nfe.fazenda.gov.br/SCEConsultaRFB/SCEConsultaRFB.asmx" };
+                consulta.ClientCertificates.Add(new Certificado().BuscaNroSerie(Ambiente.Serie));
+                var msg = new XmlDocument();
+                msg.LoadXml("<consEPEC xmlns=\"" + Ns + "\" versao=\"1.01\"><tpAmb>2</tpAmb><verAplic>6.6.5</verAplic>" + pedido + "</consEPEC>");
+                return Tag(consulta.sceConsultaDPEC(msg.DocumentElement).InnerXml, "cStat").Replace("<cStat xmlns=\"" + Ns + "\">", "");
+            }
+            Assert.Equal("125", Consulta("<nRegEPEC>" + Tag(rec, "nRegEPEC") + "</nRegEPEC>"));
+            Assert.Equal("125", Consulta("<chNFe>" + chave + "</chNFe>"));
+            Assert.Equal("126", Consulta("<nRegEPEC>1</nRegEPEC>"));
         }
 
         [Fact]

@@ -72,8 +72,9 @@ namespace servidor
         /// Puts the answer where the request's form expects it: nfeResultMsg in the namespace of the
         /// body's element (Mono's WCF sends nfeDadosMsg without one and then reads nfeResultMsg only
         /// without one), or for a bare message the SOAP action's, else the service's WSDL namespace;
-        /// consultaCadastro2Result for the cadastro v2 service; XResponse/XResult for a wrapped
-        /// operation X. Headers named *CabecMsg are echoed.
+        /// consultaCadastro2Result for the cadastro v2 service; XResult for a bare sceDadosMsg whose
+        /// SOAP action names operation X (EPEC); XResponse/XResult for a wrapped operation X.
+        /// Headers named *CabecMsg are echoed.
         /// </summary>
         static XElement Embrulhar(XElement pedido, string servico, XElement ret)
         {
@@ -85,6 +86,7 @@ namespace servidor
                 ctx.Cabecalhos.Add(new XElement(c));
             string nome = corpo.Name.LocalName;
             if (ns.NamespaceName.EndsWith("CadConsultaCadastro2")) return new XElement(ns + "consultaCadastro2Result", ret);
+            if (nome == "sceDadosMsg") return new XElement(ns + (ctx.Acao.Substring(barra + 1) + "Result"), ret);
             if (corpo == pedido || nome.StartsWith("nfeDadosMsg") || nome.StartsWith("nfeResultMsg")) return new XElement(ns + "nfeResultMsg", ret);
             return new XElement(ns + (nome + "Response"), new XElement(ns + (nome + "Result"), ret));
         }
@@ -218,16 +220,16 @@ namespace servidor
                     E("indCredCTe", 4), E("xNome", "CONTRIBUINTE TESTE " + (doc != "" ? doc : ie)))));
         }
 
-        /// <summary>The legacy cancNFe (before the cancellation event).</summary>
+        /// <summary>The legacy cancNFe (before the cancellation event) of an NF-e it authorised.</summary>
         XElement Cancelar(XElement p)
         {
             XElement inf = Filho(p, "infCanc");
             string chave = V(inf, "chNFe");
             notas.TryGetValue(chave, out Nota n);
             int cStat = Verificar(p, (string)inf?.Attribute("Id"));
-            if (cStat == 0 && n != null) cStat = n.Cancelada ? 218 : V(inf, "nProt") != V(n.Prot, "nProt") ? 222 : 0;
+            if (cStat == 0) cStat = n == null ? 217 : n.Cancelada ? 218 : V(inf, "nProt") != V(n.Prot, "nProt") ? 222 : 0;
             string nProt = cStat == 0 ? Protocolo(chave) : null;
-            if (cStat == 0 && n != null) n.Cancelada = true;
+            if (cStat == 0) n.Cancelada = true;
             return Ret(p, "retCancNFe", E("infCanc", nProt == null ? null : new XAttribute("Id", "ID" + nProt), Amb(inf),
                 Stat(cStat == 0 ? 101 : cStat), E("cUF", Uf(chave)), E("chNFe", chave), E("dhRecbto", Agora()), nProt == null ? null : E("nProt", nProt)));
         }
