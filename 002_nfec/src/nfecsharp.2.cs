@@ -536,7 +536,7 @@ namespace nfec
                             }
                             else
                                 if (doc.GetElementsByTagName("retNFe").Count > 0)
-                                    return RetornaValorTag(doc.GetElementsByTagName("retNFe")[0].InnerXml, "cStat");
+                                    return RetornaValorTag(doc.GetElementsByTagName("retNFe")[0].InnerXml, "cStat").Replace("<cStat xmlns=\"http://www.portalfiscal.inf.br/nfe\">", String.Empty);
                         }
                     }
                     else
