@@ -180,13 +180,14 @@ namespace testes
             string download = Path.Combine(pasta, "nfe", "arquivos", "DownloadNFe" + chave + ".xml");
             File.WriteAllText(download, "<downloadNFe versao=\"1.00\" xmlns=\"" + Ns + "\"><tpAmb>2</tpAmb><xServ>DOWNLOAD NFE</xServ><CNPJ>11222333000181</CNPJ><chNFe>" +
                 chave + "</chNFe></downloadNFe>");
-            string salvo = util.NFeDownloadNF(Ambiente.Serie, "https://www.nfe.fazenda.gov.br/NfeDownloadNF/NfeDownloadNF.asmx", download, false);
+            const string Download = "https://www.nfe.fazenda.gov.br/NfeDownloadNF/NfeDownloadNF.asmx";
+            string salvo = util.NFeDownloadNF(Ambiente.Serie, Download, download, false);
             Assert.Contains("<nfeProc", File.ReadAllText(salvo));
 
             // DonwloadNFe answers an unknown key with the cStat of the reply's retNFe.
             File.WriteAllText(download, File.ReadAllText(download).Replace(chave, chave.Substring(0, 30) + "00000000000000"));
             var recusa = new XmlDocument();
-            recusa.Load(util.NFeDownloadNF(Ambiente.Serie, "https://www.nfe.fazenda.gov.br/NfeDownloadNF/NfeDownloadNF.asmx", download, false));
+            recusa.Load(util.NFeDownloadNF(Ambiente.Serie, Download, download, false));
             Assert.DoesNotContain("disponibilizado", recusa.InnerXml);
             Assert.Equal("217", recusa.GetElementsByTagName("retNFe")[0]["cStat"].InnerText);
         }
