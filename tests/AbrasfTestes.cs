@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
@@ -81,6 +83,43 @@ namespace testes
                 string cancelada = nfse.CancelarNfseEnvio(2, municipio, pasta, "<CancelarNfseEnvio xmlns=\"" + A + "\">" + Pedido(novaNota, municipio) + "</CancelarNfseEnvio>",
                     Ambiente.Serie, Cnpj, novoRps, "usuario", "senha");
                 Assert.StartsWith("processado||", cancelada);
+                Assert.Contains("<Confirmacao>", cancelada.Split(new[] { "||" }, StringSplitOptions.None)[1]);
+                // Cancelled already: the refusal has no Correcao.
+                Assert.StartsWith("erro||Código: E79 - Mensagem: NFS-e " + novaNota + " já cancelada.", nfse.CancelarNfseEnvio(2, municipio, pasta,
+                    "<CancelarNfseEnvio xmlns=\"" + A + "\">" + Pedido(novaNota, municipio) + "</CancelarNfseEnvio>", Ambiente.Serie, Cnpj, novoRps, "usuario", "senha"));
+            }
+        }
+
+        /// <summary>The stand-in as the default proxy, keeping each address asked through it.</summary>
+        sealed class Enderecos : IWebProxy
+        {
+            readonly IWebProxy proxy = WebRequest.DefaultWebProxy;
+            public readonly List<Uri> Pedidos = new List<Uri>();
+            public ICredentials Credentials { get => proxy.Credentials; set => proxy.Credentials = value; }
+            public Uri GetProxy(Uri destino) { lock (Pedidos) Pedidos.Add(destino); return proxy.GetProxy(destino); }
+            public bool IsBypassed(Uri destino) => proxy.IsBypassed(destino);
+        }
+
+        [Fact]
+        public void Producao_de_Piratininga_com_usuario_e_senha_vai_por_https()
+        {
+            IWebProxy padrao = WebRequest.DefaultWebProxy;
+            var enderecos = new Enderecos();
+            WebRequest.DefaultWebProxy = enderecos;
+            try
+            {
+                using (new Dialogos())
+                {
+                    string rps = (++numero).ToString();
+                    Assert.StartsWith("processado||", new Abrasfcsharp().GerarNfseEnvio(1, Piratininga, pasta, "<GerarNfseEnvio xmlns=\"" + A + "\"><Rps>" +
+                        Declaracao("rps" + rps, rps, Piratininga) + "</Rps></GerarNfseEnvio>", Ambiente.Serie, Cnpj, rps, "usuario", "senha"));
+                }
+                Assert.NotEmpty(enderecos.Pedidos);
+                Assert.All(enderecos.Pedidos, u => Assert.Equal("https", u.Scheme));
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = padrao;
             }
         }
 

@@ -97,10 +97,10 @@ namespace nfseAbrasf
                 }
 
                 porta = int.Parse(oRegistryKey.GetValue("Porta").ToString().Replace("\r\n", ""));
-                SmtpClient smtp = new SmtpClient(oRegistryKey.GetValue("ServidorSMTP").ToString().Replace("\r\n", ""), porta);
+                using SmtpClient smtp = new SmtpClient(oRegistryKey.GetValue("ServidorSMTP").ToString().Replace("\r\n", ""), porta);
                 smtp.EnableSsl = (oRegistryKey.GetValue("SSL").ToString().Replace("\r\n", "") == "1" ? true : false);
                 smtp.Credentials = new NetworkCredential(oRegistryKey.GetValue("eMail").ToString().Replace("\r\n", ""), oRegistryKey.GetValue("Senha").ToString().Replace("\r\n", ""));
-                MailMessage m = new MailMessage();
+                using MailMessage m = new MailMessage();
                 m.Sender = new MailAddress(oRegistryKey.GetValue("eMail").ToString().Replace("\r\n", ""), oRegistryKey.GetValue("NomeExibicao").ToString().Replace("\r\n", ""));
                 m.From = new MailAddress(oRegistryKey.GetValue("eMail").ToString().Replace("\r\n", ""), oRegistryKey.GetValue("NomeExibicao").ToString().Replace("\r\n", ""));
                 m.To.Add(new MailAddress(emailDest, emailDest));
@@ -126,7 +126,7 @@ namespace nfseAbrasf
             }
             finally
             {
-                oRegistryKey.Close();
+                oRegistryKey?.Close();
             }
         }
 
@@ -287,7 +287,7 @@ namespace nfseAbrasf
                     {
                         if (tpAmb == 1)
                         {
-                            urlWebService = "http://179.127.59.251:8080/IssWeb-ejb/IssWebWS/IssWebWS?wsdl";
+                            urlWebService = "https://179.127.59.251:8080/IssWeb-ejb/IssWebWS/IssWebWS?wsdl";
                         }
                         else
                         {
@@ -647,7 +647,7 @@ namespace nfseAbrasf
                                     nodes = xDoc.GetElementsByTagName("MensagemRetorno");
                                     for (int i = 0; i < nodes.Count; i++)
                                     {
-                                        sMensagemErros += "Código: " + nodes[i]["Codigo"].InnerText + " - Mensagem: " + nodes[i]["Mensagem"].InnerText + " - Solução: " + nodes[i]["Correcao"].InnerText + "\n";
+                                        sMensagemErros += "Código: " + nodes[i]["Codigo"].InnerText + " - Mensagem: " + nodes[i]["Mensagem"].InnerText + " - Solução: " + nodes[i]["Correcao"]?.InnerText + "\n";
                                     }
 
                                     msgRetorno = "erro||" + sMensagemErros;
@@ -673,7 +673,7 @@ namespace nfseAbrasf
                     {
                         if (tpAmb == 1)
                         {
-                            urlWebService = "http://179.127.59.251:8080/IssWeb-ejb/IssWebWS/IssWebWS?wsdl";
+                            urlWebService = "https://179.127.59.251:8080/IssWeb-ejb/IssWebWS/IssWebWS?wsdl";
                         }
                         else
                         {
@@ -741,7 +741,7 @@ namespace nfseAbrasf
                                         System.IO.File.WriteAllText(pathRetorno + "\\" + String.Format("{00:MMyyyy}", DateTime.Now) + "\\" + nomeXML, sRetorno, Encoding.Unicode);
                                     }
 
-                                    msgRetorno = "processado||" + enviar?.ToString() + "||" + pathRetorno + @"\" + String.Format("{00:MMyyyy}", DateTime.Now) + "\\" + nomeXML;
+                                    msgRetorno = "processado||" + sRetorno + "||" + pathRetorno + @"\" + String.Format("{00:MMyyyy}", DateTime.Now) + "\\" + nomeXML;
                                 }
                                 else
                                 {
@@ -856,7 +856,7 @@ namespace nfseAbrasf
                                     nodes = xDoc.GetElementsByTagName("MensagemRetorno");
                                     for (int i = 0; i < nodes.Count; i++)
                                     {
-                                        sMensagemErros += "Código: " + nodes[i]["Codigo"].InnerText + " - Mensagem: " + nodes[i]["Mensagem"].InnerText + " - Solução: " + nodes[i]["Correcao"].InnerText + "\n";
+                                        sMensagemErros += "Código: " + nodes[i]["Codigo"].InnerText + " - Mensagem: " + nodes[i]["Mensagem"].InnerText + " - Solução: " + nodes[i]["Correcao"]?.InnerText + "\n";
                                     }
 
                                     msgRetorno = "erro||" + sMensagemErros;
@@ -1061,7 +1061,7 @@ namespace nfseAbrasf
                     {
                         if (tpAmb == 1)
                         {
-                            urlWebService = "http://179.127.59.251:8080/IssWeb-ejb/IssWebWS/IssWebWS?wsdl";
+                            urlWebService = "https://179.127.59.251:8080/IssWeb-ejb/IssWebWS/IssWebWS?wsdl";
                         }
                         else
                         {
@@ -1438,7 +1438,7 @@ namespace nfseAbrasf
                     {
                         if (tpAmb == 1)
                         {
-                            urlWebService = "http://179.127.59.251:8080/IssWeb-ejb/IssWebWS/IssWebWS?wsdl";
+                            urlWebService = "https://179.127.59.251:8080/IssWeb-ejb/IssWebWS/IssWebWS?wsdl";
                         }
                         else
                         {
@@ -1503,7 +1503,7 @@ namespace nfseAbrasf
                                 }
                                 else
                                 {
-                                    msgRetorno = "erro||" + retornoNFSe;
+                                    msgRetorno = "erro||" + sRetorno;
                                 }
                                 #endregion verifica retorno da consulta
                             }
@@ -1667,7 +1667,7 @@ namespace nfseAbrasf
                                 break;
                             case 3539400: if (tpAmb == 1)
                                 {
-                                    urlWebService = "http://179.127.59.251:8080/IssWeb-ejb/IssWebWS/IssWebWS?wsdl";
+                                    urlWebService = "https://179.127.59.251:8080/IssWeb-ejb/IssWebWS/IssWebWS?wsdl";
                                 }
                                 else
                                 {

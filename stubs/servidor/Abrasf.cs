@@ -27,7 +27,7 @@ namespace servidor
         /// <summary>An NFS-e it issued; Confirmacao once cancelled, Substituidora once substituted.</summary>
         class Nota { public long Numero, Substituidora; public string Prestador; public XElement Nfse, Confirmacao; }
 
-        /// <summary>A refusal: one MensagemRetorno.</summary>
+        /// <summary>A refusal: one MensagemRetorno, with no Correcao where there is nothing to correct.</summary>
         class Recusa : Exception
         {
             public readonly string Codigo, Correcao;
@@ -81,7 +81,7 @@ namespace servidor
             }
             catch (Recusa r)
             {
-                resposta = E(raiz, E("ListaMensagemRetorno", E("MensagemRetorno", E("Codigo", r.Codigo), E("Mensagem", r.Message), E("Correcao", r.Correcao))));
+                resposta = E(raiz, E("ListaMensagemRetorno", E("MensagemRetorno", E("Codigo", r.Codigo), E("Mensagem", r.Message), r.Correcao == null ? null : E("Correcao", r.Correcao))));
             }
             XNamespace ns = pedido.Name.Namespace;
             return new XElement(ns + (pedido.Name.LocalName + "Response"), tipado != null ? resposta
@@ -157,7 +157,7 @@ namespace servidor
             if (!porNumero.TryGetValue(numero, out Nota n) || n.Prestador != V(id, "Cnpj") + V(id, "Cpf"))
                 throw new Recusa("E78", "NFS-e " + V(id, "Numero") + " inexistente para o prestador " + V(id, "Cnpj") + V(id, "Cpf") + ".", "Informe o número de uma NFS-e emitida para esse CNPJ/CPF.");
             if (n.Confirmacao != null)
-                throw new Recusa("E79", "NFS-e " + numero + (n.Substituidora > 0 ? " já substituída pela NFS-e " + n.Substituidora : " já cancelada") + ".", "Não há o que cancelar.");
+                throw new Recusa("E79", "NFS-e " + numero + (n.Substituidora > 0 ? " já substituída pela NFS-e " + n.Substituidora : " já cancelada") + ".", null);
             return n;
         }
 
