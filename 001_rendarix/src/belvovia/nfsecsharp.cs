@@ -263,11 +263,10 @@ namespace belvovia
                                 dataEvento = dataEvento.Substring(6, 2) + "/" + dataEvento.Substring(4, 2) + "/" + dataEvento.Substring(0, 4) + " " + dataEvento.Substring(8, 2) + ":" + dataEvento.Substring(10, 2) + ":" + dataEvento.Substring(12, 2);
                                 try
                                 {
-                                    // The second Substring argument is a length, not an end index,
-                                    // so this throws whenever "nvl" is missing or the length runs
-                                    // past the end; the catch then falls back to all text before
-                                    // the newline.
-                                    textoLog.AppendLine(itemLinhaControle + " " + dataEvento + "   " + arrayResultado[itemLinha].Substring(arrayResultado[itemLinha].IndexOf("nvl"), arrayResultado[itemLinha].IndexOf("\n")));
+                                    // The text from "nvl" up to the newline; without "nvl" this
+                                    // throws and the catch falls back to all text before the
+                                    // newline.
+                                    textoLog.AppendLine(itemLinhaControle + " " + dataEvento + "   " + arrayResultado[itemLinha].Substring(arrayResultado[itemLinha].IndexOf("nvl"), arrayResultado[itemLinha].IndexOf("\n") - arrayResultado[itemLinha].IndexOf("nvl")));
                                 }
                                 catch
                                 {
@@ -363,7 +362,7 @@ namespace belvovia
         {
             try
             {
-                RegistryKey rkApp = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("rendarix", true);
+                using RegistryKey rkApp = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("rendarix", true);
                 sessao = cfeGerarCodigoSessao();
                 IntPtr retApp = ConsultarStatusOperacional(sessao, rkApp.GetValue("ChaveAtivacao").ToString());
                 retornoProc = Marshal.PtrToStringAnsi(retApp);
@@ -418,7 +417,7 @@ namespace belvovia
         /// </summary>
         public void cfeConsultarNumeroSessao(int sessao_a_ser_consultada)
         {
-            RegistryKey rkApp = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("rendarix", true);
+            using RegistryKey rkApp = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("rendarix", true);
             StringBuilder stringMsg = new StringBuilder();
             Utilitarios = new rendarix.util();
             try
@@ -450,7 +449,7 @@ namespace belvovia
         /// </summary>
         public bool cfeTesteFimAFimSAT(string dadosVenda)
         {
-            RegistryKey rkApp = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("rendarix", true);
+            using RegistryKey rkApp = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("rendarix", true);
             sessao = cfeGerarCodigoSessao();
             // The status query result is overwritten below without being read, so it only triggers
             // a device call and uses up a session number.
@@ -527,7 +526,7 @@ namespace belvovia
         /// </summary>
         public bool cfeDesbloquearSAT()
         {
-            RegistryKey rkApp = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("rendarix", true);
+            using RegistryKey rkApp = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("rendarix", true);
             try
             {
                 sessao = cfeGerarCodigoSessao();
@@ -558,7 +557,7 @@ namespace belvovia
             string arqXML_Send = string.Empty;
             string retValidacao = string.Empty;
             string retOut = string.Empty;
-            RegistryKey rkApp = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("rendarix", true);
+            using RegistryKey rkApp = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("rendarix", true);
             ValidacaoXML valida = new ValidacaoXML();
             Utilitarios = new rendarix.util();
             XmlDocument xmlGer = new XmlDocument();
@@ -670,7 +669,7 @@ namespace belvovia
             string cStat = string.Empty;
             string xMotivo = string.Empty;
             StringBuilder msg = new StringBuilder();
-            RegistryKey rkApp = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("rendarix", true);
+            using RegistryKey rkApp = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("rendarix", true);
             string[] retorno;
             ValidacaoXML valida = new ValidacaoXML();
             // The device must answer 08000 before any files are read; otherwise the call returns
@@ -1199,9 +1198,7 @@ namespace belvovia
             }
             else
             {
-                // A failed load of the cancellation XML is only reported; the lookups below then
-                // run on an empty document and tagNFCeCancel is null, which throws outside any
-                // try.
+                // A failed load of the cancellation XML is reported and nothing is printed.
                 xmlCancel = new XmlDocument();
                 xmlCancel.XmlResolver = null;
                 elemList = null;
@@ -1214,6 +1211,7 @@ namespace belvovia
                 {
                     StackTrace trace = new StackTrace(ex, true);
                     MessageBox.Show("Erro ao imprimir DANFE. Carregando XML de Cancelamento.\r\n" + "Message: " + ex.Message + "\r\nException: " + ex.InnerException + "\r\nDetalhes: " + ex.ToString() + "\r\nSource: " + ex.Source + "\r\nTargetSite: " + ex.TargetSite + "\r\nDescrição do erro:\r\n" + ex.StackTrace + "\r\n" + ex.TargetSite.ReflectedType.Name + "\r\n" + ex.TargetSite.Name + "\r\n Linha:" + trace.GetFrame(0).GetFileLineNumber(), "NFC-e", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    return false;
                 }
                 elemList = xmlCancel.SelectNodes("CFeCanc/infCFe/dest/CPF");
                 if (elemList.Count > 0)

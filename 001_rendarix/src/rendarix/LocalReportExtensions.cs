@@ -49,13 +49,14 @@ namespace rendarix
             // rather than sending the job to another printer.
             if (!printDoc.PrinterSettings.IsValid)
             {
+                _rkey.Close();
                 throw new Exception("Error: Impressora padrão não configurada!");
             }
             // The handler runs once per page. mCurrentPageIndex is captured by the lambda, so the
             // count carries over between calls, and setting HasMorePages asks for the next call.
             printDoc.PrintPage += (o, args) =>
             {
-                Metafile pageImage = new Metafile(streams[mCurrentPageIndex]);
+                using Metafile pageImage = new Metafile(streams[mCurrentPageIndex]);
 
                 // The Graphics origin sits at the printable area, so subtracting the hard margins
                 // moves the drawing back to the physical corner of the paper.
@@ -213,13 +214,12 @@ namespace rendarix
                     {
                         try
                         {
-                            // AlturaPag / 100 is integer division. 750 gives "7in" and 799 also
-                            // gives "7in"; anything below 100 gives "0in".
+                            // AlturaPag is in hundredths of an inch: 750 gives "7.5in".
                             deviceInfo =
                                 @"<DeviceInfo>
                 <OutputFormat>EMF</OutputFormat>
                 <PageWidth>7.8cm</PageWidth>
-                <PageHeight>" + Convert.ToString(AlturaPag / 100) + "in</PageHeight>" +
+                <PageHeight>" + (AlturaPag / 100.0).ToString(System.Globalization.CultureInfo.InvariantCulture) + "in</PageHeight>" +
                                 "<MarginTop>0in</MarginTop>" +
                                 "<MarginLeft>0in</MarginLeft>" +
                                 "<MarginRight>0in</MarginRight>" +

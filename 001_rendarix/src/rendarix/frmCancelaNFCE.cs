@@ -34,11 +34,11 @@ namespace rendarix {
 
 
             //LOGO
-            Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("rendarix", true);
+            using Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("rendarix", true);
 
             //pathLogo
 
-            Image img = Image.FromFile(rk.GetValue("pathLogo").ToString());
+            using Image img = Image.FromFile(rk.GetValue("pathLogo").ToString());
             // Report parameters are strings, so every image is stored as JPEG bytes and passed as
             // Base64. This needs the HKCU "rendarix" key with a pathLogo value.
             img.Save(mlogo, System.Drawing.Imaging.ImageFormat.Jpeg);
@@ -60,7 +60,7 @@ namespace rendarix {
             // The first barcode thumbnail is always 300 x 190, whatever size the barcode image is.
             newHeight = 190;
 
-            var thumbnail = btp.GetThumbnailImage(newWidth, newHeight, null, IntPtr.Zero);
+            using var thumbnail = btp.GetThumbnailImage(newWidth, newHeight, null, IntPtr.Zero);
 
 
             // btp is the same object as img2, so disposing it releases the encoded barcode. The
@@ -83,7 +83,7 @@ namespace rendarix {
             }
 
             QRCodeEncoder enc = new QRCodeEncoder();
-            Image img3 = enc.Encode(qrdados);
+            using Image img3 = enc.Encode(qrdados);
 
             img3.Save(qr, System.Drawing.Imaging.ImageFormat.Jpeg);
             byte[] imagebyteQR = qr.ToArray();
@@ -105,7 +105,7 @@ namespace rendarix {
             newWidth = (btp2.Width * 150) / btp2.Height;
             newHeight2 = 210;
 
-            var thumbnail2 = btp2.GetThumbnailImage(newWidth, newHeight2, null, IntPtr.Zero);
+            using var thumbnail2 = btp2.GetThumbnailImage(newWidth, newHeight2, null, IntPtr.Zero);
 
             btp2.Dispose();
 
@@ -127,7 +127,7 @@ namespace rendarix {
             }
 
             QRCodeEncoder enc2 = new QRCodeEncoder();
-            Image img5 = enc2.Encode(qrdados2);
+            using Image img5 = enc2.Encode(qrdados2);
 
             img5.Save(qr2, System.Drawing.Imaging.ImageFormat.Jpeg);
             byte[] imagebyteQR2 = qr2.ToArray();

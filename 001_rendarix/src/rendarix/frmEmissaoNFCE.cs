@@ -58,9 +58,9 @@ namespace rendarix
             #region BARCODE
             // OpenSubKey returns null when the key is missing. The next line then throws, so
             // HKCU\rendarix with a pathLogo value must exist before the form is built.
-            RegistryKey chaveReg = Registry.CurrentUser.OpenSubKey("rendarix", true);
+            using RegistryKey chaveReg = Registry.CurrentUser.OpenSubKey("rendarix", true);
 
-            System.Drawing.Image Origem = System.Drawing.Image.FromFile(chaveReg.GetValue("pathLogo").ToString());
+            using System.Drawing.Image Origem = System.Drawing.Image.FromFile(chaveReg.GetValue("pathLogo").ToString());
 
             // The logo is re-encoded to JPEG whatever its file format, like the barcode and QR
             // images, before going to the report as base64.
@@ -88,7 +88,7 @@ namespace rendarix
             newWidth = img2.Width * 150 / img2.Height;
             newHeight = 150;
 
-            System.Drawing.Image thumb = img2.GetThumbnailImage(newWidth, newHeight, null, IntPtr.Zero);
+            using System.Drawing.Image thumb = img2.GetThumbnailImage(newWidth, newHeight, null, IntPtr.Zero);
             img2.Dispose();
             thumb.Save(ms, ImageFormat.Jpeg);
 
@@ -114,7 +114,7 @@ namespace rendarix
 
             QRCodeEncoder encoder = new QRCodeEncoder();
 
-            System.Drawing.Image imgQRCode = encoder.Encode(UrlChaveQR);
+            using System.Drawing.Image imgQRCode = encoder.Encode(UrlChaveQR);
 
             imgQRCode.Save(qr, ImageFormat.Jpeg);
 
@@ -228,7 +228,7 @@ namespace rendarix
                     int LinhaTest = Convert.ToInt16((util.FormataValor(prod[i, 6], 2) + prod[i, 5] + " X " + Convert.ToString(util.FormataValor(prod[i, 7], 2)) + " " + "(" + Convert.ToString(util.FormataValor(prod[i, 11], 2)) + ") ").Length);
                     // The pad width is computed so the total ends at the right edge of the line.
                     // With x + y = 30, the width is 50 - 32 = 18.
-                    if (x + y >= 45)
+                    if (x + y + Total.ToString().Length >= 49)
                     {
                         // After a split, the total is padded against the second line only. A
                         // second line of 20 characters gives a width of 29, ending at column 49.
@@ -529,12 +529,13 @@ namespace rendarix
             if (dest[0].Length > 0)
             {
                 sbCPFCNPJ.Append("CPF/CNPJ: " + dest[0]);
+                linha = linha + 10;
 
                 if (dest[1].Length > 0)
                 {
                     sbCPFCNPJ.Append("\n");
                     sbCPFCNPJ.Append("Consumidor: " + dest[1]);
-                    linha = linha + 20;
+                    linha = linha + 10;
                 }
             }
             else
