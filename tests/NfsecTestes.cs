@@ -82,6 +82,8 @@ namespace testes
             Assert.Contains(" - Inscrição: " + Servidor.Inscricao + " - Chave: OUTRO", retorno);
 
             Assert.StartsWith("erro|| - Mensagem: ", new nfsecsharp().EnvioRetornoNFSe("<NotaFiscal>"));
+            Assert.StartsWith("erro||Validação Inscrição/Chave: inscrição municipal ou chave não confere - Inscrição: ",
+                new nfsecsharp().EnvioRetornoCancNFSe("<Cancelamento><NumeroNota>1</NumeroNota></Cancelamento>"));
         }
 
         [Fact]
@@ -118,6 +120,7 @@ namespace testes
             Assert.Equal("AB12||Gerada||Sem e-mail", nfse.LerTagXmlCancelamento(alertas));
             Assert.Equal("E1ValorValorData", nfse.LerTagXml(erros));
             Assert.Equal("ValorData", nfse.LerTagXmlCancelamento(erros));
+            Assert.Equal("12", new util().RetornaValorTag("<Nota><Numero tipo=\"NFS-e\">12</Numero></Nota>", "Numero"));
         }
     }
 }

@@ -73,7 +73,7 @@ namespace nfsec
 
                     arq.Close();
 
-                    frmMsg msgForm = new frmMsg();
+                    using frmMsg msgForm = new frmMsg();
                     msgForm.Text = "Validação - Alerta";
                     msgForm.txtMsg.Text = msg.ToString();
                     msgForm.txtMsg.SelectionLength = 0;
@@ -124,14 +124,14 @@ namespace nfsec
                 // error dialog and a false return.
                 porta = int.Parse(key.GetValue("Porta").ToString().Replace("\r\n", ""));
 
-                SmtpClient smtp = new SmtpClient(key.GetValue("ServidorSMTP").ToString().Replace("\r\n", ""), porta);
+                using SmtpClient smtp = new SmtpClient(key.GetValue("ServidorSMTP").ToString().Replace("\r\n", ""), porta);
 
                 // Only the exact string "1" turns SSL on; any other value, including "true",
                 // leaves it off.
                 smtp.EnableSsl = key.GetValue("SSL").ToString().Replace("\r\n", "") == "1" ? true : false;
                 smtp.Credentials = new NetworkCredential(key.GetValue("eMail").ToString().Replace("\r\n", ""), key.GetValue("Senha").ToString().Replace("\r\n", ""));
 
-                MailMessage mail = new MailMessage();
+                using MailMessage mail = new MailMessage();
                 // Sender and From both take the configured address and display name, so the
                 // message looks as if it came from the configured account.
                 mail.Sender = new MailAddress(key.GetValue("eMail").ToString().Replace("\r\n", ""), key.GetValue("NomeExibicao").ToString().Replace("\r\n", ""));
@@ -166,8 +166,8 @@ namespace nfsec
             finally
             {
                 // The finally closes the key on both the success and failure paths; a missing
-                // nfse\eMail key leaves key null, and this line then throws.
-                key.Close();
+                // nfse\eMail key leaves key null, and the catch has already returned false.
+                key?.Close();
             }
         }
         #endregion
@@ -181,7 +181,7 @@ namespace nfsec
         public string EnvioRetornoNFSe(string stringXML)
         {
             wsNotaFiscal enviar = new wsNotaFiscal();
-            RegistryKey key = Registry.CurrentUser.OpenSubKey("nfse", true);
+            using RegistryKey key = Registry.CurrentUser.OpenSubKey("nfse", true);
 
             string retorno = string.Empty;
             string strResposta = string.Empty;
@@ -258,7 +258,7 @@ namespace nfsec
         public string EnvioRetornoCancNFSe(string stringXML)
         {
             wsNotaFiscal enviar = new wsNotaFiscal();
-            RegistryKey key = Registry.CurrentUser.OpenSubKey("nfse", true);
+            using RegistryKey key = Registry.CurrentUser.OpenSubKey("nfse", true);
 
             string retorno = string.Empty;
             string strResposta = string.Empty;
@@ -311,10 +311,7 @@ namespace nfsec
             {
                 retorno = "erro|| - Mensagem: " + ex.Message.ToString() + "||" + strResposta;
             }
-            // Turns the Latin-1 bytes of the result back into UTF-8 text; this only restores
-            // accents if the reply was UTF-8 read as Latin-1, and it changes text that was already
-            // correct.
-            return (Encoding.UTF8.GetString(Encoding.GetEncoding("ISO-8859-1").GetBytes(retorno)));
+            return (retorno);
         }
 		#endregion
         #region LerTagXml
@@ -325,7 +322,7 @@ namespace nfsec
             // Builds the detail text as number||code||message||alerts, taken by child position, so
             // these depend on the exact element order of the reply.
             string retorno = string.Empty;
-            RegistryKey key = Registry.CurrentUser.OpenSubKey("nfse", true);
+            using RegistryKey key = Registry.CurrentUser.OpenSubKey("nfse", true);
 
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
@@ -426,7 +423,7 @@ namespace nfsec
         public string LerTagXmlCancelamento(string stringXML)
         {
             string retorno = string.Empty;
-            RegistryKey key = Registry.CurrentUser.OpenSubKey("nfse", true);
+            using RegistryKey key = Registry.CurrentUser.OpenSubKey("nfse", true);
 
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
@@ -523,7 +520,7 @@ namespace nfsec
 
             try
             {
-                RegistryKey key = Registry.CurrentUser.OpenSubKey("nfse", true);
+                using RegistryKey key = Registry.CurrentUser.OpenSubKey("nfse", true);
                 string url = key.GetValue("NFSeTransmissao").ToString();
 
                 HttpWebRequest requisicao = HttpWebRequest.Create(url) as HttpWebRequest;
@@ -535,7 +532,7 @@ namespace nfsec
                 {
                     if (response.StatusCode != HttpStatusCode.OK)
                     {
-                        frmMsg msgForm = new frmMsg();
+                        using frmMsg msgForm = new frmMsg();
                         msgForm.Text = "Conexão com a Prefeitura - Alerta";
                         msgForm.txtMsg.Text = response.StatusCode.ToString();
                         response.Close();
@@ -554,7 +551,7 @@ namespace nfsec
             }
             catch (System.Net.WebException ex)
             {
-                frmMsg msgForm = new frmMsg();
+                using frmMsg msgForm = new frmMsg();
                 msgForm.Text = "Conexão com a Prefeitura - Alerta";
                 
                 msgRetorno.Append("Mensagem: " + ex.Message.ToString() + "\r\n");
@@ -567,7 +564,7 @@ namespace nfsec
             }
             catch (Exception ex)
             {
-                frmMsg msgForm = new frmMsg();
+                using frmMsg msgForm = new frmMsg();
                 msgForm.Text = "Conexão com a Prefeitura - Alerta";
                 
                 msgRetorno.Append("Mensagem: " + ex.Message.ToString() + "\r\n");

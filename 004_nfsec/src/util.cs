@@ -91,9 +91,7 @@ namespace nfsec
             // breaks; with no match the result is empty.
             Regex rgx = new Regex("<" + tag + "\\b[^>]*>(.*?)</" + tag + ">");
             Match m = rgx.Match(xml);
-            // Only a bare opening tag is stripped; a tag with attributes stays in the returned
-            // text.
-            return m.Value.Replace("</" + tag + ">", string.Empty).Replace("<" + tag + ">", string.Empty).Trim();
+            return m.Groups[1].Value.Trim();
         }
         #endregion
 
@@ -169,6 +167,11 @@ namespace nfsec
                     continue;
                 }
                 if (texto[i].ToString() == "õ")
+                {
+                    retorno = retorno + "o";
+                    continue;
+                }
+                if (texto[i].ToString() == "ô")
                 {
                     retorno = retorno + "o";
                     continue;
@@ -269,6 +272,11 @@ namespace nfsec
                     continue;
                 }
                 if (texto[i].ToString() == "Õ")
+                {
+                    retorno = retorno + "O";
+                    continue;
+                }
+                if (texto[i].ToString() == "Ô")
                 {
                     retorno = retorno + "O";
                     continue;
