@@ -939,19 +939,19 @@ namespace nfec
 
 								if (!string.IsNullOrEmpty(detProd[i, 181]))
 								{
-									sw.WriteLine("            <pGLP>" + detProd[i, 178] + "</pGLP>");
+									sw.WriteLine("            <pGLP>" + detProd[i, 181] + "</pGLP>");
 								}
 								if (!string.IsNullOrEmpty(detProd[i, 182]))
 								{
-									sw.WriteLine("            <pGNn>" + detProd[i, 179] + "</pGNn>");
+									sw.WriteLine("            <pGNn>" + detProd[i, 182] + "</pGNn>");
 								}
 								if (!string.IsNullOrEmpty(detProd[i, 183]))
 								{
-									sw.WriteLine("            <pGNi>" + detProd[i, 180] + "</pGNi>");
+									sw.WriteLine("            <pGNi>" + detProd[i, 183] + "</pGNi>");
 								}
 								if (!string.IsNullOrEmpty(detProd[i, 184]))
 								{
-									sw.WriteLine("            <vPart>" + detProd[i, 181] + "</vPart>");
+									sw.WriteLine("            <vPart>" + detProd[i, 184] + "</vPart>");
 								}
                                 //Se o campo da codigo da informacao do combustivel estiver preenchido na nota eh gerado este campo
                                 if (detProd[i, 93] != string.Empty)
