@@ -160,7 +160,7 @@ namespace nfec
 							sw.WriteLine("<infNFe Id=\"" + IDNfe + "\" versao=\"" + Registro.GetValue("VerProc") + "\">");
 							sw.WriteLine("\t\t<ide>");
 							sw.WriteLine("\t\t    <cUF>" + util.CodUFIBGE(Registro.GetValue("UnidadeFederada").ToString()) + "</cUF>");
-							sw.WriteLine("\t\t\t<cNF>" + string.Format("{0:D9}", ide[1]) + "</cNF>");
+							sw.WriteLine("\t\t\t<cNF>" + string.Format("{0:D8}", Convert.ToInt32(ide[1])) + "</cNF>");
 							sw.WriteLine("\t\t\t<natOp>" + util.LimpaTexto(ide[2]) + "</natOp>");
 
                             // indPag sits in ide only for layout 3.10. For 4.00 it moves into each
