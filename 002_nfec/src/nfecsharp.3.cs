@@ -104,12 +104,12 @@ namespace nfec
 						}
 					}
 
-					// Only columns 0 to 199 of each item row are normalised. Columns 200 to 205,
-					// read in the ICMS60, ICMS500 and ICMSST blocks, keep whatever the host
-					// passed. The array must have at least 200 columns, or this loop throws.
+					// Every column of each item row is normalised, including columns 200 to 205
+					// read in the med, ICMS60, ICMS500 and ICMSST blocks. The array must have at
+					// least 206 columns, or reading those columns throws further down.
 					for (int x = 0; x < detProd.GetLength(0); x++)
 					{
-						for (int y = 0; y < 200; ++y)
+						for (int y = 0; y < detProd.GetLength(1); ++y)
 						{
 							if (string.IsNullOrEmpty(detProd[x, y]))
 							{
