@@ -794,24 +794,24 @@ namespace nfec
 									}
 								}
 
-                                // The detExport group is nested inside the DI group here. So it is
-                                // written only for items that also have a DI number.
-                                if (!string.IsNullOrEmpty(detProd[i, 110]))
-                                {
-                                    sw.WriteLine("             \t<detExport>");
-                                    sw.WriteLine("               <nDraw>" + detProd[i, 110] + "</nDraw>");
-                                    if (!string.IsNullOrEmpty(detProd[i, 111]))
-                                    {
-                                        sw.WriteLine("               <exportInd>");
-                                        sw.WriteLine("                <nRE>" + detProd[i, 112] + "</nRE>");
-                                        sw.WriteLine("                <chNFe>" + detProd[i, 111] + "</chNFe>");
-                                        sw.WriteLine("                <qExport>" + detProd[i, 113] + "</qExport>");
-                                        sw.WriteLine("               </exportInd>");
-                                    }
-                                    sw.WriteLine("             \t</detExport>");
-                                }
                                 sw.WriteLine("           </DI>");
 							}
+                            // The detExport group follows the DI groups inside prod, so it is
+                            // written for export items with or without a DI number.
+                            if (!string.IsNullOrEmpty(detProd[i, 110]))
+                            {
+                                sw.WriteLine("             \t<detExport>");
+                                sw.WriteLine("               <nDraw>" + detProd[i, 110] + "</nDraw>");
+                                if (!string.IsNullOrEmpty(detProd[i, 111]))
+                                {
+                                    sw.WriteLine("               <exportInd>");
+                                    sw.WriteLine("                <nRE>" + detProd[i, 112] + "</nRE>");
+                                    sw.WriteLine("                <chNFe>" + detProd[i, 111] + "</chNFe>");
+                                    sw.WriteLine("                <qExport>" + detProd[i, 113] + "</qExport>");
+                                    sw.WriteLine("               </exportInd>");
+                                }
+                                sw.WriteLine("             \t</detExport>");
+                            }
 							//Se o numero do pedido de compra estiver preenchido entao eh gerado a tag com este campo
 							if (!string.IsNullOrEmpty(detProd[i,83]))
 							{
