@@ -859,10 +859,12 @@ namespace nfec
 								}
 							}
 
-							// The med group depends on the expiry list in column 74, but it
-							// iterates over the ANVISA code list in column 185. Every list here
-							// needs at least as many entries as that list.
-							if (!string.IsNullOrEmpty(detProd[i,74]))
+							// The med group is written for an ANVISA code (column 185), and for
+							// 3.10, which keeps the batch data inside med, for an expiry list
+							// (column 74). It iterates over the ANVISA code list in column 185.
+							// Every list here but the exemption reasons (column 205) needs at
+							// least as many entries as that list.
+							if (!string.IsNullOrEmpty(detProd[i,185]) || (!string.IsNullOrEmpty(detProd[i,74]) && Registro.GetValue("VerProc").ToString() == "3.10"))
 							{
 								string[] arr_nLote = detProd[i, 71].Split(';');
 								string[] arr_qLote = detProd[i, 72].Split(';');
@@ -879,7 +881,7 @@ namespace nfec
 									{
 										sw.WriteLine("            <cProdANVISA>" + arr_cProdANVISA[f] + "</cProdANVISA>");
 									}
-									if (!string.IsNullOrEmpty(arr_xMotivoIsecao[f]))
+									if (f <= arr_xMotivoIsecao.Length - 1 && !string.IsNullOrEmpty(arr_xMotivoIsecao[f]))
 									{
 										sw.WriteLine("            <xMotivoIsencao>" + arr_xMotivoIsecao[f] + "</xMotivoIsencao>");
 									}
