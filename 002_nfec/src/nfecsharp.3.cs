@@ -1611,7 +1611,7 @@ namespace nfec
 									{
 										sw.WriteLine("        <vICMSSTRet>" + util.FormataValor(detProd[i, 51], 2) + "</vICMSSTRet>");
 									}
-									if (!string.IsNullOrEmpty(detProd[i, 176]))
+									if (detProd[i, 199] + detProd[i, 196] + detProd[i, 197] != string.Empty)
 									{
 										sw.WriteLine("       <vBCFCPSTRet>" + util.FormataValor(detProd[i, 199], 2) + "</vBCFCPSTRet>");
 										sw.WriteLine("       <pFCPSTRet>" + util.FormataValor(detProd[i, 196], 2) + "</pFCPSTRet>");
