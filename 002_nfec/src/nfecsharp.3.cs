@@ -1887,10 +1887,17 @@ namespace nfec
 							if (detProd[i,56] != string.Empty && Convert.ToDouble(detProd[i,56]) > 0)
 							{
 								sw.WriteLine("     <PISST>");
-								sw.WriteLine("\t\t\t<vBC>" + util.FormataValor(detProd[i,54],2) + "</vBC>");
-								sw.WriteLine("\t\t\t<pPIS>" + util.FormataValor(detProd[i,55],2) + "</pPIS>");
-								sw.WriteLine("          <qBCProd>" + util.FormataValor(detProd[i,77],4) + "</qBCProd>");
-								sw.WriteLine("          <vAliqProd>" + util.FormataValor(detProd[i,45],4) + "</vAliqProd>");
+								// A filled base (column 54) selects the rate form, else the quantity form.
+								if (detProd[i,54] != string.Empty)
+								{
+									sw.WriteLine("\t\t\t<vBC>" + util.FormataValor(detProd[i,54],2) + "</vBC>");
+									sw.WriteLine("\t\t\t<pPIS>" + util.FormataValor(detProd[i,55],2) + "</pPIS>");
+								}
+								else
+								{
+									sw.WriteLine("          <qBCProd>" + util.FormataValor(detProd[i,77],4) + "</qBCProd>");
+									sw.WriteLine("          <vAliqProd>" + util.FormataValor(detProd[i,45],4) + "</vAliqProd>");
+								}
 								sw.WriteLine("\t\t\t<vPIS>" + util.FormataValor(detProd[i,56],2) + "</vPIS>");
 								sw.WriteLine("     </PISST>");
 							}
@@ -1944,10 +1951,17 @@ namespace nfec
 							if (detProd[i,59] != string.Empty && Convert.ToDouble(detProd[i,59]) > 0)
 							{
 								sw.WriteLine("     <COFINSST>");
-								sw.WriteLine("\t\t     <vBC>" + util.FormataValor(detProd[i,57],2) + "</vBC>");
-								sw.WriteLine("\t\t     <pCOFINS>" + util.FormataValor(detProd[i,58],2) + "</pCOFINS>");
-								sw.WriteLine("           <qBCProd>" +util.FormataValor(detProd[i,97],4)+ "</qBCProd>");
-								sw.WriteLine("           <vAliqProd>" + util.FormataValor(detProd[i,44],4) + "</vAliqProd>");
+								// A filled base (column 57) selects the rate form, else the quantity form.
+								if (detProd[i,57] != string.Empty)
+								{
+									sw.WriteLine("\t\t     <vBC>" + util.FormataValor(detProd[i,57],2) + "</vBC>");
+									sw.WriteLine("\t\t     <pCOFINS>" + util.FormataValor(detProd[i,58],2) + "</pCOFINS>");
+								}
+								else
+								{
+									sw.WriteLine("           <qBCProd>" +util.FormataValor(detProd[i,97],4)+ "</qBCProd>");
+									sw.WriteLine("           <vAliqProd>" + util.FormataValor(detProd[i,44],4) + "</vAliqProd>");
+								}
 								sw.WriteLine("\t\t     <vCOFINS>" + util.FormataValor(detProd[i,59],2) + "</vCOFINS>");
 								sw.WriteLine("     </COFINSST>");
 							}
