@@ -2433,13 +2433,12 @@ namespace nfec
 										sw.WriteLine("  </card>");
 									}
 									sw.WriteLine("\t\t    </detPag>");
-									// vTroco is written inside the loop. It repeats after each
-									// non-empty detPag, not once per pag group.
-									if (!string.IsNullOrEmpty(pag[6]))
-									{
-										sw.WriteLine("      <vTroco>" + pag[6] + "</vTroco>");
-									}
 								}
+							}
+							// vTroco is written once per pag group, after every detPag.
+							if (!string.IsNullOrEmpty(pag[6]))
+							{
+								sw.WriteLine("      <vTroco>" + pag[6] + "</vTroco>");
 							}
 							sw.WriteLine("\t\t</pag>");
 						}
