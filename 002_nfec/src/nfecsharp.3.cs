@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net.Mail;
 using System.Net.Security;
 using System.Net.Sockets;
+using System.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Security.Cryptography;
@@ -345,7 +346,7 @@ namespace nfec
 
 
 							sw.WriteLine("\t\t\t<xNome>" + util.CortaTexto(util.LimpaTexto(emit[0]), 60) + "</xNome>");
-							sw.WriteLine("\t\t\t<xFant>" + util.CortaTexto(emit[1], 60) + "</xFant>");
+							sw.WriteLine("\t\t\t<xFant>" + SecurityElement.Escape(util.CortaTexto(emit[1], 60)) + "</xFant>");
 
 							sw.WriteLine("\t\t\t\t<enderEmit>");
 							sw.WriteLine("\t\t\t\t\t<xLgr>" + util.CortaTexto(util.LimpaTexto(emit[2]), 60) + "</xLgr>");
@@ -2447,7 +2448,7 @@ namespace nfec
 						if (!string.IsNullOrEmpty(infAdic[0]))
 						{
 							// infAdFisco is cut to 250 characters after trimming.
-							sw.WriteLine("\t\t\t<infAdFisco>" + util.CortaTexto(infAdic[0].Trim(), 250) + "</infAdFisco>");
+							sw.WriteLine("\t\t\t<infAdFisco>" + SecurityElement.Escape(util.CortaTexto(infAdic[0].Trim(), 250)) + "</infAdFisco>");
 						}
 						//Se o campo estiver preenchido entao essa informacao eh gerada no arquivo XML
 						if (!string.IsNullOrEmpty(infAdic[1]))
@@ -2459,33 +2460,33 @@ namespace nfec
 								string[] infAdicional = infAdic[1].Split(Convert.ToChar("|"));
 								for (int i = 0; i < infAdicional.Length; i++)
 								{
-									sw.WriteLine("\t\t\t<infCpl>" + util.CortaTexto(infAdicional[i].Trim(), 5000) + "</infCpl>");
+									sw.WriteLine("\t\t\t<infCpl>" + SecurityElement.Escape(util.CortaTexto(infAdicional[i].Trim(), 5000)) + "</infCpl>");
 								}
 							}
 							else
 							{
-								sw.WriteLine("\t\t\t<infCpl>" + util.CortaTexto(infAdic[1].Trim(), 5000) + "</infCpl>");
+								sw.WriteLine("\t\t\t<infCpl>" + SecurityElement.Escape(util.CortaTexto(infAdic[1].Trim(), 5000)) + "</infCpl>");
 							}
 						}
 						//Se o campo estiver preenchido entao essa informacao eh gerada no arquivo XML
 						if (infAdic[2].Trim() != string.Empty)
 						{
 							sw.WriteLine("<obsCont xCampo=\"Vendedor\">");
-							sw.WriteLine("  <xTexto>" + infAdic[2].Trim() + "</xTexto>");
+							sw.WriteLine("  <xTexto>" + SecurityElement.Escape(infAdic[2].Trim()) + "</xTexto>");
 							sw.WriteLine("</obsCont>");
 						}
 						//Se o campo estiver preenchido entao essa informacao eh gerada no arquivo XML
 						if (infAdic[3].Trim() != string.Empty)
 						{
 							sw.WriteLine("<obsCont xCampo=\"Pedido\">");
-							sw.WriteLine("  <xTexto>" + infAdic[3].Trim() + "</xTexto>");
+							sw.WriteLine("  <xTexto>" + SecurityElement.Escape(infAdic[3].Trim()) + "</xTexto>");
 							sw.WriteLine("</obsCont>");
 						}
 						//Se o campo estiver preenchido entao essa informacao eh gerada no arquivo XML
 						if (infAdic[4].Trim() != string.Empty)
 						{
 							sw.WriteLine("<obsCont xCampo=\"Outros\">");
-							sw.WriteLine("  <xTexto>" + infAdic[4].Trim() + "</xTexto>");
+							sw.WriteLine("  <xTexto>" + SecurityElement.Escape(infAdic[4].Trim()) + "</xTexto>");
 							sw.WriteLine("</obsCont>");
 						}
 						//Se os campos estiverem preenchidos entao essa informacao eh gerada no arquivo XML
