@@ -163,6 +163,22 @@ namespace testes
         {
             Assert.Contains("<cStat>111</cStat>", util.NfeCadastro("SP", "12345678000195", Ambiente.Serie, false));
             Assert.Contains("<cStat>111</cStat>", util.NfeCadastro("RS", "12345678000195", Ambiente.Serie, false));   // v2, with nfeCabecMsg
+            // MT's homologation lookup reaches MT's own server: the stand-in speaks as the host asked.
+            var hosts = new System.Collections.Generic.List<string>();
+            System.Net.ServicePointManager.ServerCertificateValidationCallback = (o, certificado, cadeia, erros) =>
+            {
+                hosts.Add(certificado.Subject);
+                return erros == System.Net.Security.SslPolicyErrors.None;
+            };
+            try
+            {
+                Assert.Contains("<cStat>111</cStat>", util.NfeCadastro("MT", "12345678000195", Ambiente.Serie, false));
+            }
+            finally
+            {
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = null;
+            }
+            Assert.Contains("CN=homologacao.sefaz.mt.gov.br, O=Teste", hosts);
 
             string chave = NFeAssinada("SP", 1);
             string dist = Path.Combine(pasta, "nfe", "arquivos", "DistribuicaoDFe.xml");

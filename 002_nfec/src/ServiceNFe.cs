@@ -2561,7 +2561,7 @@ namespace nfec
                             }
                             else
                             {
-                                @string = "https://hom.nfe.sefaz.ms.gov.br/ws/CadConsultaCadastro4?WSDL";
+                                @string = "https://homologacao.sefaz.mt.gov.br/nfews/v2/services/CadConsultaCadastro4?WSDL";
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
