@@ -54,6 +54,10 @@ namespace testes
         {
             var cliente = new X509Certificate2(Path.Combine(Ambiente.Raiz, "stubs", "certificados", "out", "client.crt"));
             Assert.Equal(cliente.NotAfter.ToString("dd/MM/yyyy"), new nfecsharp().DataCertificado());
+
+            // Without the nfe key the date is empty, as documented.
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree("nfe");
+            Assert.Equal("", new nfecsharp().DataCertificado());
         }
 
         [Fact]

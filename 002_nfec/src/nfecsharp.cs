@@ -57,8 +57,8 @@ namespace nfec
             // Returns an empty string when the date cannot be obtained; callers cannot tell the
             // reason.
             util CUtil = new util();
-            // A missing nfe key leaves keyQuery null. The GetValue failure is swallowed, but Close
-            // in finally then throws a NullReferenceException to the caller.
+            // A missing nfe key leaves keyQuery null. The GetValue failure is swallowed, and
+            // finally closes the key only when it was opened.
             Microsoft.Win32.RegistryKey keyQuery = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("nfe", true);
             string validade=string.Empty;
 
@@ -71,7 +71,7 @@ namespace nfec
             catch (Exception e) { e.ToString(); }
             finally 
             {
-                keyQuery.Close();
+                keyQuery?.Close();
             }
 
             return validade;
@@ -243,10 +243,8 @@ namespace nfec
                     else if (!validaCnpj(id))
                     {
                         nErroValidacao++;
-                        // This branch reports the error and increments the counter but leaves
-                        // result unchanged. An invalid CNPJ therefore shows up in the alert while
-                        // the method can still return true.
                         strRetorno.Append("##" + nErroValidacao.ToString() + ". CNPJ (" + id + ") informado na chave de parametros é inválido.\r\n\r\n");
+                        result = false;
                     }
                 }
                 catch { nErroValidacao++; strRetorno.Append("##" + nErroValidacao.ToString() + ". Parametro 'CNPJ' não foi localizado.\r\nAtualize a chave de parametros para esta versão.\r\n\r\n"); result = false; } 
@@ -881,12 +879,11 @@ namespace nfec
             }
             finally
             {
-                // Runs even if the form throws. A null keyQuery, from an absent nfe key, throws
-                // here and hides the validation result.
-                keyQuery.Close();
+                // Runs even if the form throws. A null keyQuery, from an absent nfe key, is not
+                // closed, so the validation result still reaches the caller.
+                keyQuery?.Close();
             }
-            // result is false when any check fails, except the CNPJ check-digit failure, which
-            // does not clear it.
+            // result is false when any check fails.
             return result;
         }
 
