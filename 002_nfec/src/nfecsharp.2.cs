@@ -47,9 +47,8 @@ namespace nfec
                 EnvCCe.Append("<verEvento>1.00</verEvento>");
                 EnvCCe.Append("<detEvento versao=\"1.00\">");
                 EnvCCe.Append("  <descEvento>Carta de Correcao</descEvento>");
-                // The correction text is inserted without XML escaping, so characters such as "<"
-                // or "&" in it produce a malformed event.
-                EnvCCe.Append("  <xCorrecao>" + xCorrecao.Trim() + "</xCorrecao>");
+                // The correction text is escaped, so characters such as "<" or "&" in it stay text.
+                EnvCCe.Append("  <xCorrecao>" + System.Security.SecurityElement.Escape(xCorrecao.Trim()) + "</xCorrecao>");
                 // This fixed usage-conditions text is part of the signed content and must stay
                 // exactly as written, since the event is built and signed from this string.
                 EnvCCe.Append("  <xCondUso>A Carta de Correcao e disciplinada pelo paragrafo 1o-A do art. 7o do Convenio S/N, de 15 de dezembro de 1970 e pode ser utilizada para regularizacao de erro ocorrido na emissao de documento fiscal, desde que o erro nao esteja relacionado com: I - as variaveis que determinam o valor do imposto tais como: base de calculo, aliquota, diferenca de preco, quantidade, valor da operacao ou da prestacao; II - a correcao de dados cadastrais que implique mudanca do remetente ou do destinatario; III - a data de emissao ou de saida.</xCondUso>");
@@ -141,8 +140,9 @@ namespace nfec
                                 // The retEvento content is taken from the seventh child of the
                                 // saved response's root element, by position rather than by name,
                                 // so a change in the response layout changes what gets copied
-                                // here.
-                                XmlNode retorno = doc.DocumentElement.ChildNodes.Item(6);
+                                // here. A reply without it, such as a batch rejection, uses the
+                                // root itself, so its xMotivo is reported below.
+                                XmlNode retorno = doc.DocumentElement.ChildNodes.Item(6) ?? doc.DocumentElement;
                                 // Entra nesta condição quando não existe a tag raiz de resposta do SEFAZ
                                 if (retorno.InnerXml.IndexOf("infEvento") <= 0)
                                     AutXML.AppendLine("<infEvento xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
@@ -253,7 +253,7 @@ namespace nfec
                 EnvCCe.Append("  <descEvento>" + sDescEvento + "</descEvento>");
                 // xJust is written only when non-empty after trimming.
                 if (xJust.Trim() != string.Empty)
-                    EnvCCe.Append("  <xJust>" + xJust.Trim() + "</xJust>");
+                    EnvCCe.Append("  <xJust>" + System.Security.SecurityElement.Escape(xJust.Trim()) + "</xJust>");
                 EnvCCe.Append("</detEvento>");
                 EnvCCe.Append("</infEvento>");
                 EnvCCe.Append("</evento>");
