@@ -62,10 +62,10 @@ namespace nfec
                         else
                             msg += util.MostrarMensagem("Falha ao identificar xsd de documentação (chave VerProc).", "NFeDLL - ValidarArquivoXML", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 
-                        // Unlike the lines above, this path does not fall back to the startup
-                        // folder when PathPrincipal is empty. If VerProc did not match, xsd is
-                        // empty and this names the schemas folder itself.
-                        string doc = nfe.GetValue("PathPrincipal") + "\\nfe\\schemas\\" + xsd;
+                        // Like the lines above, this path falls back to the startup folder when
+                        // PathPrincipal is empty. If VerProc did not match, xsd is empty and this
+                        // names the schemas folder itself.
+                        string doc = ((nfe.GetValue("PathPrincipal").ToString() == String.Empty) ? Application.StartupPath : nfe.GetValue("PathPrincipal").ToString()) + "\\nfe\\schemas\\" + xsd;
                         if (!File.Exists(doc))
                             msg += util.MostrarMensagem("Problemas ao localizar path de xsd/documentação." + "\r\n" + doc, "NFeDLL - ValidarArquivoXML", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 
@@ -159,10 +159,9 @@ namespace nfec
                 }
                 finally
                 {
-                    // The key is never null-checked. If the "nfe" subkey is missing, GetValue
-                    // throws inside the try and this Close throws too, before the method can
-                    // return.
-                    nfe.Close();
+                    // If the "nfe" subkey is missing, GetValue throws inside the try and the
+                    // catch reports it; the key is closed only when it was opened.
+                    nfe?.Close();
                 }
             }
 
@@ -300,7 +299,9 @@ namespace nfec
                                 }
                                 readNfe.Close();
                                 // renomeia o arquivo da NF-e Assinada para -env-lot indicando que ja foi processado em Lote
-                                if (File.Exists(getNfe[vInd].Replace("assinado.xml", String.Format("{0:D12}", idLote) + "-env-lot.xml")))
+                                // A name without "assinado.xml" stays as it is: the move is then to itself,
+                                // and deleting the "existing" target would delete the invoice.
+                                if (getNfe[vInd].Contains("assinado.xml") && File.Exists(getNfe[vInd].Replace("assinado.xml", String.Format("{0:D12}", idLote) + "-env-lot.xml")))
                                     File.Delete(getNfe[vInd].Replace("assinado.xml", String.Format("{0:D12}", idLote) + "-env-lot.xml"));
                                 // The source file is renamed only after it has been read in full.
                                 // An invoice already marked with this batch number is replaced, so
@@ -440,7 +441,7 @@ namespace nfec
                 }
                 finally
                 {
-                    nfe.Close();
+                    nfe?.Close();
                 }
 
                 return strRetorna;
@@ -598,7 +599,7 @@ namespace nfec
                 }
                 finally
                 {
-                    nfe.Close();
+                    nfe?.Close();
                 }
 
                 return strRetorna;
@@ -638,7 +639,7 @@ namespace nfec
                 }
                 finally
                 {
-                    nfe.Close();
+                    nfe?.Close();
                 }
 
                 return strRetorna;
@@ -677,7 +678,7 @@ namespace nfec
                 }
                 finally
                 {
-                    nfe.Close();
+                    nfe?.Close();
                 }
 
                 return strRetorna;
@@ -710,11 +711,12 @@ namespace nfec
                 soapClient.Url = strUrlScan;
 
                 #region --[Proxy]
+                // The proxy subkey and its values are optional; a missing one reads as empty.
                 RegistryKey key1 = Registry.CurrentUser.OpenSubKey(@"nfe\proxy");
-                string strProxyUri = "http://" + key1.GetValue("Host").ToString() + ":" + key1.GetValue("Porta").ToString();
-                string strProxyUsuario = key1.GetValue("Usuario").ToString();
-                string strProxySenha = key1.GetValue("Senha").ToString();
-                key1.Close();
+                string strProxyUri = "http://" + Convert.ToString(key1?.GetValue("Host")) + ":" + Convert.ToString(key1?.GetValue("Porta"));
+                string strProxyUsuario = Convert.ToString(key1?.GetValue("Usuario"));
+                string strProxySenha = Convert.ToString(key1?.GetValue("Senha"));
+                key1?.Close();
 
                 // A proxy is set only when the host, user and password are all present. Otherwise
                 // the client uses the default connection.
@@ -839,7 +841,7 @@ namespace nfec
                 }
                 finally
                 {
-                    nfe.Close();
+                    nfe?.Close();
                 }
 
                 return strRetorna;
