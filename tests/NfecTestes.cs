@@ -114,6 +114,11 @@ namespace testes
             string pdf = Path.Combine(pasta, "pdf", "danfe.pdf");
             Assert.True(nfe.NFeDanfe(proc, pdf, 1, false));
             Assert.Contains(Chave, File.ReadAllText(pdf));
+
+            // With PathPrincipal empty, the procNFe is looked up in the application folder.
+            Ambiente.Registro("nfe", ("PathPrincipal", ""));
+            var falta = Assert.ThrowsAny<IOException>(() => nfe.ObterUrlQrCode2("SP", Chave, "000001", "CSC123", "4.00", "2", true, 1));
+            Assert.Contains(System.Windows.Forms.Application.StartupPath + "/nfe/arquivos/procNFe/202612/" + Chave, falta.Message.Replace('\\', '/'));
         }
 
         [Fact]

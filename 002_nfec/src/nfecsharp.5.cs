@@ -52,13 +52,13 @@ namespace nfec
                 sv.Url = path; ;
 
                 RegistryKey proxy = Registry.CurrentUser.OpenSubKey(@"nfe\proxy");
-                // The proxy subkey and its Host, Porta, Usuario and Senha values must all exist,
-                // or this throws a NullReferenceException. The proxy is applied only when the URI,
-                // user and password are all non-empty.
-                string proxyUri = "http://" + proxy.GetValue("Host").ToString() + ":" + proxy.GetValue("Porta").ToString();
-                string proxyUser = proxy.GetValue("Usuario").ToString();
-                string proxyPass = proxy.GetValue("Senha").ToString();
-                proxy.Close();
+                // The proxy subkey and its Host, Porta, Usuario and Senha values are optional; a
+                // missing one reads as empty. The proxy is applied only when the URI, user and
+                // password are all non-empty.
+                string proxyUri = "http://" + Convert.ToString(proxy?.GetValue("Host")) + ":" + Convert.ToString(proxy?.GetValue("Porta"));
+                string proxyUser = Convert.ToString(proxy?.GetValue("Usuario"));
+                string proxyPass = Convert.ToString(proxy?.GetValue("Senha"));
+                proxy?.Close();
                 if (proxyUri != string.Empty && proxyUser != string.Empty && proxyPass != string.Empty)
                 {
                     if (bStatus)
@@ -736,7 +736,7 @@ namespace nfec
             {
                 var xmldoc = new XmlDocument();
                 xmldoc.PreserveWhitespace = true;
-                xmldoc.Load(key.GetValue("PathPrincipal").ToString() + @"\nfe\arquivos\procNFe\20" + chaveNFe.Substring(2, 4) + @"\" + chaveNFe + "-procNFe.xml");
+                xmldoc.Load((key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\nfe\arquivos\procNFe\20" + chaveNFe.Substring(2, 4) + @"\" + chaveNFe + "-procNFe.xml");
                 var msg = xmldoc.GetElementsByTagName("NFe")[0].OuterXml.ToString();
                 var doc = new XmlDocument();
                 doc.PreserveWhitespace = true;
