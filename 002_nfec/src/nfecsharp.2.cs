@@ -83,7 +83,7 @@ namespace nfec
                         // after sending, to build the processed-event file.
                         StringBuilder strCCeLote = new StringBuilder();
                         string strloteCCe = sPathBase + "\\nfe\\arquivos\\CCe\\" + chnfe + "-CCe.xml";
-                        StreamReader sr = new StreamReader(pathassinada);
+                        using StreamReader sr = new StreamReader(pathassinada);
                         GravarXML = new StreamWriter(strloteCCe);
                         bool escreveu = true;
                         try
@@ -278,7 +278,7 @@ namespace nfec
                         // Unlike correction letters, this batch file is placed under the
                         // signed-files folder.
                         string strloteCCe = sPathBase + "\\nfe\\arquivos\\assinado\\ConfRecebto\\" + chnfe + "-ConfRecebto.xml";
-                        StreamReader sr = new StreamReader(pathassinada);
+                        using StreamReader sr = new StreamReader(pathassinada);
                         GravarXML = new StreamWriter(strloteCCe);
                         bool escreveu = true;
                         try

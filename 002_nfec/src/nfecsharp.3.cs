@@ -124,7 +124,7 @@ namespace nfec
 					// for a missing value. Either case throws on ToString, and the outer catch
 					// turns that into the returned message. The key is opened writable and is
 					// closed only in the finally below.
-					RegistryKey Registro = Registry.CurrentUser.OpenSubKey("nfe", true);
+					using RegistryKey Registro = Registry.CurrentUser.OpenSubKey("nfe", true);
 
                     // The access key is built from the same registry UF and CNPJ that are written
                     // to cUF and emit below, and from ide[7], ide[4], ide[5], ide[6], ide[11] and
@@ -2196,7 +2196,7 @@ namespace nfec
 								sw.WriteLine("\t\t\t\t<IE>" + util.LimpaTexto(transp[3]) + "</IE>");
 							}
 							//Se o campo estiver preenchido na nota entao eh gerado este campo no arquivo XML
-							if (transp[4] != string.Empty && transp[6] != "")
+							if (transp[4] != string.Empty && transp[4] != "")
 							{
 								sw.WriteLine("\t\t\t\t<xEnder>" + util.LimpaTexto(transp[4]) + "</xEnder>");
 							}

@@ -182,8 +182,8 @@ namespace nfec
                 string idLote = nodes[0]["idLote"].InnerText;
 
                 // The writer is opened before the try, so an error here is not caught. If the loop
-                // throws, the writer is never closed and the partial file can stay locked.
-                StreamWriter writeEPEC = new StreamWriter(util.ParametroConfig("PathPrincipal", "c:\\nfe-app", "nfe") + "\\nfe\\arquivos\\" + idLote + "-env-epec.xml");
+                // throws, the writer is still closed when the method leaves this block.
+                using StreamWriter writeEPEC = new StreamWriter(util.ParametroConfig("PathPrincipal", "c:\\nfe-app", "nfe") + "\\nfe\\arquivos\\" + idLote + "-env-epec.xml");
                 try
                 {
                     string cnpj = util.ParametroConfig("CNPJ", "", "nfe");
@@ -288,7 +288,7 @@ namespace nfec
                             }
                             else
                             {
-                                StreamReader readNfe = new StreamReader(getNfe[vInd]);
+                                using StreamReader readNfe = new StreamReader(getNfe[vInd]);
                                 while (!readNfe.EndOfStream)
                                 {
                                     // Drops the first 38 characters of every line, not just the
@@ -464,7 +464,7 @@ namespace nfec
                 }
                 else
                 {
-                    RegistryKey nfe = Registry.CurrentUser.OpenSubKey("nfe", true);
+                    using RegistryKey nfe = Registry.CurrentUser.OpenSubKey("nfe", true);
 
                     //Grava XML de inutilizacao
                     string idInutilizacao = "ID" +

@@ -43,7 +43,7 @@ namespace nfec
                     bStatus = true;
                 }
 
-                RegistryKey key = Registry.CurrentUser.OpenSubKey("nfe", true);
+                using RegistryKey key = Registry.CurrentUser.OpenSubKey("nfe", true);
                 var certBuscado = new Certificado();
                 var sv = new SCEConsultaRFB();
                 // Cabecalho do serviço
@@ -271,7 +271,7 @@ namespace nfec
                         // 999 and the idLote parameter is not used.
                         var arqenv = path + @"\nfe\arquivos\assinado\cancelamento\" + chnfe + "-ped-can-assinado.xml";
                         var conteudo = new StringBuilder();
-                        var sr = new StreamReader(arqassinado);
+                        using var sr = new StreamReader(arqassinado);
                         sw = new StreamWriter(arqenv); var type = true;
                         try
                         {
@@ -469,7 +469,7 @@ namespace nfec
             // must start with the access key.
             var i = pathXML.LastIndexOf(@"\") + 1;
             var nf = pathXML.Substring(i, pathXML.Length - i);
-            RegistryKey key = Registry.CurrentUser.OpenSubKey("nfe", true);
+            using RegistryKey key = Registry.CurrentUser.OpenSubKey("nfe", true);
             string pathResp = (key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\nfe" + @"\arquivos\procNFe\20" + nf.Substring(2, 4) + @"\";
             // For a -procNFe.xml name whose distribution file does not exist yet, the 12-character
             // suffix is removed and the file is built before printing.
@@ -719,7 +719,7 @@ namespace nfec
         {
             var util = new util();
 
-            RegistryKey key = Registry.CurrentUser.OpenSubKey("nfe", true);
+            using RegistryKey key = Registry.CurrentUser.OpenSubKey("nfe", true);
             // Ambiente is required in the registry, and a non-numeric value throws.
             Int16 iTipoAmbiente = Convert.ToInt16(key.GetValue("Ambiente").ToString());
 

@@ -734,7 +734,7 @@ namespace nfec
                     // The whole nfe\Email subkey and its three values must exist even when SMTP is
                     // unused. A missing key or value throws a NullReferenceException, and the
                     // outer catch reports it.
-                    Microsoft.Win32.RegistryKey reGroup_email = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"nfe\Email", false);
+                    using Microsoft.Win32.RegistryKey reGroup_email = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"nfe\Email", false);
                     string porta = reGroup_email.GetValue("Porta").ToString().Trim();
                     string smtp = reGroup_email.GetValue("ServidorSMTP").ToString().Trim();
                     string SSL = reGroup_email.GetValue("SSL").ToString().Trim();
@@ -794,10 +794,11 @@ namespace nfec
 
                         try
                         {
-                            System.Net.Sockets.TcpClient testeConexao = new System.Net.Sockets.TcpClient();
+                            using System.Net.Sockets.TcpClient testeConexao = new System.Net.Sockets.TcpClient();
                             // This makes a live TCP connection to the SMTP host, so validation can
-                            // block until the connect times out. The client is not closed here. A
-                            // non-numeric port throws and is reported a second time by this catch.
+                            // block until the connect times out. The client is closed when the
+                            // check ends. A non-numeric port throws and is reported a second time
+                            // by this catch.
                             testeConexao.Connect(smtp, Convert.ToInt32(porta));
                         }
                         catch
