@@ -306,8 +306,20 @@ namespace testes
         public void Extrair_logs()
         {
             string sessao = Vender()[5];
-            // The log window stays open when the extraction is done (UseWaitCursor off).
-            string texto = Assert.Single(Fechando(f => f is rendarix.frmMsg && !f.UseWaitCursor, () => Assert.True(sat.cfeExtrairLogs())));
+            // The worker reports to this thread's window loop, as on the billing program's window
+            // thread, where the first form installs this context (xunit's own context stops that).
+            SynchronizationContext xunit = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            string texto;
+            try
+            {
+                // The log window stays open when the extraction is done (UseWaitCursor off).
+                texto = Assert.Single(Fechando(f => f is rendarix.frmMsg && !f.UseWaitCursor, () => Assert.True(sat.cfeExtrairLogs())));
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(xunit);
+            }
             Assert.Matches(@"\n1 \d\d/\d\d/\d{4} \d\d:\d\d:\d\d   sessao \d{6}: retorno 08000\r?\n2 [^\n]*sessao " + sessao + ": retorno 06000", texto);
         }
 
