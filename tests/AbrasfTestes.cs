@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
@@ -90,36 +88,17 @@ namespace testes
             }
         }
 
-        /// <summary>The stand-in as the default proxy, keeping each address asked through it.</summary>
-        sealed class Enderecos : IWebProxy
-        {
-            readonly IWebProxy proxy = WebRequest.DefaultWebProxy;
-            public readonly List<Uri> Pedidos = new List<Uri>();
-            public ICredentials Credentials { get => proxy.Credentials; set => proxy.Credentials = value; }
-            public Uri GetProxy(Uri destino) { lock (Pedidos) Pedidos.Add(destino); return proxy.GetProxy(destino); }
-            public bool IsBypassed(Uri destino) => proxy.IsBypassed(destino);
-        }
-
         [Fact]
         public void Producao_de_Piratininga_com_usuario_e_senha_vai_por_https()
         {
-            IWebProxy padrao = WebRequest.DefaultWebProxy;
-            var enderecos = new Enderecos();
-            WebRequest.DefaultWebProxy = enderecos;
-            try
+            using (var enderecos = new Enderecos())
+            using (new Dialogos())
             {
-                using (new Dialogos())
-                {
-                    string rps = (++numero).ToString();
-                    Assert.StartsWith("processado||", new Abrasfcsharp().GerarNfseEnvio(1, Piratininga, pasta, "<GerarNfseEnvio xmlns=\"" + A + "\"><Rps>" +
-                        Declaracao("rps" + rps, rps, Piratininga) + "</Rps></GerarNfseEnvio>", Ambiente.Serie, Cnpj, rps, "usuario", "senha"));
-                }
+                string rps = (++numero).ToString();
+                Assert.StartsWith("processado||", new Abrasfcsharp().GerarNfseEnvio(1, Piratininga, pasta, "<GerarNfseEnvio xmlns=\"" + A + "\"><Rps>" +
+                    Declaracao("rps" + rps, rps, Piratininga) + "</Rps></GerarNfseEnvio>", Ambiente.Serie, Cnpj, rps, "usuario", "senha"));
                 Assert.NotEmpty(enderecos.Pedidos);
                 Assert.All(enderecos.Pedidos, u => Assert.Equal("https", u.Scheme));
-            }
-            finally
-            {
-                WebRequest.DefaultWebProxy = padrao;
             }
         }
 

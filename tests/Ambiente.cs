@@ -38,6 +38,21 @@ namespace testes
         }
     }
 
+    /// <summary>
+    /// While it lives, the default proxy (the stand-in) keeps each address asked through it.
+    /// </summary>
+    sealed class Enderecos : System.Net.IWebProxy, IDisposable
+    {
+        readonly System.Net.IWebProxy proxy = System.Net.WebRequest.DefaultWebProxy;
+        public readonly List<Uri> Pedidos = new List<Uri>();
+
+        public Enderecos() { System.Net.WebRequest.DefaultWebProxy = this; }
+        public System.Net.ICredentials Credentials { get => proxy.Credentials; set => proxy.Credentials = value; }
+        public Uri GetProxy(Uri destino) { lock (Pedidos) Pedidos.Add(destino); return proxy.GetProxy(destino); }
+        public bool IsBypassed(Uri destino) => proxy.IsBypassed(destino);
+        public void Dispose() { System.Net.WebRequest.DefaultWebProxy = proxy; }
+    }
+
     [CollectionDefinition("servidor")]
     public class ColecaoServidor : ICollectionFixture<Servidor> { }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using nfec;
 using Xunit;
@@ -163,22 +164,12 @@ namespace testes
         {
             Assert.Contains("<cStat>111</cStat>", util.NfeCadastro("SP", "12345678000195", Ambiente.Serie, false));
             Assert.Contains("<cStat>111</cStat>", util.NfeCadastro("RS", "12345678000195", Ambiente.Serie, false));   // v2, with nfeCabecMsg
-            // MT's homologation lookup reaches MT's own server: the stand-in speaks as the host asked.
-            var hosts = new System.Collections.Generic.List<string>();
-            System.Net.ServicePointManager.ServerCertificateValidationCallback = (o, certificado, cadeia, erros) =>
-            {
-                hosts.Add(certificado.Subject);
-                return erros == System.Net.Security.SslPolicyErrors.None;
-            };
-            try
+            // MT's homologation lookup reaches MT's own server.
+            using (var enderecos = new Enderecos())
             {
                 Assert.Contains("<cStat>111</cStat>", util.NfeCadastro("MT", "12345678000195", Ambiente.Serie, false));
+                Assert.Contains("homologacao.sefaz.mt.gov.br", enderecos.Pedidos.Select(u => u.Host));
             }
-            finally
-            {
-                System.Net.ServicePointManager.ServerCertificateValidationCallback = null;
-            }
-            Assert.Contains("CN=homologacao.sefaz.mt.gov.br, O=Teste", hosts);
 
             string chave = NFeAssinada("SP", 1);
             string dist = Path.Combine(pasta, "nfe", "arquivos", "DistribuicaoDFe.xml");
