@@ -1,5 +1,5 @@
 #!/bin/sh
-# The receipt printer for 001_rendarix's tests and tries: starts CUPS when it is not running and
+# The receipt printer for rendarix's tests and tries: starts CUPS when it is not running and
 # adds the queue EPSON_TM_T20 (the code picks the page layout by printer name) on the CUPS-PDF
 # backend of Debian's printer-driver-cups-pdf: each job printed to it lands as a PDF file in ~/PDF
 # of the user who printed (Out ${HOME}/PDF in /etc/cups/cups-pdf.conf). Needs root. Prints the

@@ -13,7 +13,7 @@ using Xunit;
 namespace testes
 {
     /// <summary>
-    /// 001_rendarix against the SAT device stand-in (stubs/SAT, a state file of its own per test),
+    /// rendarix against the SAT device stand-in (stubs/SAT, a state file of its own per test),
     /// the report stand-in and the CUPS-PDF queue of stubs/impressora.sh.
     /// </summary>
     public class RendarixTestes

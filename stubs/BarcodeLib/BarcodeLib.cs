@@ -1,4 +1,4 @@
-// Replacement for the BarcodeLib library (not served by NuGet here), written from how 001_rendarix
+// Replacement for the BarcodeLib library (not served by NuGet here), written from how rendarix
 // uses it (frmEmissaoNFCE.cs and frmCancelaNFCE.cs: the CF-e key as a Code 128 set C barcode image).
 // Only the members the callers use; ZXing.Net draws the bars. Not the real library.
 using System.Drawing;

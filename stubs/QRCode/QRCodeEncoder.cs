@@ -1,5 +1,5 @@
 // Replacement for the MessagingToolkit.QRCode library (not served by NuGet here), written from how
-// 001_rendarix uses it (frmEmissaoNFCE.cs and frmCancelaNFCE.cs: the receipt's QR code as an image).
+// rendarix uses it (frmEmissaoNFCE.cs and frmCancelaNFCE.cs: the receipt's QR code as an image).
 // Only the members the callers use; ZXing.Net makes the symbol. Not the real library.
 using System.Drawing;
 using ZXing;

@@ -1,5 +1,5 @@
 // Stand-in for the ReportViewer control and its LocalReport (Microsoft.Reporting.WinForms, not
-// served by NuGet here), written from how 001_rendarix uses them (frmEmissaoNFCE, frmCancelaNFCE,
+// served by NuGet here), written from how rendarix uses them (frmEmissaoNFCE, frmCancelaNFCE,
 // LocalReportExtensions, PrintReportSample.ReportPrintDocument). Only the members the callers use,
 // and a plain renderer. Not the real library.
 // - The report is the .rdlc embedded in the assembly that sets ReportEmbeddedResource. SetParameters

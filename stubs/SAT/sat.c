@@ -1,5 +1,5 @@
 /*
- * Stand-in for SAT.dll, the driver of the SAT fiscal device (CF-e-SAT) that 001_rendarix calls
+ * Stand-in for SAT.dll, the driver of the SAT fiscal device (CF-e-SAT) that rendarix calls
  * through DllImport("SAT.dll") (belvovia/nfsecsharp.cs). Not the real driver nor a device: a plain
  * one that answers each call in the device's '|'-separated format, from what it is sent.
  *
