@@ -1,19 +1,13 @@
 using System;
 using System.Collections;
-using System.Linq;
 using System.Text;
 using System.Xml;
-using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 using System.Net.Mail;
-using System.Drawing;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
-using System.Runtime.InteropServices.ComTypes;
-using System.Xml.Serialization;
-using System.Net.Sockets;
 using Microsoft.Win32;
 using Validando_XML;
 
@@ -156,7 +150,7 @@ namespace belvovia
                 sessao = cfeGerarCodigoSessao();
                 retApp = AtualizarSoftwareSAT(sessao, rkApp.GetValue("ChaveAtivacao").ToString());
                 retornoProc = Marshal.PtrToStringAnsi(retApp);
-                string[] arrayProc = retornoProc.Split("|".ToCharArray());
+                string[] arrayProc = retornoProc.Split('|');
                 // 14000 is treated as the success code for an update and shown with an information
                 // icon; any other code is shown as an error. Both branches read fields 2 to 4, so
                 // a reply with fewer than five fields throws into the catch.
@@ -195,40 +189,26 @@ namespace belvovia
         private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
-            // Despite its name this variable is the ISO-8859-1 (Latin-1) encoding, not UTF-16;
-            // characters outside Latin-1 become '?' when the text is converted.
-            Encoding utf16
-             = Encoding.GetEncoding("ISO-8859-1");
-            Encoding utf8
-             = Encoding.UTF8;
+            // Characters outside ISO-8859-1 (Latin-1) become '?' when the text is converted.
+            Encoding latin1 = Encoding.GetEncoding("ISO-8859-1");
+            Encoding utf8 = Encoding.UTF8;
             RegistryKey rkApp = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("rendarix", true);
             try
             {
                 sessao = cfeGerarCodigoSessao();
                 IntPtr retApp = ExtrairLogs(sessao, rkApp.GetValue("ChaveAtivacao").ToString());
                 retornoProc = Marshal.PtrToStringAnsi(retApp);
-                string[] arrayProc = retornoProc.Split("|".ToCharArray());
+                string[] arrayProc = retornoProc.Split('|');
                 if (arrayProc[1] == "15000")
                 {
                     //Convert base 64 > array bytes
-                    string base64 = arrayProc[5];
-                    Encoding UTF8 = new UTF8Encoding();
-                    string decodedString = UTF8.GetString(Convert.FromBase64String(base64));
-
-                    byte[] sourceUTF8;
-                    byte[] unicodeBytes;
-                    string decodedStringI;
-
-                    sourceUTF8 = utf8.GetBytes(decodedString);
+                    string decodedString = utf8.GetString(Convert.FromBase64String(arrayProc[5]));
 
                     // Re-encodes the decoded UTF-8 text as Latin-1 bytes and reads them back, so
                     // the resulting string has only Latin-1 characters; the UI later appends this
                     // text as is.
-                    unicodeBytes = Encoding.Convert(utf8, utf16, sourceUTF8);
-                    decodedStringI = utf16.GetString(unicodeBytes);
-
-                    string resultado = decodedStringI;
-                    string[] arrayResultado = resultado.Split("|".ToCharArray());
+                    byte[] latin1Bytes = Encoding.Convert(utf8, latin1, utf8.GetBytes(decodedString));
+                    string[] arrayResultado = latin1.GetString(latin1Bytes).Split('|');
                     int itemLinhaControle = 1;
 
                     for (int itemLinha = 0; itemLinha < arrayResultado.Length; itemLinha++)
@@ -251,7 +231,7 @@ namespace belvovia
                         // Each entry is expected to have text, then a newline, then a timestamp of
                         // the form yyyyMMddHHmmss; the whole remainder after the newline is taken
                         // as the date.
-                        if (arrayResultado[itemLinha].ToString() != "" && arrayResultado[itemLinha].IndexOf("\n") > 0)
+                        if (arrayResultado[itemLinha] != "" && arrayResultado[itemLinha].IndexOf("\n") > 0)
                         {
                             dataEvento = arrayResultado[itemLinha].Substring((arrayResultado[itemLinha].IndexOf("\n") + 1), arrayResultado[itemLinha].Length - 1 - arrayResultado[itemLinha].IndexOf("\n"));
                             if (dataEvento != "")
@@ -393,7 +373,7 @@ namespace belvovia
                 sessao = cfeGerarCodigoSessao();
                 IntPtr retApp = ConsultarSAT(sessao);
                 retornoProc = Marshal.PtrToStringAnsi(retApp);
-                string[] arrayProc = retornoProc.Split("|".ToCharArray());
+                string[] arrayProc = retornoProc.Split('|');
                 if (arrayProc[1] == "08000")
                 {
                     return "SAT em Operação";
@@ -428,7 +408,7 @@ namespace belvovia
                 // calls use PtrToStringAnsi; changing the decoder alters how accented text in the
                 // message appears.
                 retornoProc = Utilitarios.StringFromNativeUtf8(retApp);
-                string[] arrayProc = retornoProc.Split("|".ToCharArray());
+                string[] arrayProc = retornoProc.Split('|');
                 stringMsg.AppendLine("Código de Retorno: " + arrayProc[1]);
                 stringMsg.AppendLine("Mensagem de Retorno: " + arrayProc[2]);
                 stringMsg.AppendLine("Código Ref. SEFAZ: " + arrayProc[3]);
@@ -459,7 +439,7 @@ namespace belvovia
                 sessao = cfeGerarCodigoSessao();
                 retSAT = TesteFimAFim(sessao, rkApp.GetValue("ChaveAtivacao").ToString(), dadosVenda);
                 retornoProc = Marshal.PtrToStringAnsi(retSAT);
-                string[] arrayProc = retornoProc.Split("|".ToCharArray());
+                string[] arrayProc = retornoProc.Split('|');
                 if (arrayProc[1] == "09000")
                     {
                         // CaminhoPath already ends in a backslash and another is added before the
@@ -470,9 +450,7 @@ namespace belvovia
                             Directory.CreateDirectory(CaminhoPath);
                         }
                         //Convert base 64 > array bytes
-                        string base64 = arrayProc[5];
-                        Encoding UTF8 = new UTF8Encoding();
-                        string decodedString = UTF8.GetString(Convert.FromBase64String(base64));
+                        string decodedString = Encoding.UTF8.GetString(Convert.FromBase64String(arrayProc[5]));
                         string NomeArquivo = CaminhoPath + "\\" + arrayProc[8] + ".xml";
                         // Opened in append mode, so repeating a test with the same field-8 value
                         // adds a second XML document to the same file.
@@ -486,18 +464,18 @@ namespace belvovia
                             if (System.IO.File.Exists(NomeArquivo))
                             {
                                 StreamReader reader = new StreamReader(NomeArquivo);
-                                StringBuilder _stringheBuilder = new StringBuilder();
+                                StringBuilder texto = new StringBuilder();
                                 while (reader.Peek() >= 0)
                                 {
-                                    _stringheBuilder.Append(reader.ReadLine() + "\r\n");
+                                    texto.Append(reader.ReadLine() + "\r\n");
                                 }
                                 reader.Close();
-                                rendarix.frmVerXMLTesteFimaFim _frmValidacao = new rendarix.frmVerXMLTesteFimaFim();
-                                _frmValidacao.Text = "Validação - Alerta";
-                                _frmValidacao.txtMsg.Text = _stringheBuilder.ToString();
-                                _frmValidacao.txtMsg.ReadOnly = true;
-                                _frmValidacao.txtMsg.BackColor = System.Drawing.SystemColors.Window;
-                                _frmValidacao.ShowDialog();
+                                rendarix.frmVerXMLTesteFimaFim _frmVerXml = new rendarix.frmVerXMLTesteFimaFim();
+                                _frmVerXml.Text = "Validação - Alerta";
+                                _frmVerXml.txtMsg.Text = texto.ToString();
+                                _frmVerXml.txtMsg.ReadOnly = true;
+                                _frmVerXml.txtMsg.BackColor = System.Drawing.SystemColors.Window;
+                                _frmVerXml.ShowDialog();
                             }
                         }
                     }
@@ -532,7 +510,7 @@ namespace belvovia
                 sessao = cfeGerarCodigoSessao();
                 IntPtr retApp = DesbloquearSAT(sessao, rkApp.GetValue("ChaveAtivacao").ToString());
                 retornoProc = Marshal.PtrToStringAnsi(retApp);
-                string[] arrayProc = retornoProc.Split("|".ToCharArray());
+                string[] arrayProc = retornoProc.Split('|');
                 MessageBox.Show("Mensagem: " + arrayProc[2] + "\r\nCód. Sefaz: " + arrayProc[3] + "\r\nMensagem Sefaz: " + arrayProc[4], "Retorno:" + arrayProc[1], MessageBoxButtons.OK, MessageBoxIcon.Information);
                 return true;
             }
@@ -552,13 +530,7 @@ namespace belvovia
         /// </summary>
         public string EnvioRetornoDadosVendaSAT(string CaminhoPathPrincipal, string arqXml, string modo_T_tela_I_impressora)
         {
-            string arqXml_I = string.Empty;
-            string arqXML_O = string.Empty;
-            string arqXML_Send = string.Empty;
-            string retValidacao = string.Empty;
-            string retOut = string.Empty;
             using RegistryKey rkApp = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("rendarix", true);
-            ValidacaoXML valida = new ValidacaoXML();
             Utilitarios = new rendarix.util();
             XmlDocument xmlGer = new XmlDocument();
             // A null XmlResolver stops Load from fetching external DTDs or entities referenced by
@@ -572,7 +544,6 @@ namespace belvovia
                 try
                 {
                     xmlGer.Load(CaminhoPathPrincipal + "\\nfce\\Arquivos\\Gerados\\" + arqXml);
-                    CaminhoPathPrincipal = CaminhoPathPrincipal;                        
                 }
                 catch (Exception ex)
                 {
@@ -591,7 +562,7 @@ namespace belvovia
                     return "Erro||" + ex.Message + "\r\nCaminho XML " + rkApp.GetValue("PathPrincipal").ToString() + "\\nfce\\Arquivos\\Gerados\\" + arqXml + ".xml";
                 }
             }
-            arqXML_Send = xmlGer.InnerXml;
+            string arqXML_Send = xmlGer.InnerXml;
             // The online check runs before sending; any reply containing "Erro" aborts without
             // sending the sale.
             string cSATOnline = this.cfeConsultarSAT();
@@ -604,7 +575,7 @@ namespace belvovia
             sessao = cfeGerarCodigoSessao();
             IntPtr retSAT = EnviarDadosVenda(sessao, rkApp.GetValue("ChaveAtivacao").ToString(), arqXML_Send);
             retornoProc = Utilitarios.StringFromNativeUtf8(retSAT);
-            string[] Arrayretorno = retornoProc.Split("|".ToCharArray());
+            string[] Arrayretorno = retornoProc.Split('|');
             // Only 06000 and 06010 are handled further; any other code is reported using field 3
             // of the reply.
             if (Arrayretorno[1] != "06000" & Arrayretorno[1] != "06010")
@@ -626,15 +597,13 @@ namespace belvovia
                     // Files are grouped by the current month, e.g. "012024" for January 2024; the
                     // cancellation path rebuilds this folder from the date at that time, so a sale
                     // cancelled in a later month is looked up in the wrong folder.
-                    string CaminhoPath = CaminhoPathPrincipal + "\\nfce\\Arquivos\\procNFCe\\" + string.Format("{00:MMyyyy}", DateTime.Now);
+                    string CaminhoPath = CaminhoPathPrincipal + "\\nfce\\Arquivos\\procNFCe\\" + string.Format("{0:MMyyyy}", DateTime.Now);
                     if (!Directory.Exists(CaminhoPath))
                     {
                         Directory.CreateDirectory(CaminhoPath);
                     }
                     //Convert base 64 > array bytes
-                    string base64 = Arrayretorno[6];
-                    Encoding UTF8 = new UTF8Encoding();
-                    string decodedString = UTF8.GetString(Convert.FromBase64String(base64));
+                    string decodedString = Encoding.UTF8.GetString(Convert.FromBase64String(Arrayretorno[6]));
                     string NomeArquivo = CaminhoPath + "\\" + Arrayretorno[8] + ".xml";
                     // Append mode: resending a document with the same key adds a second XML root
                     // to the file and later loads of it fail.
@@ -659,19 +628,7 @@ namespace belvovia
         /// </summary>
         public string EnvioRetornoDadosCancelamentoSAT(string CaminhoPathPrincipal, string arqXml, string modo_T_tela_I_impressora, string chNFCe)
         {
-            string arqXml_I = string.Empty;
-            string arqXML_I = string.Empty;
-            string arqXML_O = string.Empty;
-            string arqXMLCancel = string.Empty;
-            string arqXML_Send = string.Empty;
-            string retOut = string.Empty;
-            string NroCNPJ = string.Empty;
-            string cStat = string.Empty;
-            string xMotivo = string.Empty;
-            StringBuilder msg = new StringBuilder();
             using RegistryKey rkApp = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("rendarix", true);
-            string[] retorno;
-            ValidacaoXML valida = new ValidacaoXML();
             // The device must answer 08000 before any files are read; otherwise the call returns
             // immediately without touching the XML.
             string cSATOnline = this.cfeConsultarSAT();
@@ -680,26 +637,24 @@ namespace belvovia
                 return "Erro||Erro na conexão com o SAT ou no processamento. Tente novamente!";
             }
 
-            string NomeArquivo;
             string ps_LocalArqEnvio;
             XmlDocument xmlGer = new XmlDocument();
             xmlGer.XmlResolver = null;
             XmlDocument xmlCancel = new XmlDocument();
             xmlCancel.XmlResolver = null;
             XmlNodeList elemListGer = null;
-            XmlNodeList elemListCancel = null;
             if (rkApp.GetValue("EnviarSpool(S/N)").ToString() == "S")
             {
                 try
                 {
                     // The sale file is looked up under the current month's folder, so it is found
                     // only when the cancellation happens in the same month as the sale.
-                    xmlGer.Load(CaminhoPathPrincipal + "\\nfce\\Arquivos\\procNFCe\\" + string.Format("{00:MMyyyy}", DateTime.Now) + "\\" + chNFCe + ".xml");
+                    xmlGer.Load(CaminhoPathPrincipal + "\\nfce\\Arquivos\\procNFCe\\" + string.Format("{0:MMyyyy}", DateTime.Now) + "\\" + chNFCe + ".xml");
                 }
                 catch (Exception ex)
                 {
                     rkApp.Close();
-                    return "Erro||" + ex.Message + "\r\nCaminho XML " + CaminhoPathPrincipal + "\\nfce\\Arquivos\\procNFCe\\" + string.Format("{00:MMyyyy}", DateTime.Now) + "\\" + chNFCe + ".xml";
+                    return "Erro||" + ex.Message + "\r\nCaminho XML " + CaminhoPathPrincipal + "\\nfce\\Arquivos\\procNFCe\\" + string.Format("{0:MMyyyy}", DateTime.Now) + "\\" + chNFCe + ".xml";
                 }
                 try
                 {
@@ -716,7 +671,7 @@ namespace belvovia
                 ps_LocalArqEnvio = rkApp.GetValue("PathPrincipal").ToString();
                 try
                 {
-                    xmlGer.Load(rkApp.GetValue("PathPrincipal").ToString() + "\\nfce\\Arquivos\\procNFCe\\" + string.Format("{00:MMyyyy}", DateTime.Now) + "\\" + chNFCe + ".xml");
+                    xmlGer.Load(rkApp.GetValue("PathPrincipal").ToString() + "\\nfce\\Arquivos\\procNFCe\\" + string.Format("{0:MMyyyy}", DateTime.Now) + "\\" + chNFCe + ".xml");
                 }
                 catch (Exception ex)
                 {
@@ -735,9 +690,7 @@ namespace belvovia
                     return "Erro||Arquivo XML não encontrado. Caminho " + ps_LocalArqEnvio + "\\nfce\\Arquivos\\Gerados\\canc-" + chNFCe + ".xml";
                 }
             }
-            arqXml_I = xmlGer.InnerXml;
-            arqXMLCancel = xmlCancel.InnerXml;
-            arqXML_Send = xmlCancel.InnerXml;
+            string arqXMLCancel = xmlCancel.InnerXml;
             // The values read in this loop are local and not used afterwards; it only fails if the
             // ide node lacks these children.
             elemListGer = xmlGer.SelectNodes("CFe/infCFe/ide");
@@ -748,27 +701,27 @@ namespace belvovia
             }
 
 
-            // The emitter data collected here into Dadosemitent is not used later in this method.
+            // The emitter data collected here into DadosEmitente is not used later in this method.
             elemListGer = xmlGer.SelectNodes("CFe/infCFe/emit");
-            string[] Dadosemitent = new string[6];
+            string[] DadosEmitente = new string[6];
             string xcpl = "";
             foreach (XmlNode node in elemListGer)
             {
-                Dadosemitent[0] = node["CNPJ"].InnerText;
-                Dadosemitent[1] = node["xNome"].InnerText;
+                DadosEmitente[0] = node["CNPJ"].InnerText;
+                DadosEmitente[1] = node["xNome"].InnerText;
                 try
                 {
-                    Dadosemitent[2] = node["xFant"].InnerText;
+                    DadosEmitente[2] = node["xFant"].InnerText;
                 }
                 catch
                 {
-                    Dadosemitent[2] = "";
+                    DadosEmitente[2] = "";
                 }
-                Dadosemitent[3] = node["IE"].InnerText;
+                DadosEmitente[3] = node["IE"].InnerText;
                 elemListGer = xmlGer.SelectNodes("CFe/infCFe/emit/IM");
                 if (elemListGer.Count > 0)
                 {
-                    Dadosemitent[4] = node["IM"].InnerText;
+                    DadosEmitente[4] = node["IM"].InnerText;
                 }
                 elemListGer = xmlGer.SelectNodes("CFe/infCFe/emit/enderEmit");
                 if (elemListGer.Count > 0)
@@ -783,7 +736,7 @@ namespace belvovia
                             xcpl = "";
                         }
 
-                        Dadosemitent[5] = node2["xLgr"].InnerText + " " +
+                        DadosEmitente[5] = node2["xLgr"].InnerText + " " +
                             node2["nro"].InnerText + " " +
                             xcpl + " " +
                             node2["xBairro"].InnerText + " " +
@@ -797,7 +750,7 @@ namespace belvovia
             // with the sale key.
             IntPtr retSAT = CancelarUltimaVenda(sessao, rkApp.GetValue("ChaveAtivacao").ToString(), chNFCe, arqXMLCancel);
             retornoProc = Utilitarios.StringFromNativeUtf8(retSAT);
-            string[] Arrayretorno = retornoProc.Split("|".ToCharArray());
+            string[] Arrayretorno = retornoProc.Split('|');
             if (Arrayretorno[1] != "07000" && Arrayretorno[1] != "07007")
             {
                 rkApp.Close();
@@ -812,15 +765,13 @@ namespace belvovia
                 }
                 else
                 {
-                    string CaminhoPath = CaminhoPathPrincipal + "\\nfce\\Arquivos\\procNFCe\\" + string.Format("{00:MMyyyy}", DateTime.Now);
+                    string CaminhoPath = CaminhoPathPrincipal + "\\nfce\\Arquivos\\procNFCe\\" + string.Format("{0:MMyyyy}", DateTime.Now);
                     if (!Directory.Exists(CaminhoPath))
                     {
                         Directory.CreateDirectory(CaminhoPath);
                     }
                     //Convert base 64 > array bytes
-                    string base64 = Arrayretorno[6];
-                    Encoding UTF8 = new UTF8Encoding();
-                    string decodedString = UTF8.GetString(Convert.FromBase64String(base64));
+                    string decodedString = Encoding.UTF8.GetString(Convert.FromBase64String(Arrayretorno[6]));
                     // Appends "-cancel" so the reply does not overwrite the sale file of the same
                     // key in the same folder.
                     string NomeArquivoCancel = CaminhoPath + "\\" + Arrayretorno[8] + "-cancel.xml";
@@ -831,7 +782,7 @@ namespace belvovia
                     string ValorTotal = string.Empty;
                     foreach (XmlNode node in elemListGer)
                     {
-                        ValorTotal = node["vCFe"].InnerText.ToString();
+                        ValorTotal = node["vCFe"].InnerText;
                     }
                     rkApp.Close();
                     return "Processado||" + Arrayretorno[8] + "||" +
@@ -859,12 +810,11 @@ namespace belvovia
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
             XmlNodeList elemList = null;
-            string nomeArquivo = arqXml;
             #endregion
             try
             {
                 //Carrega o arquivo xml
-                xmlDoc.Load(nomeArquivo);
+                xmlDoc.Load(arqXml);
                 elemList = xmlDoc.SelectNodes("CFe/infCFe/total/ICMSTot");
 
                 foreach (XmlNode node in elemList)
@@ -940,14 +890,10 @@ namespace belvovia
         /// </summary>
         public bool ImprimeDanfe(string pathXML, string pathXMLCancel, ref string[] infoAdic, ref string[] obs, string emit_C_cancel_E_emissao, string modo_T_tela_I_impressora, Boolean CriarPDF, string Impressora)
         {
-            string nCupom = string.Empty;
-            string NroCNPJ = string.Empty;
             string ChaveCancel = string.Empty;
-            string ChaveCupomfical = string.Empty;
             string QRCodeCancel = string.Empty;
             string HoraEmi = string.Empty;
             string HoraEmiCancel = string.Empty;
-            StringBuilder _strResultado = new StringBuilder();
             // Reset before layout offsets are added by the delivery address and by LerTagTotalXml
             // below.
             linha = 0;
@@ -960,15 +906,11 @@ namespace belvovia
             XmlDocument xmlCancel = new XmlDocument();
             XmlNodeList elemList = null;
             int i;
-            string nomeArquivo = pathXML;
-            string strId = string.Empty;
-            string strVersao = string.Empty;
             #endregion
             try
             {
                 //Carrega o arquivo NFe.xml
-                xmlDoc.Load(nomeArquivo);
-                string strInXml = xmlDoc.InnerXml;
+                xmlDoc.Load(pathXML);
             }
             catch (Exception ex)
             {
@@ -983,10 +925,10 @@ namespace belvovia
             string id_nfce = string.Empty;
             // The key attribute is read as "Id"; Substring(3) later drops its first three
             // characters, so an Id shorter than three characters throws.
-            XmlElement tagNFCe1 = (XmlElement)xmlDoc.GetElementsByTagName("CFe")[0];
-            foreach (XmlElement tagNFCe in tagNFCe1.GetElementsByTagName("infCFe"))
+            XmlElement tagCFe = (XmlElement)xmlDoc.GetElementsByTagName("CFe")[0];
+            foreach (XmlElement tagNFCe in tagCFe.GetElementsByTagName("infCFe"))
             {
-                id_nfce = tagNFCe.Attributes["Id"].Value.ToString();
+                id_nfce = tagNFCe.Attributes["Id"].Value;
             }
 
             string vQRCode = string.Empty;
@@ -1205,7 +1147,6 @@ namespace belvovia
                 try
                 {
                     xmlCancel.Load(pathXMLCancel);
-                    string strInXmlCancel = xmlCancel.InnerXml;
                 }
                 catch (Exception ex)
                 {
@@ -1216,14 +1157,14 @@ namespace belvovia
                 elemList = xmlCancel.SelectNodes("CFeCanc/infCFe/dest/CPF");
                 if (elemList.Count > 0)
                 {
-                    info_dest[0] = elemList.Item(0).InnerText.ToString();
+                    info_dest[0] = elemList.Item(0).InnerText;
                 }
                 else
                 {
                     elemList = xmlCancel.SelectNodes("CFeCanc/infCFe/dest/CNPJ");
                     if (elemList.Count > 0)
                     {
-                        info_dest[0] = elemList.Item(0).InnerText.ToString();
+                        info_dest[0] = elemList.Item(0).InnerText;
                     }
                     else
                     {
@@ -1234,7 +1175,7 @@ namespace belvovia
                 XmlElement tagNFCeCancel = (XmlElement)xmlCancel.GetElementsByTagName("CFeCanc")[0];
                 foreach (XmlElement tagNFCe in tagNFCeCancel.GetElementsByTagName("infCFe"))
                 {
-                    ChaveCancel = tagNFCe.Attributes["Id"].Value.ToString();
+                    ChaveCancel = tagNFCe.Attributes["Id"].Value;
                 }
                 elemList = xmlCancel.SelectNodes("CFeCanc/infCFe/ide");
                 foreach (XmlNode node in elemList)
@@ -1390,17 +1331,17 @@ namespace belvovia
             try
             {
                 // Several attachments are separated by ';'; blank entries are dropped.
-                string[] multiploAnexos = pathFile.Split(new Char[] { ';' });
+                string[] multiploAnexos = pathFile.Split(';');
                 ArrayList multiploArquivoAnexos = new ArrayList();
                 for (int i = 0; i < multiploAnexos.Length; i++)
                 {
-                    if (!string.IsNullOrEmpty(multiploAnexos[i].ToString().Trim()))
+                    if (!string.IsNullOrEmpty(multiploAnexos[i].Trim()))
                     {
-                        multiploArquivoAnexos.Add(multiploAnexos[i].ToString().Trim());
+                        multiploArquivoAnexos.Add(multiploAnexos[i].Trim());
                     }
                 }
                 SmtpClient _SmtpClient = new SmtpClient(rkApp.GetValue("ServidorSMTP").ToString(), Convert.ToInt32(rkApp.GetValue("Porta")));
-                _SmtpClient.EnableSsl = (rkApp.GetValue("SSL").ToString() == "1") ? true : false;
+                _SmtpClient.EnableSsl = rkApp.GetValue("SSL").ToString() == "1";
                 _SmtpClient.Credentials = new System.Net.NetworkCredential(rkApp.GetValue("eMail").ToString(), rkApp.GetValue("Senha").ToString());
                 MailMessage _MailMessage = new MailMessage();
                 _MailMessage.Sender = new MailAddress(rkApp.GetValue("eMail").ToString(), rkApp.GetValue("NomeExibicao").ToString());
@@ -1412,7 +1353,7 @@ namespace belvovia
                 _MailMessage.Priority = MailPriority.Normal;
                 // The null test comes after pathFile.Split above, so a null pathFile has already
                 // thrown and the method has returned false.
-                if (pathFile != ("") & pathFile != null)
+                if (pathFile != "" & pathFile != null)
                 {
                     foreach (string arquivo in multiploArquivoAnexos)
                     {
@@ -1445,7 +1386,6 @@ namespace belvovia
             ValidacaoXML valida = new ValidacaoXML();
             RegistryKey rkApp = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("rendarix", true);
             string NomeArquivo = rkApp.GetValue("PathPrincipal").ToString() + "\\nfce\\retValidacao.txt";
-            string caminhoArq = rkApp.GetValue("PathPrincipal").ToString();
             string schemaArq;
             bool retorno = false;
             if (pathArquivo.Contains("canc") == true)
@@ -1467,13 +1407,13 @@ namespace belvovia
                     if (retorno == true && File.Exists(NomeArquivo))
                     {
                         StreamReader reader = new StreamReader(NomeArquivo, Encoding.GetEncoding("iso-8859-1"));
-                        StringBuilder _stringheBuilder = new StringBuilder();
+                        StringBuilder texto = new StringBuilder();
                         while (reader.Peek() >= 0)
                         {
-                            _stringheBuilder.Append(reader.ReadLine() + "\r\n");
+                            texto.Append(reader.ReadLine() + "\r\n");
                         }
                         reader.Close();
-                        return "Rejeitada||" + _stringheBuilder.ToString();
+                        return "Rejeitada||" + texto.ToString();
                     }
                 }
                 catch (Exception ex)
@@ -1495,22 +1435,22 @@ namespace belvovia
                     if (retorno == true && File.Exists(NomeArquivo))
                     {
                         StreamReader reader = new StreamReader(NomeArquivo, Encoding.GetEncoding("iso-8859-1"));
-                        StringBuilder _stringheBuilder = new StringBuilder();
+                        StringBuilder texto = new StringBuilder();
                         while (reader.Peek() >= 0)
                         {
-                            _stringheBuilder.Append(reader.ReadLine() + "\r\n");
+                            texto.Append(reader.ReadLine() + "\r\n");
                         }
                         reader.Close();
                         rendarix.frmMsg_Validacao _frmValidacao = new rendarix.frmMsg_Validacao();
                         _frmValidacao.Text = "Validação - Alerta";
-                        _frmValidacao.txtMsg_Validacao.Text = _stringheBuilder.ToString();
+                        _frmValidacao.txtMsg_Validacao.Text = texto.ToString();
                         _frmValidacao.txtMsg_Validacao.ReadOnly = true;
                         _frmValidacao.txtMsg_Validacao.BackColor = System.Drawing.SystemColors.Window;
                         // Deleted before the dialog is shown so the next validation does not pick
                         // up this report.
                         File.Delete(NomeArquivo);
                         _frmValidacao.ShowDialog();
-                        return "Rejeitada||" + _stringheBuilder.ToString();
+                        return "Rejeitada||" + texto.ToString();
                     }
                 }
                 catch (Exception ex)
