@@ -2,20 +2,17 @@ using System;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
-using System.Linq;
 using BarcodeLib;
 using System.IO;
 using System.Drawing;
 using Microsoft.Reporting.WinForms;
 using System.Drawing.Printing;
 using MessagingToolkit.QRCode.Codec;
-using MessagingToolkit.QRCode.Codec.Data;
-using System.Drawing.Imaging;
 
 namespace rendarix {
     public partial class frmCancelaNFCE : Form {
-        Barcode b = new Barcode();
-        Barcode b2 = new Barcode();
+        Barcode codigoBarras = new Barcode();
+        Barcode codigoBarrasCancel = new Barcode();
         MemoryStream mlogo = new MemoryStream();
         MemoryStream ms = new MemoryStream();
         MemoryStream ms2 = new MemoryStream();
@@ -38,39 +35,34 @@ namespace rendarix {
 
             //pathLogo
 
-            using Image img = Image.FromFile(rk.GetValue("pathLogo").ToString());
+            using Image imgLogo = Image.FromFile(rk.GetValue("pathLogo").ToString());
             // Report parameters are strings, so every image is stored as JPEG bytes and passed as
             // Base64. This needs the HKCU "rendarix" key with a pathLogo value.
-            img.Save(mlogo, System.Drawing.Imaging.ImageFormat.Jpeg);
-            byte[] imagebytelogo = mlogo.ToArray();
-            string logo = Convert.ToBase64String(imagebytelogo);
+            imgLogo.Save(mlogo, System.Drawing.Imaging.ImageFormat.Jpeg);
+            string logo = Convert.ToBase64String(mlogo.ToArray());
 
             //GERANDO CODIGO DE BARRAS CF-E-SAT (finalizado)
-            b.Alignment = AlignmentPositions.CENTER;
+            codigoBarras.Alignment = AlignmentPositions.CENTER;
             // Code 128 subset C encodes digit pairs only, so the key must be all digits with an
             // even length.
-            BarcodeLib.TYPE ty = TYPE.CODE128C;
-            Image img2 = b.Encode(ty, ChaveCupomCancelado);
+            Image imgBarras = codigoBarras.Encode(TYPE.CODE128C, ChaveCupomCancelado);
 
-            Image btp = img2;
             newWidth = 300;
 
-            int newHeight = (btp.Height * newWidth) / btp.Width;
-            newHeight = (btp.Width * 120) / btp.Height;
+            int newHeight = (imgBarras.Height * newWidth) / imgBarras.Width;
+            newHeight = (imgBarras.Width * 120) / imgBarras.Height;
             // The first barcode thumbnail is always 300 x 190, whatever size the barcode image is.
             newHeight = 190;
 
-            using var thumbnail = btp.GetThumbnailImage(newWidth, newHeight, null, IntPtr.Zero);
+            using var thumbnail = imgBarras.GetThumbnailImage(newWidth, newHeight, null, IntPtr.Zero);
 
 
-            // btp is the same object as img2, so disposing it releases the encoded barcode. The
-            // thumbnail is a separate image and stays usable.
-            btp.Dispose();
+            // The thumbnail is a separate image and stays usable after the barcode is released.
+            imgBarras.Dispose();
 
             thumbnail.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
-            byte[] imagebyte2 = ms.ToArray();
 
-            string bmp2 = Convert.ToBase64String(imagebyte2);
+            string barrasCupom = Convert.ToBase64String(ms.ToArray());
             string qrdados = string.Empty;
 
             // An empty buyer ID gives an empty field ("||") in the QR data. It is then set to a
@@ -83,36 +75,32 @@ namespace rendarix {
             }
 
             QRCodeEncoder enc = new QRCodeEncoder();
-            using Image img3 = enc.Encode(qrdados);
+            using Image imgQRCode = enc.Encode(qrdados);
 
-            img3.Save(qr, System.Drawing.Imaging.ImageFormat.Jpeg);
-            byte[] imagebyteQR = qr.ToArray();
-            string QRDanfe = Convert.ToBase64String(imagebyteQR);
+            imgQRCode.Save(qr, System.Drawing.Imaging.ImageFormat.Jpeg);
+            string QRDanfe = Convert.ToBase64String(qr.ToArray());
 
             //GERANDO CODIGO DE BARRAS CF-E-SAT-CANCELADO (finalizado)
 
-            b2.Alignment = AlignmentPositions.CENTER;
-            BarcodeLib.TYPE ty2 = TYPE.CODE128C;
-            Image img4 = b2.Encode(ty2, ChaveCancelNFCE);
+            codigoBarrasCancel.Alignment = AlignmentPositions.CENTER;
+            Image imgBarrasCancel = codigoBarrasCancel.Encode(TYPE.CODE128C, ChaveCancelNFCE);
 
-            Image btp2 = img4;
             newWidth = 320;
 
-            int newHeight2 = (btp2.Height * newWidth) / btp2.Width;
+            int newHeight2 = (imgBarrasCancel.Height * newWidth) / imgBarrasCancel.Width;
             // For this barcode the width follows the barcode's aspect ratio at a height of 150.
             // For example, a 600 x 100 barcode gives 900. The public newWidth field keeps this
             // value after construction.
-            newWidth = (btp2.Width * 150) / btp2.Height;
+            newWidth = (imgBarrasCancel.Width * 150) / imgBarrasCancel.Height;
             newHeight2 = 210;
 
-            using var thumbnail2 = btp2.GetThumbnailImage(newWidth, newHeight2, null, IntPtr.Zero);
+            using var thumbnail2 = imgBarrasCancel.GetThumbnailImage(newWidth, newHeight2, null, IntPtr.Zero);
 
-            btp2.Dispose();
+            imgBarrasCancel.Dispose();
 
             thumbnail2.Save(ms2, System.Drawing.Imaging.ImageFormat.Jpeg);
-            byte[] imagebyte3 = ms2.ToArray();
 
-            string bmp3 = Convert.ToBase64String(imagebyte3);
+            string barrasCancel = Convert.ToBase64String(ms2.ToArray());
 
             //GERANDO CODIGO QR-CODE CF-E-SAT-CANCELADO (finalizado)
 
@@ -127,11 +115,10 @@ namespace rendarix {
             }
 
             QRCodeEncoder enc2 = new QRCodeEncoder();
-            using Image img5 = enc2.Encode(qrdados2);
+            using Image imgQRCodeCancel = enc2.Encode(qrdados2);
 
-            img5.Save(qr2, System.Drawing.Imaging.ImageFormat.Jpeg);
-            byte[] imagebyteQR2 = qr2.ToArray();
-            string QRDanfe2 = Convert.ToBase64String(imagebyteQR2);
+            imgQRCodeCancel.Save(qr2, System.Drawing.Imaging.ImageFormat.Jpeg);
+            string QRDanfe2 = Convert.ToBase64String(qr2.ToArray());
 
             // Takes the six characters starting at index 31 of the cancellation key, so the key
             // needs at least 37 characters.
@@ -157,16 +144,16 @@ namespace rendarix {
             // observations give 750 + 10 + 10 + 20 + 30 = 820. With no observations it stays 750.
             if (obsFisco.GetLength(0) > 0) {
                 TamPag = TamPag + 10;
-                ret.Append("" + "\n");
-                ret.Append("_______________OBSERVAÇÕES DO FISCO____________" + "\n");
+                ret.Append("\n");
+                ret.Append("_______________OBSERVAÇÕES DO FISCO____________\n");
 
                 try {
                     TamPag = TamPag + 10;
                     for (int i = 0; i < obsFisco.GetLength(0); i++) {
                         // Entries of length 0 or 1 are skipped and add no height.
-                        if (obsFisco[i].ToString().Length > 1) {
+                        if (obsFisco[i].Length > 1) {
                             ret.Append("\n");
-                            ret.Append(obsFisco[i].ToString());
+                            ret.Append(obsFisco[i]);
                             TamPag = TamPag + 10;
                         }
                     }
@@ -188,7 +175,7 @@ namespace rendarix {
 
                 }
             } else
-                ret.Append("" + "\n");
+                ret.Append("\n");
 
             // Run and Form1_Load both use this as the paper height, so it must be set before
             // either runs.
@@ -199,7 +186,7 @@ namespace rendarix {
 
 
 
-            string rodape = "www.fornecedor.example - rendarix VS: " + assembly.GetName().Version.Major.ToString() + "." + assembly.GetName().Version.Minor.ToString() + "." + assembly.GetName().Version.Build.ToString() + "." + assembly.GetName().Version.Revision.ToString();
+            string rodape = "www.fornecedor.example - rendarix VS: " + assembly.GetName().Version.Major + "." + assembly.GetName().Version.Minor + "." + assembly.GetName().Version.Build + "." + assembly.GetName().Version.Revision;
             ReportParameter parameterLogo = new ReportParameter("rptLogo", logo);
             ReportParameter parameterNomeEmitente = new ReportParameter("rptNomeEmitente", util.CortaTexto(emit[1], 35));
             string rsocial = "";
@@ -220,15 +207,15 @@ namespace rendarix {
             // Splits the key into eleven groups of four, so it needs at least 44 characters.
             ReportParameter parameterChaveConsulta = new ReportParameter("rptChaveConsultaCFEEmit", ChaveCupomCancelado.Substring(0, 4) + " " + ChaveCupomCancelado.Substring(4, 4) + " " + ChaveCupomCancelado.Substring(8, 4) + " " + ChaveCupomCancelado.Substring(12, 4) + " " + ChaveCupomCancelado.Substring(16, 4) + " " + ChaveCupomCancelado.Substring(20, 4) + " " + ChaveCupomCancelado.Substring(24, 4) + " " + ChaveCupomCancelado.Substring(28, 4) + " " + ChaveCupomCancelado.Substring(32, 4) + " " + ChaveCupomCancelado.Substring(36, 4) + " " + ChaveCupomCancelado.Substring(40, 4));
             ReportParameter parameterQRCodeDanfe = new ReportParameter("rptQRCodeCFEEmit", QRDanfe);
-            ReportParameter parameterDanfe = new ReportParameter("rptBarCodeCFEmit", bmp2);
+            ReportParameter parameterDanfe = new ReportParameter("rptBarCodeCFEmit", barrasCupom);
             ReportParameter parameterNumeroCancel = new ReportParameter("rptNumeroCancel", "EXTRATO No " + numCupom);
             // The total is shown with a comma as the decimal separator.
             ReportParameter parameterTotal = new ReportParameter("rptTotal", TotalNFCE.Replace(".", ","));
             ReportParameter parameterDataHoraCancel = new ReportParameter("rptDataHoraCancel", HoraCancelEmissao.Substring(6, 2) + "/" + HoraCancelEmissao.Substring(4, 2) + "/" + HoraCancelEmissao.Substring(0, 4) + " - " + HoraCancelEmissao.Substring(8, 2) + ":" + HoraCancelEmissao.Substring(10, 2) + ":" + HoraCancelEmissao.Substring(12, 2));
             ReportParameter parameterChaveConsultaCancel = new ReportParameter("rptChaveConsultaCancel", ChaveCancelNFCE.Substring(0, 4) + " " + ChaveCancelNFCE.Substring(4, 4) + " " + ChaveCancelNFCE.Substring(8, 4) + " " + ChaveCancelNFCE.Substring(12, 4) + " " + ChaveCancelNFCE.Substring(16, 4) + " " + ChaveCancelNFCE.Substring(20, 4) + " " + ChaveCancelNFCE.Substring(24, 4) + " " + ChaveCancelNFCE.Substring(28, 4) + " " + ChaveCancelNFCE.Substring(32, 4) + " " + ChaveCancelNFCE.Substring(36, 4) + " " + ChaveCancelNFCE.Substring(40, 4));
             ReportParameter parameterQRCodeCancel = new ReportParameter("rptQRCodeCancel", QRDanfe2);
-            ReportParameter parameterDanfeCancel = new ReportParameter("rptBarCodeCancel", bmp3);
-            ReportParameter parameterInparameterInformacoesAdicionais = new ReportParameter("rptInformacoes", "" + ret.ToString());
+            ReportParameter parameterDanfeCancel = new ReportParameter("rptBarCodeCancel", barrasCancel);
+            ReportParameter parameterInformacoesAdicionais = new ReportParameter("rptInformacoes", ret.ToString());
             ReportParameter parameterRodape = new ReportParameter("rptRodape", rodape);
 
             this.reportViewerCancel.LocalReport.SetParameters(parameterLogo);
@@ -249,7 +236,7 @@ namespace rendarix {
             this.reportViewerCancel.LocalReport.SetParameters(parameterQRCodeCancel);
             this.reportViewerCancel.LocalReport.SetParameters(parameterDanfeCancel);
             this.reportViewerCancel.LocalReport.SetParameters(parameterRodape);
-            this.reportViewerCancel.LocalReport.SetParameters(parameterInparameterInformacoesAdicionais);
+            this.reportViewerCancel.LocalReport.SetParameters(parameterInformacoesAdicionais);
         }
 
         /// <summary>
@@ -273,8 +260,7 @@ namespace rendarix {
             this.reportViewerCancel.RefreshReport();
 
 
-            LocalReport report = this.reportViewerCancel.LocalReport;
-            report.ImprimeDireto(GeraPDF, ChavePDF+"-cancel", TamanhoPag, this.Impressora);
+            this.reportViewerCancel.LocalReport.ImprimeDireto(GeraPDF, ChavePDF+"-cancel", TamanhoPag, this.Impressora);
         }
 
         private void Form1_Load(object sender, EventArgs e) {
@@ -299,8 +285,7 @@ namespace rendarix {
             // Otherwise it is just previewed.
             if (GeraPDF) {
 
-                LocalReport report = this.reportViewerCancel.LocalReport;
-                report.ImprimeDireto(GeraPDF, ChavePDF + "-cancel", TamanhoPag, this.Impressora);
+                this.reportViewerCancel.LocalReport.ImprimeDireto(GeraPDF, ChavePDF + "-cancel", TamanhoPag, this.Impressora);
             }
         }
     }

@@ -1,18 +1,14 @@
 using System;
-using System.Data;
-using System.Drawing;
 using System.Drawing.Printing;
 using System.Text;
 using System.Windows.Forms;
 using Microsoft.Reporting.WinForms;
 using BarcodeLib;
 using MessagingToolkit.QRCode.Codec;
-using MessagingToolkit.QRCode.Codec.Data;
 using System.Reflection;
 using Microsoft.Win32;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Data.Odbc;
 
 namespace rendarix
 {
@@ -22,7 +18,7 @@ namespace rendarix
         /// The three streams collect JPEG bytes that become base64 report parameters for barcode,
         /// QR code and logo.
         /// </summary>
-        BarcodeLib.Barcode b = new BarcodeLib.Barcode();
+        BarcodeLib.Barcode codigoBarras = new BarcodeLib.Barcode();
         MemoryStream ms = new MemoryStream();
         MemoryStream qr = new MemoryStream();
         MemoryStream mlogo = new MemoryStream();
@@ -66,35 +62,26 @@ namespace rendarix
             // images, before going to the report as base64.
             Origem.Save(mlogo, ImageFormat.Jpeg);
 
-            byte[] imbyteLogo = mlogo.ToArray();
+            string base64LOGO = Convert.ToBase64String(mlogo.ToArray());
 
-            string base64LOGO = Convert.ToBase64String(imbyteLogo);
-
-            b.Alignment = AlignmentPositions.CENTER;
+            codigoBarras.Alignment = AlignmentPositions.CENTER;
 
             // Code 128 set C packs digit pairs, so ChaveNFCE must be all digits.
-            BarcodeLib.TYPE type = BarcodeLib.TYPE.CODE128C;
-
-            System.Drawing.Image img = b.Encode(type, ChaveNFCE);
-
-            // img2 is the same object as img, so the Dispose below releases the encoded barcode.
-            System.Drawing.Image img2 = img;
+            System.Drawing.Image img = codigoBarras.Encode(BarcodeLib.TYPE.CODE128C, ChaveNFCE);
 
             newWidth = 260;
-            int newHeight = img2.Height * newWidth / img2.Width;
+            int newHeight = img.Height * newWidth / img.Width;
 
             // The final barcode is 150 high, with width scaled to keep the aspect ratio. A 400x100
             // encoding becomes 600x150.
-            newWidth = img2.Width * 150 / img2.Height;
+            newWidth = img.Width * 150 / img.Height;
             newHeight = 150;
 
-            using System.Drawing.Image thumb = img2.GetThumbnailImage(newWidth, newHeight, null, IntPtr.Zero);
-            img2.Dispose();
+            using System.Drawing.Image thumb = img.GetThumbnailImage(newWidth, newHeight, null, IntPtr.Zero);
+            img.Dispose();
             thumb.Save(ms, ImageFormat.Jpeg);
 
-            byte[] imageBytes = ms.ToArray();
-
-            string base64 = Convert.ToBase64String(imageBytes);
+            string base64 = Convert.ToBase64String(ms.ToArray());
             #endregion
             #region QRCode
             string UrlChaveQR = string.Empty;
@@ -118,9 +105,7 @@ namespace rendarix
 
             imgQRCode.Save(qr, ImageFormat.Jpeg);
 
-            byte[] imageBytesQR = qr.ToArray();
-
-            string base64QR = Convert.ToBase64String(imageBytesQR);
+            string base64QR = Convert.ToBase64String(qr.ToArray());
             #endregion
             #region NumeroCupom
             // The six characters starting at index 31 of the key are printed as the extract
@@ -156,9 +141,9 @@ namespace rendarix
 
                 // x is the length of the item's first part: sequence, code and description cut to
                 // 40. y is the length of the quantity, unit price and bracketed value part.
-                x = Convert.ToInt16((string.Format("{0:00}", i + 1) + " " + codigo + " " + util.CortaTexto(util.LimpaTexto(prod[i, 2]), 40)).Length);
+                x = (string.Format("{0:00}", i + 1) + " " + codigo + " " + util.CortaTexto(util.LimpaTexto(prod[i, 2]), 40)).Length;
 
-                y = Convert.ToInt16((util.FormataValor(prod[i, 6], 3) + prod[i, 5] + " X " + Convert.ToString(util.FormataValor(prod[i, 7], 2)) + " (" + Convert.ToString(util.FormataValor(prod[i, 11], 2)) + ") ").Length);
+                y = (util.FormataValor(prod[i, 6], 3) + prod[i, 5] + " X " + util.FormataValor(prod[i, 7], 2) + " (" + util.FormataValor(prod[i, 11], 2) + ") ").Length;
 
                 Total = Convert.ToDouble(util.FormataValor(prod[i, 13], 2), System.Globalization.CultureInfo.InvariantCulture);
                 // Receipt lines are 49 columns wide. When the item text plus its total would reach
@@ -166,7 +151,7 @@ namespace rendarix
                 if (x + y + Total.ToString().Length >= 49)
                 {
                     produtos.Append(string.Format("{0:00}", i + 1) + " " + codigo + " " + util.CortaTexto(util.LimpaTexto(prod[i, 2]), 40));
-                    produtos.Append("\n").Append(util.FormataValor(prod[i, 6], 3) + prod[i, 5] + " X " + Convert.ToString(util.FormataValor(prod[i, 7], 2).Replace(".", ",")) + " (" + Convert.ToString(util.FormataValor(prod[i, 11], 2).Replace(".", ",")) + ") ");
+                    produtos.Append("\n").Append(util.FormataValor(prod[i, 6], 3) + prod[i, 5] + " X " + util.FormataValor(prod[i, 7], 2).Replace(".", ",") + " (" + util.FormataValor(prod[i, 11], 2).Replace(".", ",") + ") ");
                     if (i != 0)
                     {
                         linha = linha + 10;
@@ -174,7 +159,7 @@ namespace rendarix
                 }
                 else
                 {
-                    produtos.Append(string.Format("{0:00}", i + 1) + " " + codigo + " " + util.CortaTexto(util.LimpaTexto(prod[i, 2]), 40) + " " + util.FormataValor(prod[i, 6], 3) + prod[i, 5] + " X " + Convert.ToString(util.FormataValor(prod[i, 7], 2).Replace(".", ",")) + " (" + Convert.ToString(util.FormataValor(prod[i, 11], 2).Replace(".", ",")) + ") ");
+                    produtos.Append(string.Format("{0:00}", i + 1) + " " + codigo + " " + util.CortaTexto(util.LimpaTexto(prod[i, 2]), 40) + " " + util.FormataValor(prod[i, 6], 3) + prod[i, 5] + " X " + util.FormataValor(prod[i, 7], 2).Replace(".", ",") + " (" + util.FormataValor(prod[i, 11], 2).Replace(".", ",") + ") ");
                     if (i != 0)
                     {
                         linha = linha + 10;
@@ -193,7 +178,7 @@ namespace rendarix
                     // Label padded left to 39 and value padded right to 10 fill exactly 49
                     // columns.
                     string CDt = String.Format("{0,-39}{1,10}", "Desconto", String.Format("{0:0.00}", desc));
-                    produtos.Append(CDt.ToString());
+                    produtos.Append(CDt);
                 }
 
                 if ((prod[i, 10].Length > 0) && (Convert.ToDouble(prod[i, 10]) > 0))
@@ -208,7 +193,7 @@ namespace rendarix
                         produtos.Append("\n");
                     }
                     string ACr = String.Format("{0,-39}{1,10}", "Acréscimo", String.Format("{0:0.00}", acre));
-                    produtos.Append(ACr.ToString());
+                    produtos.Append(ACr);
                 }
 
                 val = Total;
@@ -219,13 +204,13 @@ namespace rendarix
                     linha = linha + 10;
                     produtos.Append("\n");
                     string Vlt = String.Format("{0,-39}{1,10}", "Valor Líquido", String.Format("{0:0.00}", val));
-                    produtos.Append(Vlt.ToString());
+                    produtos.Append(Vlt);
 
                 }
                 else
                 {
                     linha = linha + 10;
-                    int LinhaTest = Convert.ToInt16((util.FormataValor(prod[i, 6], 2) + prod[i, 5] + " X " + Convert.ToString(util.FormataValor(prod[i, 7], 2)) + " " + "(" + Convert.ToString(util.FormataValor(prod[i, 11], 2)) + ") ").Length);
+                    int LinhaTest = (util.FormataValor(prod[i, 6], 2) + prod[i, 5] + " X " + util.FormataValor(prod[i, 7], 2) + " (" + util.FormataValor(prod[i, 11], 2) + ") ").Length;
                     // The pad width is computed so the total ends at the right edge of the line.
                     // With x + y = 30, the width is 50 - 32 = 18.
                     if (x + y + Total.ToString().Length >= 49)
@@ -255,52 +240,52 @@ namespace rendarix
                     // The {0:0.00} format has no effect on a string argument, so the amount prints
                     // as received, with dots turned into commas.
                     String LinhaDin = String.Format("{0,-20}{1,10}", "Dinheiro", String.Format("{0:0.00}", pag[i, 1].Replace(".", ",")));
-                    pagamento.Append(LinhaDin.ToString()).Append("\n");
+                    pagamento.Append(LinhaDin).Append("\n");
                 }
                 if (pag[i, 0] == "02")
                 {
                     String LinhaCheque = String.Format("{0,-20}{1,10}", "Cheque", String.Format("{0:0.00}", pag[i, 1].Replace(".", ",")));
-                    pagamento.Append(LinhaCheque.ToString()).Append("\n");
+                    pagamento.Append(LinhaCheque).Append("\n");
                 }
                 if (pag[i, 0] == "03")
                 {
                     String LinhaCrc = String.Format("{0,-20}{1,10}", "Cartão de Crédito", String.Format("{0:0.00}", pag[i, 1].Replace(".", ",")));
-                    pagamento.Append(LinhaCrc.ToString()).Append("\n");
+                    pagamento.Append(LinhaCrc).Append("\n");
                 }
                 if (pag[i, 0] == "04")
                 {
                     String LinhaCrd = String.Format("{0,-20}{1,10}", "Cartão de Débito", String.Format("{0:0.00}", pag[i, 1].Replace(".", ",")));
-                    pagamento.Append(LinhaCrd.ToString()).Append("\n");
+                    pagamento.Append(LinhaCrd).Append("\n");
                 }
                 if (pag[i, 0] == "05")
                 {
                     String LinhaCLoja = String.Format("{0,-20}{1,10}", "Crédito Loja", String.Format("{0:0.00}", pag[i, 1].Replace(".", ",")));
-                    pagamento.Append(LinhaCLoja.ToString()).Append("\n");
+                    pagamento.Append(LinhaCLoja).Append("\n");
                 }
                 if (pag[i, 0] == "10")
                 {
                     String LinhaVAli = String.Format("{0,-20}{1,10}", "Vale Alimentação", String.Format("{0:0.00}", pag[i, 1].Replace(".", ",")));
-                    pagamento.Append(LinhaVAli.ToString()).Append("\n");
+                    pagamento.Append(LinhaVAli).Append("\n");
                 }
                 if (pag[i, 0] == "11")
                 {
                     String LinhaVRef = String.Format("{0,-20}{1,10}", "Vale Refeição", String.Format("{0:0.00}", pag[i, 1].Replace(".", ",")));
-                    pagamento.Append(LinhaVRef.ToString()).Append("\n");
+                    pagamento.Append(LinhaVRef).Append("\n");
                 }
                 if (pag[i, 0] == "12")
                 {
                     String LinhaVPre = String.Format("{0,-20}{1,10}", "Vale Presente", String.Format("{0:0.00}", pag[i, 1].Replace(".", ",")));
-                    pagamento.Append(LinhaVPre.ToString()).Append("\n");
+                    pagamento.Append(LinhaVPre).Append("\n");
                 }
                 if (pag[i, 0] == "13")
                 {
                     String LinhaVCom = String.Format("{0,-20}{1,10}", "Vale Combustível", String.Format("{0:0.00}", pag[i, 1].Replace(".", ",")));
-                    pagamento.Append(LinhaVCom.ToString()).Append("\n");
+                    pagamento.Append(LinhaVCom).Append("\n");
                 }
                 if (pag[i, 0] == "99")
                 {
                     String LinhaOut = String.Format("{0,-20}{1,10}", "Outros", String.Format("{0:0.00}", pag[i, 1].Replace(".", ",")));
-                    pagamento.Append(LinhaOut.ToString()).Append("\n");
+                    pagamento.Append(LinhaOut).Append("\n");
                 }
                 linha = linha + 10;
             }
@@ -313,7 +298,7 @@ namespace rendarix
                 {
                     linha = linha + 20;
                     String LinhaTroco = String.Format("{0,-20}{1,10}", "Troco", String.Format("{0:0.00}", troco.Replace(".", ",")));
-                    pagamento.Append("\n").Append(LinhaTroco.ToString());
+                    pagamento.Append("\n").Append(LinhaTroco);
                 }
             }
             catch (Exception erro)
@@ -375,16 +360,16 @@ namespace rendarix
                         // Entries of zero or one character are skipped. The first kept entry is
                         // followed by a newline and later ones are preceded by one, so a blank
                         // line separates the first entry from the second.
-                        if (obs[i].ToString().Length > 1)
+                        if (obs[i].Length > 1)
                         {
                             if (i == 0)
                             {
-                                pagamento.Append(obs[i].ToString()).Append("\n");
+                                pagamento.Append(obs[i]).Append("\n");
                                 linha = linha + 10;
                             }
                             else
                             {
-                                pagamento.Append("\n").Append(obs[i].ToString());
+                                pagamento.Append("\n").Append(obs[i]);
                                 linha = linha + 10;
                             }
                         }
@@ -407,16 +392,16 @@ namespace rendarix
                     linha = linha + 10;
                     for (int i = 0; i < infoAdic.GetLength(0); i++)
                     {
-                        if (infoAdic[i].ToString().Length > 1)
+                        if (infoAdic[i].Length > 1)
                         {
                             if (i == 0)
                             {
-                                pagamento.Append(infoAdic[i].ToString()).Append("\n");
+                                pagamento.Append(infoAdic[i]).Append("\n");
                                 linha = linha + 10;
                             }
                             else
                             {
-                                pagamento.Append("\n").Append(infoAdic[i].ToString());
+                                pagamento.Append("\n").Append(infoAdic[i]);
                                 linha = linha + 10;
                             }
                         }
@@ -440,9 +425,9 @@ namespace rendarix
                     linha = linha + 10;
                     for (int i = 0; i < obsFisco.GetLength(0); i++)
                     {
-                        if (obsFisco[i].ToString().Length > 1)
+                        if (obsFisco[i].Length > 1)
                         {
-                            pagamento.Append("\n").Append(obsFisco[i].ToString());
+                            pagamento.Append("\n").Append(obsFisco[i]);
                             linha = linha + 10;
                         }
                     }
@@ -552,25 +537,12 @@ namespace rendarix
 
             #region CARREGA PARAMETROS
 
-            string rptRazaoSocial;
-            rptRazaoSocial = NomeEmitente;
+            string rptVersaoSistema = "www.software-vendor.example - rendarix VS: " + Executavel.GetName().Version.Major + "." + Executavel.GetName().Version.Minor + "." + Executavel.GetName().Version.Build + "." + Executavel.GetName().Version.Revision;
 
-            string rptTipoEmissao;
-            rptTipoEmissao = TipoEmissao;
-
-            string rptLogo;
-            rptLogo = base64LOGO;
-
-            string rptNomeEmitente;
-            rptNomeEmitente = util.CortaTexto(emit[1], 35);
-
-            string rptVersaoSistema;
-            rptVersaoSistema = "www.software-vendor.example - rendarix VS: " + Executavel.GetName().Version.Major + "." + Executavel.GetName().Version.Minor + "." + Executavel.GetName().Version.Build + "." + Executavel.GetName().Version.Revision;
-
-            ReportParameter rptNomeEmitenteRazaoSocial = new ReportParameter("rptRazaoSocial", rptRazaoSocial);
-            ReportParameter rptNomeEmitenteRazaoSocialaSocial = new ReportParameter("rptTipoEmissao", rptTipoEmissao);
-            ReportParameter rptLogoPassValue = new ReportParameter("rptLogo", rptLogo);
-            ReportParameter rptNomeEmitentePassValue = new ReportParameter("rptNomeEmitente", rptNomeEmitente);
+            ReportParameter rptRazaoSocialPassValue = new ReportParameter("rptRazaoSocial", NomeEmitente);
+            ReportParameter rptTipoEmissaoPassValue = new ReportParameter("rptTipoEmissao", TipoEmissao);
+            ReportParameter rptLogoPassValue = new ReportParameter("rptLogo", base64LOGO);
+            ReportParameter rptNomeEmitentePassValue = new ReportParameter("rptNomeEmitente", util.CortaTexto(emit[1], 35));
             ReportParameter rptVersaoSistemaPassValue = new ReportParameter("rptRodape", rptVersaoSistema);
 
             ReportParameter rptTotalPassValue = new ReportParameter("rptTotal", TotalNFCE.Replace(".", ","));
@@ -603,8 +575,8 @@ namespace rendarix
             this.reportViewerEmissao.LocalReport.ReportEmbeddedResource = "rendarix.DanfeEmissao.rdlc";
             #endregion
 
-            reportViewerEmissao.LocalReport.SetParameters(rptNomeEmitenteRazaoSocial);
-            reportViewerEmissao.LocalReport.SetParameters(rptNomeEmitenteRazaoSocialaSocial);
+            reportViewerEmissao.LocalReport.SetParameters(rptRazaoSocialPassValue);
+            reportViewerEmissao.LocalReport.SetParameters(rptTipoEmissaoPassValue);
             reportViewerEmissao.LocalReport.SetParameters(rptLogoPassValue);
             reportViewerEmissao.LocalReport.SetParameters(rptNomeEmitentePassValue);
             reportViewerEmissao.LocalReport.SetParameters(rptVersaoSistemaPassValue);
@@ -648,9 +620,7 @@ namespace rendarix
             // width 315.
             PrintReportSample.TamanhoPagina.Width = 315;
 
-            LocalReport Report = this.reportViewerEmissao.LocalReport;
-
-            using (PrintReportSample.ReportPrintDocument printdoc = new PrintReportSample.ReportPrintDocument(Report))
+            using (PrintReportSample.ReportPrintDocument printdoc = new PrintReportSample.ReportPrintDocument(this.reportViewerEmissao.LocalReport))
             {
                 printdoc.PrinterSettings.PrinterName = Impressora.ImpressoraDefinida;
 
@@ -693,8 +663,7 @@ namespace rendarix
                 // the page height and the configured printer.
                 if (GeraPDF == true)
                 {
-                    LocalReport Report = this.reportViewerEmissao.LocalReport;
-                    Report.ImprimeDireto(GeraPDF, ChavePDF, TamanhoPag, Impressora.ImpressoraDefinida);
+                    this.reportViewerEmissao.LocalReport.ImprimeDireto(GeraPDF, ChavePDF, TamanhoPag, Impressora.ImpressoraDefinida);
                 }
             }
             catch (Exception erro)
