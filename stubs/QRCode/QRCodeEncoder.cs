@@ -21,9 +21,3 @@ namespace MessagingToolkit.QRCode.Codec
         }
     }
 }
-
-namespace MessagingToolkit.QRCode.Codec.Data
-{
-    // The callers import this namespace without using a type of it; it holds none but this mark.
-    internal static class Vazio { }
-}

@@ -1,6 +1,4 @@
 using System;
-using Microsoft.Win32;
-using System.Linq;
 using System.IO;
 
 namespace Validando_XML

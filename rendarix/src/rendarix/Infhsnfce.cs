@@ -1,18 +1,3 @@
-using System.Management;
-using System.Windows.Forms;
-using System.Data.SqlClient;
-using System.Net.Mail;
-using System.Xml;
-using BarcodeLib;
-using System.Security;
-using System.Security.Cryptography.X509Certificates;
-using System.Security.Cryptography;
-using MessagingToolkit.QRCode.Codec;
-using System.Drawing.Imaging;
-using System.Drawing.Printing;
-using System.Security.AccessControl;
-using Microsoft.Reporting.WinForms;
-
 namespace rendarix
 {
     /// <summary>

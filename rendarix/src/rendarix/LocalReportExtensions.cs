@@ -4,7 +4,6 @@ using System.IO;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
-using System.Linq;
 using Microsoft.Reporting.WinForms;
 using Microsoft.Win32;
 
@@ -38,9 +37,7 @@ namespace rendarix
         {
             var streams = Export(report, GeraPDF, ChaveArq, AlturaPag, Impressora);
 
-            int mCurrentPageIndex;
-
-            mCurrentPageIndex = 0;
+            int mCurrentPageIndex = 0;
             RegistryKey _rkey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("rendarix", true);
             PrintDocument printDoc = new PrintDocument();
             printDoc.PrinterSettings.PrinterName = Impressora;
