@@ -41,7 +41,7 @@ namespace rendarix {
             imgLogo.Save(mlogo, System.Drawing.Imaging.ImageFormat.Jpeg);
             string logo = Convert.ToBase64String(mlogo.ToArray());
 
-            //GERANDO CODIGO DE BARRAS CF-E-SAT (finalizado)
+            //GERANDO CODIGO DE BARRAS CF-E-SAT
             codigoBarras.Alignment = AlignmentPositions.CENTER;
             // Code 128 subset C encodes digit pairs only, so the key must be all digits with an
             // even length.
@@ -80,7 +80,7 @@ namespace rendarix {
             imgQRCode.Save(qr, System.Drawing.Imaging.ImageFormat.Jpeg);
             string QRDanfe = Convert.ToBase64String(qr.ToArray());
 
-            //GERANDO CODIGO DE BARRAS CF-E-SAT-CANCELADO (finalizado)
+            //GERANDO CODIGO DE BARRAS CF-E-SAT-CANCELADO
 
             codigoBarrasCancel.Alignment = AlignmentPositions.CENTER;
             Image imgBarrasCancel = codigoBarrasCancel.Encode(TYPE.CODE128C, ChaveCancelNFCE);
@@ -102,7 +102,7 @@ namespace rendarix {
 
             string barrasCancel = Convert.ToBase64String(ms2.ToArray());
 
-            //GERANDO CODIGO QR-CODE CF-E-SAT-CANCELADO (finalizado)
+            //GERANDO CODIGO QR-CODE CF-E-SAT-CANCELADO
 
             string qrdados2 = string.Empty;
 
