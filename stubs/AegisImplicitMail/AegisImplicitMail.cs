@@ -1,5 +1,5 @@
 // Replacement for the AegisImplicitMail library (not served by NuGet here), written from how
-// 002_nfec uses it (nfecsharp.5.cs EnviaEmail and its SendCompleted handler). Only the members the
+// nfec uses it (nfecsharp.CancelamentoEImpressao.cs EnviaEmail and its SendCompleted handler). Only the members the
 // callers use; the SMTP work is handed to MailKit. Not the real library.
 //
 // How the caller uses it, and what this replacement does:

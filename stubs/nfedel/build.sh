@@ -1,7 +1,7 @@
 #!/bin/sh
 # Builds the stand-in for nfedel.dll (see nfedel.c) as libnfedel.so into the folder given
 # (default: this folder). Put it next to the assembly whose DllImport("nfedel.dll") uses it
-# (e.g. 002_nfec/bin/Debug, and the test output folder): Mono 6.8 resolves "nfedel.dll" to
+# (e.g. nfec/bin/Debug, and the test output folder): Mono 6.8 resolves "nfedel.dll" to
 # libnfedel.so in that folder. Usage: sh stubs/nfedel/build.sh OUTDIR
 set -e
 here=$(cd "$(dirname "$0")" && pwd)

@@ -1,5 +1,5 @@
 /*
- * Stand-in for nfedel.dll, the native DANFE printing library that 002_nfec calls through
+ * Stand-in for nfedel.dll, the native DANFE printing library that nfec calls through
  * DllImport("nfedel.dll") (nfecsharp.cs). Not the real library: a plain renderer that writes a
  * one-page PDF naming the document and its access key, so callers get a file and a result.
  *
