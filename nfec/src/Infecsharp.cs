@@ -1,8 +1,5 @@
 namespace nfec
 {
-    using System.Runtime.CompilerServices;
-    using System.Windows.Forms;
-
     /// <summary>
     /// Contract for the whole invoice workflow: signing, batching, sending, status, cancelling,
     /// printing, email and certificate checks. Each call returns the service or tool result as a
