@@ -216,11 +216,11 @@ namespace nfec
 							{
                                 // These lists are split whenever any reference kind is present,
                                 // even when only producer notes or coupons are used.
-                                var arrCodUF = ide[19].Split(Convert.ToChar(";"));
-                                var arrAAMM = ide[20].Split(Convert.ToChar(";"));
-                                var arrCNPJ = ide[21].Split(Convert.ToChar(";"));
-                                var arrModDoc = ide[22].Split(Convert.ToChar(";"));
-                                var arrSerie = ide[23].Split(Convert.ToChar(";"));
+                                var arrCodUF = ide[19].Split(';');
+                                var arrAAMM = ide[20].Split(';');
+                                var arrCNPJ = ide[21].Split(';');
+                                var arrModDoc = ide[22].Split(';');
+                                var arrSerie = ide[23].Split(';');
 
 
                                 //Se a chave da Nota Fiscal foi preenchida entao eh gerada a tag NfRef 
@@ -231,7 +231,7 @@ namespace nfec
                                     // ide[24]. Entry i of each list describes reference i. A
                                     // shorter list throws IndexOutOfRange, which the inner catch
                                     // reports.
-                                    var Chave_NF = ide[24].Split(Convert.ToChar(";"));
+                                    var Chave_NF = ide[24].Split(';');
 
                                     for (int i = 0; i < Chave_NF.Length; i++)
                                     {
@@ -252,16 +252,16 @@ namespace nfec
                                 //para poder referenciar 
                                 else if (!string.IsNullOrEmpty(ide[35]))
                                 {
-                                    var arrRefNFPUF = ide[28].Split(Convert.ToChar(";"));
-                                    var arrRefNFPAAMM = ide[29].Split(Convert.ToChar(";"));
-                                    var arrRefNFPCNPJ = ide[30].Split(Convert.ToChar(";"));
-                                    var arrRefNFPCPF = ide[31].Split(Convert.ToChar(";"));
-                                    var arrRefNFPIE = ide[32].Split(Convert.ToChar(";"));
-                                    var arrRefNFPmodNF = ide[33].Split(Convert.ToChar(";"));
-                                    var arrRefNFPnNF = ide[34].Split(Convert.ToChar(";"));
-                                    var arrRefNFPnNFP = ide[35].Split(Convert.ToChar(";"));
+                                    var arrRefNFPUF = ide[28].Split(';');
+                                    var arrRefNFPAAMM = ide[29].Split(';');
+                                    var arrRefNFPCNPJ = ide[30].Split(';');
+                                    var arrRefNFPCPF = ide[31].Split(';');
+                                    var arrRefNFPIE = ide[32].Split(';');
+                                    var arrRefNFPmodNF = ide[33].Split(';');
+                                    var arrRefNFPnNF = ide[34].Split(';');
+                                    var arrRefNFPnNFP = ide[35].Split(';');
 
-                                    var arrRefNFPrefCTe = ide[36].Split(Convert.ToChar(";"));
+                                    var arrRefNFPrefCTe = ide[36].Split(';');
                                     // All producer-note lists from ide[28] to ide[36] are indexed
                                     // by the position in ide[35]. Each must have at least that
                                     // many ";" entries, even if the entries are empty.
@@ -300,7 +300,7 @@ namespace nfec
 								//para poder referenciar 	
                                 else if (!string.IsNullOrEmpty(ide[13]))
 								{
-									var Cupom = ide[13].Split(Convert.ToChar(";"));
+									var Cupom = ide[13].Split(';');
 									for (int i = 0; i < Cupom.Length; i++)
 									{
 										//Verifica se eh NFC-e a partir do tamanho da variavel, pois a NFC-e eh bem maior
@@ -315,8 +315,8 @@ namespace nfec
 											// These lists are split again for every coupon. They
 											// must have an entry at each coupon's index, including
 											// indexes that belong to key entries.
-											var mod = ide[17].Split(Convert.ToChar(";"));
-											var nECF = ide[18].Split(Convert.ToChar(";"));
+											var mod = ide[17].Split(';');
+											var nECF = ide[18].Split(';');
 											sw.WriteLine("<NFref>");
 											sw.WriteLine("      <refECF>");
 											sw.WriteLine("        <mod>" + mod[i].Trim() + "</mod>");
@@ -639,7 +639,7 @@ namespace nfec
 						if (!string.IsNullOrEmpty(autXML[0]))
 						{
 							//Separa os CNPJs dos clientes colocando em um array para verificacao
-							string[] DocumentsAutorizados = autXML[0].Split(Convert.ToChar(";"));
+							string[] DocumentsAutorizados = autXML[0].Split(';');
 							//Loop para verificacao de cada informacao do array
 							for (int i = 0; i < DocumentsAutorizados.Length; i++)
 							{
@@ -773,10 +773,10 @@ namespace nfec
                                 }
 								sw.WriteLine("             <cExportador>" + detProd[i, 65] + "</cExportador>");
 								//Separa as informacoes digitadas referente a Tag Adicoes na nota fiscal
-								string[] strAdicao_DI = detProd[i,66].Split(Convert.ToChar(";"));
-								string[] strSeqAdicao_DI = detProd[i,67].Split(Convert.ToChar(";"));
-								string[] strCodFabricante_DI = detProd[i,68].Split(Convert.ToChar(";"));
-								string[] strValorDesconto_DI = detProd[i,69].Split(Convert.ToChar(";"));
+								string[] strAdicao_DI = detProd[i,66].Split(';');
+								string[] strSeqAdicao_DI = detProd[i,67].Split(';');
+								string[] strCodFabricante_DI = detProd[i,68].Split(';');
+								string[] strValorDesconto_DI = detProd[i,69].Split(';');
 								for (int iCont = 0; iCont < strAdicao_DI.Length; iCont++)
 								{
 									//Se os campos estiverem preenchidos eh gerado este campo no arquivo XML
@@ -2255,13 +2255,13 @@ namespace nfec
 						if (transp[9] + transp[10] + transp[11] + transp[12] + transp[13] + transp[14] + transp[27] != string.Empty)
 						{
 							//'Verifica se o campo foi preenchido na nota, eh gerado este campo no arquivo XML
-							string[] arrquantidade = transp[9].Split(Convert.ToChar(";"));
-							string[] arrespecie = transp[10].Split(Convert.ToChar(";"));
-							string[] arrmarca = transp[11].Split(Convert.ToChar(";"));
-							string[] arrvolume = transp[12].Split(Convert.ToChar(";"));
-							string[] arrPesobrutoLiquid = transp[13].Split(Convert.ToChar(";"));
-							string[] arrpesolOfPesobrutoLiquid = transp[14].Split(Convert.ToChar(";"));
-							string[] arrLacreVol = transp[27].Split(Convert.ToChar(";"));
+							string[] arrquantidade = transp[9].Split(';');
+							string[] arrespecie = transp[10].Split(';');
+							string[] arrmarca = transp[11].Split(';');
+							string[] arrvolume = transp[12].Split(';');
+							string[] arrPesobrutoLiquid = transp[13].Split(';');
+							string[] arrpesolOfPesobrutoLiquid = transp[14].Split(';');
+							string[] arrLacreVol = transp[27].Split(';');
 
 							for (int an = 0; an < arrpesolOfPesobrutoLiquid.Length; an++)
 							{
@@ -2346,9 +2346,9 @@ namespace nfec
 							// Installments are parallel lists in cobr[3] to cobr[5]. Entry i of
 							// nDup pairs with entry i of dVenc and vDup, and empty numbers are
 							// skipped.
-							string[] arr_nDup = cobr[3].Split(Convert.ToChar(";"));
-							string[] arr_dVenc = cobr[4].Split(Convert.ToChar(";"));
-							string[] arr_vDup = cobr[5].Split(Convert.ToChar(";"));
+							string[] arr_nDup = cobr[3].Split(';');
+							string[] arr_dVenc = cobr[4].Split(';');
+							string[] arr_vDup = cobr[5].Split(';');
 
 							//Se o campo estiver preenchido na nota entao essas informacoes sao geradas no arquivo XML
 							for (int i = 0; i < arr_nDup.Length; i++)
@@ -2366,17 +2366,17 @@ namespace nfec
 						}
 
 						// Pag.
-                        string[] arr_tPag = pag[0].Split(Convert.ToChar(";"));
-						string[] arr_vPag = pag[1].Split(Convert.ToChar(";"));
-						string[] arr_tpIntegracao_CARD = pag[2].Split(Convert.ToChar(";"));
-						string[] arr_CNPJ_CARD = pag[3].Split(Convert.ToChar(";"));
-						string[] arr_tBand_CARD = pag[4].Split(Convert.ToChar(";"));
-						string[] arr_cAut_CARD = pag[5].Split(Convert.ToChar(";"));
+                        string[] arr_tPag = pag[0].Split(';');
+						string[] arr_vPag = pag[1].Split(';');
+						string[] arr_tpIntegracao_CARD = pag[2].Split(';');
+						string[] arr_CNPJ_CARD = pag[3].Split(';');
+						string[] arr_tBand_CARD = pag[4].Split(';');
+						string[] arr_cAut_CARD = pag[5].Split(';');
                         // Each pag field is a ";" list with one entry per payment, at the same
                         // positions. For example pag[0]="01;03" and pag[1]="50.00;120.00" give two
                         // detPag entries. arr_indPag is indexed without a length check, so pag[7]
                         // needs at least as many entries as pag[0].
-                        string[] arr_indPag = pag[7].Split(Convert.ToChar(";"));
+                        string[] arr_indPag = pag[7].Split(';');
 
 
 						// An empty pag[0] leaves out the whole pag group. The Split calls above
@@ -2457,7 +2457,7 @@ namespace nfec
 							// mesma tag
 							if (infAdic[1].Contains("|"))
 							{
-								string[] infAdicional = infAdic[1].Split(Convert.ToChar("|"));
+								string[] infAdicional = infAdic[1].Split('|');
 								for (int i = 0; i < infAdicional.Length; i++)
 								{
 									sw.WriteLine("\t\t\t<infCpl>" + SecurityElement.Escape(util.CortaTexto(infAdicional[i].Trim(), 5000)) + "</infCpl>");
