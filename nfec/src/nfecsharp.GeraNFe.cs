@@ -639,20 +639,20 @@ namespace nfec
 						if (!string.IsNullOrEmpty(autXML[0]))
 						{
 							//Separa os CNPJs dos clientes colocando em um array para verificacao
-							string[] DocumentsAutorizados = autXML[0].Split(';');
+							string[] DocumentosAutorizados = autXML[0].Split(';');
 							//Loop para verificacao de cada informacao do array
-							for (int i = 0; i < DocumentsAutorizados.Length; i++)
+							for (int i = 0; i < DocumentosAutorizados.Length; i++)
 							{
 								//Eh gerada a tag autXML para poder enviar o CNPJ/CPF dos clientes para verificacao 
 								//pela SEFAZ se eh permitido visualizar a nota fiscal
 								sw.WriteLine("\t\t<autXML>");
-								if (util.LimpaTexto(DocumentsAutorizados[i]).Length > 11)
+								if (util.LimpaTexto(DocumentosAutorizados[i]).Length > 11)
 								{
-									sw.WriteLine("\t\t\t<CNPJ>" + util.LimpaTexto(DocumentsAutorizados[i]) + "</CNPJ>");
+									sw.WriteLine("\t\t\t<CNPJ>" + util.LimpaTexto(DocumentosAutorizados[i]) + "</CNPJ>");
 								}
 								else
 								{
-									sw.WriteLine("\t\t\t<CPF>" + util.LimpaTexto(DocumentsAutorizados[i]) + "</CPF>");
+									sw.WriteLine("\t\t\t<CPF>" + util.LimpaTexto(DocumentosAutorizados[i]) + "</CPF>");
 								}
 								sw.WriteLine("\t\t</autXML>");
 							}
@@ -872,7 +872,7 @@ namespace nfec
 								string[] arr_dFab = detProd[i, 73].Split(';');
 								string[] arr_dVal = detProd[i, 74].Split(';');
 								string[] arr_cProdANVISA = detProd[i, 185].Split(';');
-								string[] arr_xMotivoIsecao = detProd[i, 205].Split(';');
+								string[] arr_xMotivoIsencao = detProd[i, 205].Split(';');
 								string[] arr_vPMC = detProd[i, 75].Split(';');
 
 								for (int f = 0; f < arr_cProdANVISA.Length; f++)
@@ -882,9 +882,9 @@ namespace nfec
 									{
 										sw.WriteLine("            <cProdANVISA>" + arr_cProdANVISA[f] + "</cProdANVISA>");
 									}
-									if (f <= arr_xMotivoIsecao.Length - 1 && !string.IsNullOrEmpty(arr_xMotivoIsecao[f]))
+									if (f <= arr_xMotivoIsencao.Length - 1 && !string.IsNullOrEmpty(arr_xMotivoIsencao[f]))
 									{
-										sw.WriteLine("            <xMotivoIsencao>" + arr_xMotivoIsecao[f] + "</xMotivoIsencao>");
+										sw.WriteLine("            <xMotivoIsencao>" + arr_xMotivoIsencao[f] + "</xMotivoIsencao>");
 									}
 									// For 3.10, batch data is written inside med. For 4.00 it was
 									// already written as rastro, so it is left out here.
@@ -2259,13 +2259,13 @@ namespace nfec
 							string[] arrespecie = transp[10].Split(';');
 							string[] arrmarca = transp[11].Split(';');
 							string[] arrvolume = transp[12].Split(';');
-							string[] arrPesobrutoLiquid = transp[13].Split(';');
-							string[] arrpesolOfPesobrutoLiquid = transp[14].Split(';');
+							string[] arrPesoLiquido = transp[13].Split(';');
+							string[] arrPesoBruto = transp[14].Split(';');
 							string[] arrLacreVol = transp[27].Split(';');
 
-							for (int an = 0; an < arrpesolOfPesobrutoLiquid.Length; an++)
+							for (int an = 0; an < arrPesoBruto.Length; an++)
 							{
-								if (arrquantidade[an] + arrespecie[an] + arrmarca[an] + arrvolume[an] + arrPesobrutoLiquid[an] + arrpesolOfPesobrutoLiquid[an] + arrLacreVol[an] != string.Empty)
+								if (arrquantidade[an] + arrespecie[an] + arrmarca[an] + arrvolume[an] + arrPesoLiquido[an] + arrPesoBruto[an] + arrLacreVol[an] != string.Empty)
 								{
 									sw.WriteLine("\t\t\t<vol>");
 									//Se o campo estiver preenchido na nota entao eh gerado este campo no arquivo XML
@@ -2289,15 +2289,15 @@ namespace nfec
 										sw.WriteLine("\t\t\t\t<nVol>" + arrvolume[an] + "</nVol>");
 									}
 									//Se o campo estiver preenchido na nota entao eh gerado este campo no arquivo XML
-									if (arrPesobrutoLiquid[an] != string.Empty)
+									if (arrPesoLiquido[an] != string.Empty)
 									{
 										// Weights use 3 decimals, e.g. "12.5" → "12.500".
-										sw.WriteLine("\t\t\t\t<pesoL>" + util.FormataValor(arrPesobrutoLiquid[an], 3) + "</pesoL>");
+										sw.WriteLine("\t\t\t\t<pesoL>" + util.FormataValor(arrPesoLiquido[an], 3) + "</pesoL>");
 									}
 									//Se o campo estiver preenchido na nota entao eh gerado este campo no arquivo XML
-									if (arrpesolOfPesobrutoLiquid[an] != string.Empty)
+									if (arrPesoBruto[an] != string.Empty)
 									{
-										sw.WriteLine("\t\t\t\t<pesoB>" + util.FormataValor(arrpesolOfPesobrutoLiquid[an], 3) + "</pesoB>");
+										sw.WriteLine("\t\t\t\t<pesoB>" + util.FormataValor(arrPesoBruto[an], 3) + "</pesoB>");
 									}
 									//Se o campo estiver preenchido na nota entao eh gerado este campo no arquivo XML
 									if (arrLacreVol[an] != string.Empty)
