@@ -406,7 +406,7 @@ namespace nfec
 							//gerada a tag idEstrangeiro em vez da tag CNPJ
 							if (dest[8].ToUpper() == "EX")
 							{
-								sw.WriteLine("          <idEstrangeiro>" + (string.IsNullOrEmpty(dest[38]) ? "" : dest[38]) + "</idEstrangeiro>");
+								sw.WriteLine("          <idEstrangeiro>" + dest[38] + "</idEstrangeiro>");
 								//Se nao eh gerada tag CNPJ ou para pessoa fisica a tag CPF
 							}
 							else
@@ -2065,7 +2065,7 @@ namespace nfec
 						}
 						sw.WriteLine("\t\t\t</ICMSTot>");
 						//Se os campos estiverem preenchidos na nota entao eh gerada esta tag no arquivo XML
-						if (total[14] != string.Empty && Convert.ToDouble(total[14].ToString()) > 0)
+						if (total[14] != string.Empty && Convert.ToDouble(total[14]) > 0)
 						{
 							sw.WriteLine("\t\t\t<ISSQNtot>");
 							if (total[14] != string.Empty)
@@ -2191,12 +2191,12 @@ namespace nfec
 								sw.WriteLine("\t\t\t\t<xNome>" + util.CortaTexto(util.LimpaTexto(transp[2]), 60) + "</xNome>");
 							}
 							//Se o campo estiver preenchido na nota entao eh gerado este campo no arquivo XML
-							if (transp[3] != string.Empty && transp[3] != "")
+							if (transp[3] != string.Empty)
 							{
 								sw.WriteLine("\t\t\t\t<IE>" + util.LimpaTexto(transp[3]) + "</IE>");
 							}
 							//Se o campo estiver preenchido na nota entao eh gerado este campo no arquivo XML
-							if (transp[4] != string.Empty && transp[4] != "")
+							if (transp[4] != string.Empty)
 							{
 								sw.WriteLine("\t\t\t\t<xEnder>" + util.LimpaTexto(transp[4]) + "</xEnder>");
 							}
@@ -2206,7 +2206,7 @@ namespace nfec
 								sw.WriteLine("\t\t\t\t<xMun>" + util.LimpaTexto(transp[5]) + "</xMun>");
 							}
 							//Se o campo estiver preenchido na nota entao eh gerado este campo no arquivo XML
-							if (transp[6] != string.Empty && transp[6] != "")
+							if (transp[6] != string.Empty)
 							{
 								sw.WriteLine("\t\t\t\t<UF>" + transp[6] + "</UF>");
 							}
