@@ -132,7 +132,7 @@ namespace nfec
                     // the content disagree. Convert.ToInt32 throws on non-numeric mod, serie, nNF,
                     // tpEmis or cNF; the outer catch handles that, and no file has been created
                     // yet.
-                    string IDNfe = "NFe" + this.ChaveAcessoNFe(util.CodUFIBGE((Registro.GetValue("UnidadeFederada").ToString())).ToString(), ide[7], Registro.GetValue("CNPJ").ToString(), Convert.ToInt32(ide[4]), Convert.ToInt32(ide[5]), Convert.ToInt32(ide[6]), Convert.ToInt32(ide[11]), Convert.ToInt32(ide[1]));
+                    string IDNfe = "NFe" + this.ChaveAcessoNFe(util.CodUFIBGE(Registro.GetValue("UnidadeFederada").ToString()).ToString(), ide[7], Registro.GetValue("CNPJ").ToString(), Convert.ToInt32(ide[4]), Convert.ToInt32(ide[5]), Convert.ToInt32(ide[6]), Convert.ToInt32(ide[11]), Convert.ToInt32(ide[1]));
 					RetornoNFe = IDNfe;
 					// An empty PathPrincipal falls back to the executable folder. The file name is
 					// the Id, e.g. "NFe" + 44 digits + ".xml", so the same invoice key overwrites
@@ -171,8 +171,8 @@ namespace nfec
                                 sw.WriteLine("\t\t\t<indPag>" + ide[3] + "</indPag>");
                             }
 							sw.WriteLine("\t\t\t<mod>" + ide[4] + "</mod>");
-							sw.WriteLine("\t\t\t<serie>" + (ide[5]).Trim() + "</serie>");
-							sw.WriteLine("\t\t\t<nNF>" + (ide[6]).Trim() + "</nNF>");
+							sw.WriteLine("\t\t\t<serie>" + ide[5].Trim() + "</serie>");
+							sw.WriteLine("\t\t\t<nNF>" + ide[6].Trim() + "</nNF>");
 
                             sw.WriteLine("\t\t\t<dhEmi>" + ide[7] + "</dhEmi>");
                             if (ide[8] != string.Empty)
@@ -470,7 +470,7 @@ namespace nfec
 							// IE is written only when dest[13] is filled and indIEDest (dest[37])
 							// is not "2". The second clause adds no new cases, because "9" already
 							// differs from "2".
-							if ((((!string.IsNullOrEmpty(dest[13]) && dest[37] != ("2")) || (!string.IsNullOrEmpty(dest[13]) && dest[37] == ("9")))))
+							if ((!string.IsNullOrEmpty(dest[13]) && dest[37] != "2") || (!string.IsNullOrEmpty(dest[13]) && dest[37] == "9"))
 							{
 								sw.WriteLine("\t\t\t<IE>" + dest[13] + "</IE>");
 							}
@@ -560,7 +560,7 @@ namespace nfec
 
 					// The delivery group is triggered by the street dest[30]. An empty street
 					// drops the whole group, even if the other delivery fields are filled.
-					if ((!string.IsNullOrEmpty(dest[30])))
+					if (!string.IsNullOrEmpty(dest[30]))
                      {
 							//Informacoes do local de Entrega
 							sw.WriteLine("\t\t<entrega>");
@@ -660,7 +660,7 @@ namespace nfec
 						for (int i = 0; i < detProd.GetLength(0); i++)
 						{
 							// nItem is 1-based, so row 0 of detProd becomes nItem="1".
-							sw.WriteLine("\t\t<det nItem=\"" + (i + (1)) + "\">");
+							sw.WriteLine("\t\t<det nItem=\"" + (i + 1) + "\">");
 							sw.WriteLine("\t\t\t<prod>");
                             
 							sw.WriteLine("\t\t\t\t<cProd>" + detProd[i, 0] + "</cProd>");
@@ -831,7 +831,7 @@ namespace nfec
 							//Novas Tags da versao 4.0
 							if (Registro.GetValue("VerProc").ToString() == "4.00")
 							{
-								if (!(string.IsNullOrEmpty(detProd[i, 71])))
+								if (!string.IsNullOrEmpty(detProd[i, 71]))
 								{
 									string[] arr_nLote = detProd[i, 71].Split(';');
 									string[] arr_qLote = detProd[i, 72].Split(';');
@@ -1230,7 +1230,7 @@ namespace nfec
 
 									sw.WriteLine("      </ICMS30>");
 								}
-                                else if ((detProd[i, 18] == "40" || detProd[i, 18] == "41" || detProd[i, 18] == "50"))
+                                else if (detProd[i, 18] == "40" || detProd[i, 18] == "41" || detProd[i, 18] == "50")
                                 {
 									sw.WriteLine("      <ICMS40>");
                                     sw.WriteLine("       <orig>" + detProd[i, 17] + "</orig>");
