@@ -1,24 +1,8 @@
 using System;
-using System.Data;
-using System.Data.SqlClient;
 using System.IO;
-using System.Linq;
-using System.Net.Mail;
-using System.Net.Security;
-using System.Net.Sockets;
 using System.Security;
-using System.Security.Cryptography.X509Certificates;
-using System.Security.Cryptography.Xml;
-using System.Security.Cryptography;
-using System.ServiceModel;
-using System.Timers;
 using System.Windows.Forms;
-using System.Xml.Serialization;
-using System.Xml.Schema;
-using System.Web.Services;
-using System.Web.Mail;
 using Microsoft.Win32;
-using AegisImplicitMail;
 
 namespace nfec
 {
