@@ -1,16 +1,8 @@
 using System;
-using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using System.IO;
 using System.Xml;
-using System.Xml.Serialization;
-using System.Security.Cryptography.X509Certificates;
-using System.Security.Cryptography.Xml;
-using System.Security.Cryptography;
-using System.Web.Services.Protocols;
-using System.Web.Services;
-using System.ServiceModel;
 
 namespace nfec
 {
