@@ -73,10 +73,10 @@ namespace nfec
                     {
                         // The signed event lines are kept in this builder because they are reused
                         // after sending, to build the processed-event file.
-                        StringBuilder strCCeLote = new StringBuilder();
-                        string strloteCCe = sPathBase + "\\nfe\\arquivos\\CCe\\" + chnfe + "-CCe.xml";
+                        StringBuilder eventoAssinado = new StringBuilder();
+                        string pathLote = sPathBase + "\\nfe\\arquivos\\CCe\\" + chnfe + "-CCe.xml";
                         using StreamReader sr = new StreamReader(pathassinada);
-                        GravarXML = new StreamWriter(strloteCCe);
+                        GravarXML = new StreamWriter(pathLote);
                         bool escreveu = true;
                         try
                         {
@@ -86,15 +86,15 @@ namespace nfec
                             // around the signed event exactly as read from disk.
                             GravarXML.WriteLine("<idLote>999</idLote>");
                             while (sr.EndOfStream != true)
-                                strCCeLote.AppendLine(sr.ReadLine());
-                            GravarXML.WriteLine(strCCeLote.ToString());
+                                eventoAssinado.AppendLine(sr.ReadLine());
+                            GravarXML.WriteLine(eventoAssinado.ToString());
                             GravarXML.WriteLine("</envEvento>");
                         }
                         catch (Exception erro)
                         {
                             sRetornoCCe += util.MostrarMensagem("Falha na tentativa de escrita do arquivo CC-e de lote." + "\r\n" +
                                             "Contate o administrador de sistemas." + "\r\n" +
-                                            strloteCCe + "\r\n" +
+                                            pathLote + "\r\n" +
                                             erro.Message, "CC-e",
                                             MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             escreveu = false;
@@ -113,7 +113,7 @@ namespace nfec
 
                             sRetornoCCe = WsNFe.CCeRecepcao(util.ParametroConfig("NoSerieCertificado", "xxx", "nfe"),
                                                             util.ParametroConfig("NFeRecepcaoEvento", "", "nfe"),
-                                                            strloteCCe, util.ParametroConfig("AtivaTrace", "0", "nfe") == "1");
+                                                            pathLote, util.ParametroConfig("AtivaTrace", "0", "nfe") == "1");
 
                             // An empty reply from the service skips all processing and the method
                             // returns that empty text.
@@ -122,7 +122,7 @@ namespace nfec
                                 System.Text.StringBuilder AutXML = new StringBuilder();
                                 AutXML.AppendLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                                 AutXML.AppendLine("<procEventoNFe versao=\"1.00\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
-                                AutXML.AppendLine(strCCeLote.ToString().Trim());
+                                AutXML.AppendLine(eventoAssinado.ToString().Trim());
                                 AutXML.AppendLine("<retEvento versao=\"1.00\">");
                                 XmlDocument doc = new XmlDocument();
                                 // The response is read from a fixed file name, not from the
@@ -207,7 +207,7 @@ namespace nfec
             if (util.Autentica())
             {
                 #region Mapeamento do Evento
-                System.Text.StringBuilder EnvCCe = new System.Text.StringBuilder();
+                System.Text.StringBuilder EnvManifestacao = new System.Text.StringBuilder();
 
                 chnfe = util.LimpaTexto(chnfe.Trim());
 
@@ -229,33 +229,33 @@ namespace nfec
                         break;
                 }
 
-                EnvCCe.Append("<evento versao=\"1.00\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
-                EnvCCe.Append("<infEvento Id=\"ID" + tpEvento + chnfe + String.Format("{0:D2}", Convert.ToInt32(seq)) + "\">");
+                EnvManifestacao.Append("<evento versao=\"1.00\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
+                EnvManifestacao.Append("<infEvento Id=\"ID" + tpEvento + chnfe + String.Format("{0:D2}", Convert.ToInt32(seq)) + "\">");
                 // Code 91 is used as the receiving body for these events instead of the configured
                 // state code used for correction letters.
-                EnvCCe.Append("<cOrgao>91</cOrgao>");
-                EnvCCe.Append("<tpAmb>" + util.ParametroConfig("Ambiente", "2", "nfe") + "</tpAmb>");
-                EnvCCe.Append("<CNPJ>" + util.LimpaTexto(util.ParametroConfig("CNPJ", string.Empty, "nfe")) + "</CNPJ>");
-                EnvCCe.Append("<chNFe>" + chnfe + "</chNFe>");
-                EnvCCe.Append("<dhEvento>" + dhEvento + "</dhEvento>");
-                EnvCCe.Append("<tpEvento>" + tpEvento + "</tpEvento>");
-                EnvCCe.Append("<nSeqEvento>" + seq.Trim() + "</nSeqEvento>");
-                EnvCCe.Append("<verEvento>1.00</verEvento>");
-                EnvCCe.Append("<detEvento versao=\"1.00\">");
-                EnvCCe.Append("  <descEvento>" + sDescEvento + "</descEvento>");
+                EnvManifestacao.Append("<cOrgao>91</cOrgao>");
+                EnvManifestacao.Append("<tpAmb>" + util.ParametroConfig("Ambiente", "2", "nfe") + "</tpAmb>");
+                EnvManifestacao.Append("<CNPJ>" + util.LimpaTexto(util.ParametroConfig("CNPJ", string.Empty, "nfe")) + "</CNPJ>");
+                EnvManifestacao.Append("<chNFe>" + chnfe + "</chNFe>");
+                EnvManifestacao.Append("<dhEvento>" + dhEvento + "</dhEvento>");
+                EnvManifestacao.Append("<tpEvento>" + tpEvento + "</tpEvento>");
+                EnvManifestacao.Append("<nSeqEvento>" + seq.Trim() + "</nSeqEvento>");
+                EnvManifestacao.Append("<verEvento>1.00</verEvento>");
+                EnvManifestacao.Append("<detEvento versao=\"1.00\">");
+                EnvManifestacao.Append("  <descEvento>" + sDescEvento + "</descEvento>");
                 // xJust is written only when non-empty after trimming.
                 if (xJust.Trim() != string.Empty)
-                    EnvCCe.Append("  <xJust>" + System.Security.SecurityElement.Escape(xJust.Trim()) + "</xJust>");
-                EnvCCe.Append("</detEvento>");
-                EnvCCe.Append("</infEvento>");
-                EnvCCe.Append("</evento>");
+                    EnvManifestacao.Append("  <xJust>" + System.Security.SecurityElement.Escape(xJust.Trim()) + "</xJust>");
+                EnvManifestacao.Append("</detEvento>");
+                EnvManifestacao.Append("</infEvento>");
+                EnvManifestacao.Append("</evento>");
                 #endregion
 
                 #region Geração do Arquivo XML
                 string sPathBase = util.ParametroConfig("PathPrincipal", Application.StartupPath, "nfe");
                 string path = sPathBase + "\\nfe\\arquivos\\ConfRecebto" + chnfe + ".xml";
                 StreamWriter GravarXML = new StreamWriter(path);
-                GravarXML.Write(EnvCCe.ToString());
+                GravarXML.Write(EnvManifestacao.ToString());
                 GravarXML.Close();
                 #endregion
 
@@ -266,12 +266,12 @@ namespace nfec
                     string pathassinada = sPathBase + "\\nfe\\arquivos\\assinado\\ConfRecebto" + chnfe + "-assinado.xml";
                     if (File.Exists(pathassinada))
                     {
-                        StringBuilder strCCeLote = new StringBuilder();
+                        StringBuilder eventoAssinado = new StringBuilder();
                         // Unlike correction letters, this batch file is placed under the
                         // signed-files folder.
-                        string strloteCCe = sPathBase + "\\nfe\\arquivos\\assinado\\ConfRecebto\\" + chnfe + "-ConfRecebto.xml";
+                        string pathLote = sPathBase + "\\nfe\\arquivos\\assinado\\ConfRecebto\\" + chnfe + "-ConfRecebto.xml";
                         using StreamReader sr = new StreamReader(pathassinada);
-                        GravarXML = new StreamWriter(strloteCCe);
+                        GravarXML = new StreamWriter(pathLote);
                         bool escreveu = true;
                         try
                         {
@@ -279,15 +279,15 @@ namespace nfec
                             GravarXML.WriteLine("<envEvento versao=\"1.00\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
                             GravarXML.WriteLine("<idLote>999</idLote>");
                             while (sr.EndOfStream != true)
-                                strCCeLote.AppendLine(sr.ReadLine());
-                            GravarXML.WriteLine(strCCeLote.ToString());
+                                eventoAssinado.AppendLine(sr.ReadLine());
+                            GravarXML.WriteLine(eventoAssinado.ToString());
                             GravarXML.WriteLine("</envEvento>");
                         }
                         catch (Exception erro)
                         {
                             sRetorno += util.MostrarMensagem("Falha na tentativa de escrita do arquivo de lote do evento Manifestação do Destinatário." + "\r\n" +
                                             "Contate o administrador de sistemas." + "\r\n" +
-                                            strloteCCe + "\r\n" +
+                                            pathLote + "\r\n" +
                                             erro.Message, "Manifestação do Destinatário",
                                             MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             escreveu = false;
@@ -306,7 +306,7 @@ namespace nfec
                             // written for this event type.
                             sRetorno = WsNFe.ManifestacaoRecepcao(util.ParametroConfig("NoSerieCertificado", "xxx", "nfe"),
                                                                     util.ParametroConfig("NFeManifestacao", "", "nfe"),
-                                                                    strloteCCe, util.ParametroConfig("AtivaTrace", "0", "nfe") == "1");
+                                                                    pathLote, util.ParametroConfig("AtivaTrace", "0", "nfe") == "1");
                             #endregion
 
                         }
@@ -500,19 +500,19 @@ namespace nfec
                     #endregion
 
                     #region Envio do arquivo Envio
-                    string sRet = String.Empty;
+                    string sPathRetorno = String.Empty;
                     if (File.Exists(arquivo))
                     {
                         // Envia o arquivo
                         util WsNFe = new util();
-                        sRet = WsNFe.NFeDownloadNF(util.ParametroConfig("NoSerieCertificado", "xxx", "nfe"),
+                        sPathRetorno = WsNFe.NFeDownloadNF(util.ParametroConfig("NoSerieCertificado", "xxx", "nfe"),
                                                     url, arquivo, util.ParametroConfig("AtivaTrace", "0", "nfe") == "1");
-                        if (sRet != string.Empty)
+                        if (sPathRetorno != string.Empty)
                         {
                             XmlDocument doc = new XmlDocument();
                             // The service call returns the path of the saved response file, which
                             // is loaded here.
-                            doc.Load(sRet);
+                            doc.Load(sPathRetorno);
 
                             // Success is detected by both words appearing in the response text,
                             // each at a position greater than zero.
@@ -523,7 +523,7 @@ namespace nfec
                                 if (File.Exists(sPathDest))
                                     File.Delete(sPathDest);
 
-                                File.Move(sRet, sPathDest);
+                                File.Move(sPathRetorno, sPathDest);
                                 return sPathDest;
                             }
                             else
