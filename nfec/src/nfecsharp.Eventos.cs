@@ -85,7 +85,7 @@ namespace nfec
                             // The batch id is always 999; the request is wrapped in envEvento
                             // around the signed event exactly as read from disk.
                             GravarXML.WriteLine("<idLote>999</idLote>");
-                            while (sr.EndOfStream != true)
+                            while (!sr.EndOfStream)
                                 eventoAssinado.AppendLine(sr.ReadLine());
                             GravarXML.WriteLine(eventoAssinado.ToString());
                             GravarXML.WriteLine("</envEvento>");
@@ -117,7 +117,7 @@ namespace nfec
 
                             // An empty reply from the service skips all processing and the method
                             // returns that empty text.
-                            if (sRetornoCCe.ToString() != string.Empty)
+                            if (sRetornoCCe != string.Empty)
                             {
                                 System.Text.StringBuilder AutXML = new StringBuilder();
                                 AutXML.AppendLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
@@ -278,7 +278,7 @@ namespace nfec
                             GravarXML.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                             GravarXML.WriteLine("<envEvento versao=\"1.00\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
                             GravarXML.WriteLine("<idLote>999</idLote>");
-                            while (sr.EndOfStream != true)
+                            while (!sr.EndOfStream)
                                 eventoAssinado.AppendLine(sr.ReadLine());
                             GravarXML.WriteLine(eventoAssinado.ToString());
                             GravarXML.WriteLine("</envEvento>");
