@@ -68,7 +68,7 @@ namespace nfec
                 // is discarded, and an empty string is returned.
                 validade = CUtil.NfeDataCert(keyQuery.GetValue("NoSerieCertificado").ToString());
             }
-            catch (Exception e) { e.ToString(); }
+            catch (Exception) { }
             finally 
             {
                 keyQuery?.Close();
@@ -102,9 +102,7 @@ namespace nfec
                 // different bytes, and a different hash, on systems with other regional settings.
                 byte[] encodedbytes = System.Text.Encoding.Default.GetBytes(texto);
                 System.Security.Cryptography.SHA1CryptoServiceProvider hashsha1 = new System.Security.Cryptography.SHA1CryptoServiceProvider();
-                string hash = BitConverter.ToString(hashsha1.ComputeHash(encodedbytes)).Replace("-", "");
-                // Returns the Base64 of the 20 raw SHA-1 bytes, 28 characters long. The hex string
-                // computed above is not used in the result.
+                // Returns the Base64 of the 20 raw SHA-1 bytes, 28 characters long.
                 return Convert.ToBase64String(hashsha1.ComputeHash(encodedbytes));
             }
             catch (Exception e)
