@@ -127,9 +127,9 @@ namespace nfec
 
             //Multiplicadores
             string mult = "6543298765432";
-            int[] num = new int[14];
-            int[] res = new int[2]; res[0] = 0; res[1] = 0;
-            int[] valida = new int[2]; valida[0] = 0; valida[1] = 0;
+            int[] digitos = new int[14];
+            int[] soma = new int[2]; soma[0] = 0; soma[1] = 0;
+            int[] resto = new int[2]; resto[0] = 0; resto[1] = 0;
             bool[] resultValidacao = new bool[2]; resultValidacao[0] = false; resultValidacao[1] = false;
 
             // All zeros would pass the digit arithmetic, because every sum is 0 and every check
@@ -145,11 +145,11 @@ namespace nfec
                     // Any non-digit, or a string shorter than 14 characters after the separators
                     // are removed, throws here and is caught below as an invalid CNPJ. A value
                     // with more than 14 characters is only checked on its first 14.
-                    num[i] = int.Parse(cnpj.Substring(i, 1));
+                    digitos[i] = int.Parse(cnpj.Substring(i, 1));
                     if (i <= 11)
-                        res[0] += (num[i] * int.Parse(mult.Substring(i + 1, 1)));  //soma das 12 primeiras posições multiplicado por seu aparecimento no documento
+                        soma[0] += (digitos[i] * int.Parse(mult.Substring(i + 1, 1)));  //soma das 12 primeiras posições multiplicado por seu aparecimento no documento
                     if (i <= 12)
-                        res[1] += (num[i] * int.Parse(mult.Substring(i, 1)));  //soma das 13 primeiras posições multiplicado por seu aparecimento no documento
+                        soma[1] += (digitos[i] * int.Parse(mult.Substring(i, 1)));  //soma das 13 primeiras posições multiplicado por seu aparecimento no documento
                 }
 
                 //CÁLCULO P/ VERIFICAÇÃO DE CPF / CGC
@@ -158,11 +158,11 @@ namespace nfec
                     // A remainder of 0 or 1 requires the check digit to be 0. Otherwise the digit
                     // must be 11 minus the remainder. For example, a sum of 200 gives 200 % 11 =
                     // 2, so the digit must be 9.
-                    valida[j] = res[j] % 11;
-                    if (valida[j] == 0 || valida[j] == 1)
-                        resultValidacao[j] = (num[12 + j] == 0);
+                    resto[j] = soma[j] % 11;
+                    if (resto[j] == 0 || resto[j] == 1)
+                        resultValidacao[j] = (digitos[12 + j] == 0);
                     else
-                        resultValidacao[j] = (num[12 + j] == (11 - valida[j]));
+                        resultValidacao[j] = (digitos[12 + j] == (11 - resto[j]));
                 }
 
                 return (resultValidacao[0] && resultValidacao[1]);
