@@ -199,10 +199,10 @@ namespace nfec
                     // check relies on that to reach its "not localizado" message. If the nfe key
                     // itself is absent, keyQuery is null and each block reports its own parameter
                     // as missing.
-                    string id = keyQuery.GetValue("Ambiente").ToString();
+                    string valor = keyQuery.GetValue("Ambiente").ToString();
                     // The non-short-circuit & gives the same result as && here, because both
                     // operands are plain string comparisons.
-                    if ((id != "1") & (id != "2"))
+                    if ((valor != "1") & (valor != "2"))
                     {
                         nErroValidacao++;
                         strRetorno.Append("##" + nErroValidacao.ToString() + ". Ambiente configurado inválido. Valores válidos:\r\n1 - Produção;\r\n2 - Homologação.\r\n\r\n");
@@ -216,8 +216,8 @@ namespace nfec
                 // **************************************
                 try
                 {
-                    string id = keyQuery.GetValue("AtivaTrace").ToString();
-                    if ((id != "0") & (id != "1"))
+                    string valor = keyQuery.GetValue("AtivaTrace").ToString();
+                    if ((valor != "0") & (valor != "1"))
                     {
                         nErroValidacao++;
                         strRetorno.Append("##" + nErroValidacao.ToString() + ". Valor para trace configurado errado. Valores válidos:\r\n0 - Desativado;\r\n1 - Ativado.\r\n\r\n");
@@ -231,17 +231,17 @@ namespace nfec
                 // **************************************
                 try
                 {
-                    string id = keyQuery.GetValue("CNPJ").ToString();
-                    if (id == string.Empty)
+                    string valor = keyQuery.GetValue("CNPJ").ToString();
+                    if (valor == string.Empty)
                     {
                         nErroValidacao++;
                         strRetorno.Append("##" + nErroValidacao.ToString() + ". Informe um valor válido para o parametro CNPJ.\r\n\r\n");
                         result = false;
                     }
-                    else if (!validaCnpj(id))
+                    else if (!validaCnpj(valor))
                     {
                         nErroValidacao++;
-                        strRetorno.Append("##" + nErroValidacao.ToString() + ". CNPJ (" + id + ") informado na chave de parametros é inválido.\r\n\r\n");
+                        strRetorno.Append("##" + nErroValidacao.ToString() + ". CNPJ (" + valor + ") informado na chave de parametros é inválido.\r\n\r\n");
                         result = false;
                     }
                 }
@@ -252,10 +252,10 @@ namespace nfec
                 // **************************************
                 try
                 {
-                    string id = keyQuery.GetValue("DanfeCanhoto").ToString();
+                    string valor = keyQuery.GetValue("DanfeCanhoto").ToString();
                     // The accepted set is 1, 2, 4 and 5, which is wider than the two values listed
                     // in the message below.
-                    if ((id != "1") && (id != "2") && (id != "4") && (id != "5"))
+                    if ((valor != "1") && (valor != "2") && (valor != "4") && (valor != "5"))
                     {
                         nErroValidacao++;
                         strRetorno.Append("##" + nErroValidacao.ToString() + ". Valor para o parametro 'DanfeCanhoto' é inválido. Valores válidos: 1 - Canhoto na parte Inferior; 2 - Canhoto na parte inferior.\r\n\r\n");
@@ -269,11 +269,11 @@ namespace nfec
                 // **************************************
                 try
                 {
-                    string id = keyQuery.GetValue("DanfeLogo").ToString();
-                    if (!System.IO.File.Exists(id))
+                    string valor = keyQuery.GetValue("DanfeLogo").ToString();
+                    if (!System.IO.File.Exists(valor))
                     {
                         nErroValidacao++;
-                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Path '" + id + " para logomarca não localizado.'\r\n\r\n");
+                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Path '" + valor + " para logomarca não localizado.'\r\n\r\n");
                         result = false;
                     }                    
                 }
@@ -284,9 +284,9 @@ namespace nfec
                 // **************************************
                 try
                 {
-                    string id = keyQuery.GetValue("DanfeTpDesc").ToString();
+                    string valor = keyQuery.GetValue("DanfeTpDesc").ToString();
                     // The value 3 is accepted here even though the message lists only 0 to 2.
-                    if ((id != "0") & (id != "1") & (id != "2") & (id != "3"))
+                    if ((valor != "0") & (valor != "1") & (valor != "2") & (valor != "3"))
                     {
                         nErroValidacao++;
                         strRetorno.Append("##" + nErroValidacao.ToString() + ". Valor inválido para o parametro 'DanfeTpDesc'. Valores esperados:\r\n0 - Oculta coluna desconto;\r\n1 - Desconto em %;\r\n2 - Desconto em R$.\r\n\r\n");
@@ -303,18 +303,18 @@ namespace nfec
                 {
                     // This value is trimmed before the existence check, but DataPacketFormSeg
                     // below is not, so stray spaces fail only that one.
-                    string id = keyQuery.GetValue("DataPacket").ToString().Trim();
-                    if (!System.IO.File.Exists(id))
+                    string valor = keyQuery.GetValue("DataPacket").ToString().Trim();
+                    if (!System.IO.File.Exists(valor))
                     {
                         nErroValidacao++;
-                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Path '" + id + "' do arquivo XTR não localizado.'\r\nVerificar parametro 'DataPacket'\r\n\r\n");
+                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Path '" + valor + "' do arquivo XTR não localizado.'\r\nVerificar parametro 'DataPacket'\r\n\r\n");
                         result = false;
                     }
                     else
                     {
                         // The reader is closed in finally so the XTR file is not left locked when
                         // ReadLine throws.
-                        System.IO.StreamReader sr = new System.IO.StreamReader(id);
+                        System.IO.StreamReader sr = new System.IO.StreamReader(valor);
                         bool temCampoVersao = false;
                         try
                         {
@@ -351,16 +351,16 @@ namespace nfec
                 // **************************************
                 try
                 {
-                    string id = keyQuery.GetValue("DataPacketFormSeg").ToString();
-                    if (!System.IO.File.Exists(id))
+                    string valor = keyQuery.GetValue("DataPacketFormSeg").ToString();
+                    if (!System.IO.File.Exists(valor))
                     {
                         nErroValidacao++;
-                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Path '" + id + "' do arquivo XTR não localizado.'\r\nVerificar parametro 'DataPacketFormSeg'\r\n\r\n");
+                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Path '" + valor + "' do arquivo XTR não localizado.'\r\nVerificar parametro 'DataPacketFormSeg'\r\n\r\n");
                         result = false;
                     }
                     else
                     {
-                        System.IO.StreamReader sr = new System.IO.StreamReader(id);
+                        System.IO.StreamReader sr = new System.IO.StreamReader(valor);
                         bool temCampoVersao = false;
                         try
                         {
@@ -409,15 +409,15 @@ namespace nfec
                 // Diretório Principal + "\\nfe"
                 try
                 {
-                    string id = keyQuery.GetValue("PathPrincipal").ToString().Trim();
+                    string valor = keyQuery.GetValue("PathPrincipal").ToString().Trim();
                     
                     // Each folder below is checked separately and re-reads PathPrincipal. A
                     // missing value therefore produces one "not localizado" entry per folder, not
                     // a single one.
-                    if (!System.IO.Directory.Exists(id + "\\nfe"))
+                    if (!System.IO.Directory.Exists(valor + "\\nfe"))
                     {
                         nErroValidacao++;
-                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + id + "\\nfe' não localizado.\r\n\r\n");
+                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + valor + "\\nfe' não localizado.\r\n\r\n");
                         result = false;
                     }
                 }
@@ -426,12 +426,12 @@ namespace nfec
                 // Diretório Principal + "\\nfe\\arquivos"
                 try
                 {
-                    string id = keyQuery.GetValue("PathPrincipal").ToString().Trim();
+                    string valor = keyQuery.GetValue("PathPrincipal").ToString().Trim();
 
-                    if (!System.IO.Directory.Exists(id + "\\nfe\\arquivos"))
+                    if (!System.IO.Directory.Exists(valor + "\\nfe\\arquivos"))
                     {
                         nErroValidacao++;
-                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + id + "\\nfe\\arquivos' não localizado.\r\n\r\n");
+                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + valor + "\\nfe\\arquivos' não localizado.\r\n\r\n");
                         result = false;
                     }
                 }
@@ -440,12 +440,12 @@ namespace nfec
                 // Diretório Principal + "\\nfe\\arquivos\\assinado"
                 try
                 {
-                    string id = keyQuery.GetValue("PathPrincipal").ToString().Trim();
+                    string valor = keyQuery.GetValue("PathPrincipal").ToString().Trim();
 
-                    if (!System.IO.Directory.Exists(id + "\\nfe\\arquivos\\assinado"))
+                    if (!System.IO.Directory.Exists(valor + "\\nfe\\arquivos\\assinado"))
                     {
                         nErroValidacao++;
-                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + id + "\\nfe\\arquivos\\assinado' não localizado.\r\n\r\n");
+                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + valor + "\\nfe\\arquivos\\assinado' não localizado.\r\n\r\n");
                         result = false;
                     }
                 }
@@ -454,12 +454,12 @@ namespace nfec
                 // Diretório Principal + "\\nfe\\arquivos\\assinado\\cancelamento"
                 try
                 {
-                    string id = keyQuery.GetValue("PathPrincipal").ToString().Trim();
+                    string valor = keyQuery.GetValue("PathPrincipal").ToString().Trim();
 
-                    if (!System.IO.Directory.Exists(id + "\\nfe\\arquivos\\assinado\\cancelamento"))
+                    if (!System.IO.Directory.Exists(valor + "\\nfe\\arquivos\\assinado\\cancelamento"))
                     {
                         nErroValidacao++;
-                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + id + "\\nfe\\arquivos\\assinado\\cancelamento' não localizado.\r\n\r\n");
+                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + valor + "\\nfe\\arquivos\\assinado\\cancelamento' não localizado.\r\n\r\n");
                         result = false;
                     }
                 }
@@ -468,12 +468,12 @@ namespace nfec
                 // Diretório Principal + "\\nfe\\arquivos\\assinado\\inutilizacao"
                 try
                 {
-                    string id = keyQuery.GetValue("PathPrincipal").ToString().Trim();
+                    string valor = keyQuery.GetValue("PathPrincipal").ToString().Trim();
 
-                    if (!System.IO.Directory.Exists(id + "\\nfe\\arquivos\\assinado\\inutilizacao"))
+                    if (!System.IO.Directory.Exists(valor + "\\nfe\\arquivos\\assinado\\inutilizacao"))
                     {
                         nErroValidacao++;
-                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + id + "\\nfe\\arquivos\\assinado\\inutilizacao' não localizado.\r\n\r\n");
+                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + valor + "\\nfe\\arquivos\\assinado\\inutilizacao' não localizado.\r\n\r\n");
                         result = false;
                     }
                 }
@@ -482,12 +482,12 @@ namespace nfec
                 // Diretório Principal + "\\nfe\\arquivos\\gerados"
                 try
                 {
-                    string id = keyQuery.GetValue("PathPrincipal").ToString().Trim();
+                    string valor = keyQuery.GetValue("PathPrincipal").ToString().Trim();
 
-                    if (!System.IO.Directory.Exists(id + "\\nfe\\arquivos\\gerados"))
+                    if (!System.IO.Directory.Exists(valor + "\\nfe\\arquivos\\gerados"))
                     {
                         nErroValidacao++;
-                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + id + "\\nfe\\arquivos\\gerados' não localizado.\r\n\r\n");
+                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + valor + "\\nfe\\arquivos\\gerados' não localizado.\r\n\r\n");
                         result = false;
                     }
                 }
@@ -496,12 +496,12 @@ namespace nfec
                 // Diretório Principal + "\\nfe\\arquivos\\PDF"
                 try
                 {
-                    string id = keyQuery.GetValue("PathPrincipal").ToString().Trim();
+                    string valor = keyQuery.GetValue("PathPrincipal").ToString().Trim();
 
-                    if (!System.IO.Directory.Exists(id + "\\nfe\\arquivos\\PDF"))
+                    if (!System.IO.Directory.Exists(valor + "\\nfe\\arquivos\\PDF"))
                     {
                         nErroValidacao++;
-                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + id + "\\nfe\\arquivos\\PDF' não localizado.\r\n\r\n");
+                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + valor + "\\nfe\\arquivos\\PDF' não localizado.\r\n\r\n");
                         result = false;
                     }
                 }
@@ -510,12 +510,12 @@ namespace nfec
                 // Diretório Principal + "\\nfe\\arquivos\\procNFe"
                 try
                 {
-                    string id = keyQuery.GetValue("PathPrincipal").ToString().Trim();
+                    string valor = keyQuery.GetValue("PathPrincipal").ToString().Trim();
 
-                    if (!System.IO.Directory.Exists(id + "\\nfe\\arquivos\\procNFe"))
+                    if (!System.IO.Directory.Exists(valor + "\\nfe\\arquivos\\procNFe"))
                     {
                         nErroValidacao++;
-                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + id + "\\nfe\\arquivos\\procNFe' não localizado.\r\n\r\n");
+                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + valor + "\\nfe\\arquivos\\procNFe' não localizado.\r\n\r\n");
                         result = false;
                     }
                 }
@@ -524,12 +524,12 @@ namespace nfec
                 // Diretório Principal + "\\nfe\\lotes"
                 try
                 {
-                    string id = keyQuery.GetValue("PathPrincipal").ToString().Trim();
+                    string valor = keyQuery.GetValue("PathPrincipal").ToString().Trim();
 
-                    if (!System.IO.Directory.Exists(id + "\\nfe\\lotes"))
+                    if (!System.IO.Directory.Exists(valor + "\\nfe\\lotes"))
                     {
                         nErroValidacao++;
-                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + id + "\\nfe\\lotes' não localizado.\r\n\r\n");
+                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + valor + "\\nfe\\lotes' não localizado.\r\n\r\n");
                         result = false;
                     }
                 }
@@ -538,12 +538,12 @@ namespace nfec
                 // Diretório Principal + "\\nfe\\lotes\\transmitidos"
                 try
                 {
-                    string id = keyQuery.GetValue("PathPrincipal").ToString().Trim();
+                    string valor = keyQuery.GetValue("PathPrincipal").ToString().Trim();
 
-                    if (!System.IO.Directory.Exists(id + "\\nfe\\lotes\\transmitidos"))
+                    if (!System.IO.Directory.Exists(valor + "\\nfe\\lotes\\transmitidos"))
                     {
                         nErroValidacao++;
-                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + id + "\\nfe\\lotes\\transmitidos' não localizado.\r\n\r\n");
+                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + valor + "\\nfe\\lotes\\transmitidos' não localizado.\r\n\r\n");
                         result = false;
                     }
                 }
@@ -552,12 +552,12 @@ namespace nfec
                 // Diretório Principal + "\\nfe\\retornos"
                 try
                 {
-                    string id = keyQuery.GetValue("PathPrincipal").ToString().Trim();
+                    string valor = keyQuery.GetValue("PathPrincipal").ToString().Trim();
 
-                    if (!System.IO.Directory.Exists(id + "\\nfe\\retornos"))
+                    if (!System.IO.Directory.Exists(valor + "\\nfe\\retornos"))
                     {
                         nErroValidacao++;
-                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + id + "\\nfe\\retornos' não localizado.\r\n\r\n");
+                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + valor + "\\nfe\\retornos' não localizado.\r\n\r\n");
                         result = false;
                     }
                 }
@@ -566,12 +566,12 @@ namespace nfec
                 // Diretório Principal + "\\nfe\\schemas"
                 try
                 {
-                    string id = keyQuery.GetValue("PathPrincipal").ToString().Trim();
+                    string valor = keyQuery.GetValue("PathPrincipal").ToString().Trim();
 
-                    if (!System.IO.Directory.Exists(id + "\\nfe\\schemas"))
+                    if (!System.IO.Directory.Exists(valor + "\\nfe\\schemas"))
                     {
                         nErroValidacao++;
-                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + id + "\\nfe\\schemas' não localizado.\r\n\r\n");
+                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + valor + "\\nfe\\schemas' não localizado.\r\n\r\n");
                         result = false;
                     }
                 }
@@ -582,9 +582,9 @@ namespace nfec
                 // **************************************
                 try
                 {
-                    string id = keyQuery.GetValue("TipoDanfe").ToString();
+                    string valor = keyQuery.GetValue("TipoDanfe").ToString();
 
-                    if ((id != "1") & (id != "2"))
+                    if ((valor != "1") & (valor != "2"))
                     {
                         nErroValidacao++;
                         strRetorno.Append("##" + nErroValidacao.ToString() + ". Valor inválido para o parametro 'TipoDanfe'. Valores esperados:\r\n1 - DANFE Retrato;\r\n2 - DANFE Paisagem.\r\n\r\n");
@@ -598,9 +598,9 @@ namespace nfec
                 // **************************************
                 try
                 {
-                    string id = keyQuery.GetValue("TotalizarCfop").ToString();
+                    string valor = keyQuery.GetValue("TotalizarCfop").ToString();
 
-                    if ((id != "0") & (id != "1"))
+                    if ((valor != "0") & (valor != "1"))
                     {
                         nErroValidacao++;
                         strRetorno.Append("##" + nErroValidacao.ToString() + ". Valor inválido para o parametro 'TotalizarCfop'. Valores esperados:\r\n0 - Opção desativada;\r\n1 - Opção ativada.\r\n\r\n");
@@ -629,15 +629,15 @@ namespace nfec
                 bool ignoraValidacao = true;
                 try
                 {
-                    string id = keyQuery.GetValue("TLS").ToString();
+                    string valor = keyQuery.GetValue("TLS").ToString();
 
-                    if (id == string.Empty)
+                    if (valor == string.Empty)
                     {
                         nErroValidacao++;
                         strRetorno.Append("##" + nErroValidacao.ToString() + ". O parâmetro 'TLS' não pode estar vazio. Contate o administrador de sistemas.\r\n\r\n");
                         result = false;
                     }
-                    else if ((id != "1.1") & (id != "1.2"))
+                    else if ((valor != "1.1") & (valor != "1.2"))
                     {
                         nErroValidacao++;
                         strRetorno.Append("##" + nErroValidacao.ToString() + ". Valor inválido para o parametro 'TLS'. Contate o administrador de sistemas.\r\n\r\n");
@@ -645,7 +645,7 @@ namespace nfec
                     }
                     // ignoraValidacao is cleared only for "1.2". With "1.1", an empty, invalid or
                     // missing TLS value, the web service URL entries below are still required.
-                    if (id == "1.2")
+                    if (valor == "1.2")
                     {
                         ignoraValidacao = false;
                     }
@@ -815,13 +815,13 @@ namespace nfec
                 // **************************************
                 try
                 {
-                    string id = keyQuery.GetValue("AvisoExpiraCertificado").ToString();
+                    string valor = keyQuery.GetValue("AvisoExpiraCertificado").ToString();
                     // Parsing runs before the emptiness test. An empty string already throws here
                     // and goes to the catch, so the branch below cannot be reached. Negative
                     // numbers parse and are accepted.
-                    int dias = int.Parse(id); // Se não for número vai parar direto na exceção
+                    int dias = int.Parse(valor); // Se não for número vai parar direto na exceção
 
-                    if (id == string.Empty)
+                    if (valor == string.Empty)
                     {
                         nErroValidacao++;
                         strRetorno.Append("##" + nErroValidacao.ToString() + ". Valor inválido para o parametro 'AvisoExpiraCertificado'. Informe:.\r\n0 - Desativar aviso de expiração de certificado;\r\n> 0 Definir a quantidade de dias para aviso regressivo de expiração do certificado.\r\n\r\n");
@@ -838,12 +838,12 @@ namespace nfec
                 {
                     // This path is not trimmed, unlike the other PathPrincipal checks, so trailing
                     // spaces fail only the CCe folder test.
-                    string id = keyQuery.GetValue("PathPrincipal").ToString();
+                    string valor = keyQuery.GetValue("PathPrincipal").ToString();
 
-                    if (!System.IO.Directory.Exists(id + "\\nfe\\arquivos\\CCe"))
+                    if (!System.IO.Directory.Exists(valor + "\\nfe\\arquivos\\CCe"))
                     {
                         nErroValidacao++;
-                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + id + "\\nfe\\arquivos\\CCe' não localizado.\r\n\r\n");
+                        strRetorno.Append("##" + nErroValidacao.ToString() + ". Diretório '" + valor + "\\nfe\\arquivos\\CCe' não localizado.\r\n\r\n");
                         result = false;
                     }
                 }
