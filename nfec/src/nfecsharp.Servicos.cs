@@ -24,7 +24,6 @@ namespace nfec
 
             if (util.Autentica())
             {
-                util util = new util();
                 RegistryKey nfe = Registry.CurrentUser.OpenSubKey("nfe", true);
 
                 string path;
@@ -53,11 +52,11 @@ namespace nfec
                         // Only the first character of VerProc picks the layout schema. For example
                         // "3.10" and "3.99" both map to leiauteNFe_v3.10.xsd. An empty VerProc
                         // throws here and is reported by the outer catch.
-                        if (verProc.Substring(0, 1).ToString() == "2")
+                        if (verProc.Substring(0, 1) == "2")
                             xsd = "leiauteNFe_v2.00.xsd";
-                        else if (verProc.Substring(0, 1).ToString() == "3")
+                        else if (verProc.Substring(0, 1) == "3")
                             xsd = "leiauteNFe_v3.10.xsd";
-                        else if (verProc.Substring(0, 1).ToString() == "4")
+                        else if (verProc.Substring(0, 1) == "4")
                             xsd = "leiauteNFe_v4.00.xsd";
                         else
                             msg += util.MostrarMensagem("Falha ao identificar xsd de documentação (chave VerProc).", "NFeDLL - ValidarArquivoXML", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -272,7 +271,7 @@ namespace nfec
                     strNFEnvio.Append("<indSinc>" + nfe.GetValue("indSinc") + "</indSinc>");
 
                     // Several invoice paths are passed as one string separated by ";".
-                    string[] getNfe = pathNFe.Split(Convert.ToChar(";"));
+                    string[] getNfe = pathNFe.Split(';');
 
                     for (int vInd = 0; vInd < getNfe.Length; vInd++)
                     {
