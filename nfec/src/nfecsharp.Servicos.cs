@@ -271,23 +271,23 @@ namespace nfec
                     strNFEnvio.Append("<indSinc>" + nfe.GetValue("indSinc") + "</indSinc>");
 
                     // Several invoice paths are passed as one string separated by ";".
-                    string[] getNfe = pathNFe.Split(';');
+                    string[] arquivosNFe = pathNFe.Split(';');
 
-                    for (int vInd = 0; vInd < getNfe.Length; vInd++)
+                    for (int vInd = 0; vInd < arquivosNFe.Length; vInd++)
                     {
                         // Empty entries, such as those left by a trailing ";", are skipped.
-                        if ((getNfe[vInd] != String.Empty))
+                        if ((arquivosNFe[vInd] != String.Empty))
                         {
-                            if (!File.Exists(getNfe[vInd]))
+                            if (!File.Exists(arquivosNFe[vInd]))
                             {
                                 // Missing files are reported but the batch is still written
                                 // without them. The message text is appended to the returned path,
                                 // so callers have to allow for that.
-                                str_PathLoteXMLTMP += util.MostrarMensagem("Arquivo NF-e Inexistente \r\n" + getNfe[vInd], "NF-e", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                                str_PathLoteXMLTMP += util.MostrarMensagem("Arquivo NF-e Inexistente \r\n" + arquivosNFe[vInd], "NF-e", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             }
                             else
                             {
-                                using StreamReader readNfe = new StreamReader(getNfe[vInd]);
+                                using StreamReader readNfe = new StreamReader(arquivosNFe[vInd]);
                                 while (!readNfe.EndOfStream)
                                 {
                                     // Drops the first 38 characters of every line, not just the
@@ -300,12 +300,12 @@ namespace nfec
                                 // renomeia o arquivo da NF-e Assinada para -env-lot indicando que ja foi processado em Lote
                                 // A name without "assinado.xml" stays as it is: the move is then to itself,
                                 // and deleting the "existing" target would delete the invoice.
-                                if (getNfe[vInd].Contains("assinado.xml") && File.Exists(getNfe[vInd].Replace("assinado.xml", String.Format("{0:D12}", idLote) + "-env-lot.xml")))
-                                    File.Delete(getNfe[vInd].Replace("assinado.xml", String.Format("{0:D12}", idLote) + "-env-lot.xml"));
+                                if (arquivosNFe[vInd].Contains("assinado.xml") && File.Exists(arquivosNFe[vInd].Replace("assinado.xml", String.Format("{0:D12}", idLote) + "-env-lot.xml")))
+                                    File.Delete(arquivosNFe[vInd].Replace("assinado.xml", String.Format("{0:D12}", idLote) + "-env-lot.xml"));
                                 // The source file is renamed only after it has been read in full.
                                 // An invoice already marked with this batch number is replaced, so
                                 // rebuilding the same batch does not fail on the move.
-                                File.Move(getNfe[vInd], getNfe[vInd].Replace("assinado.xml", String.Format("{0:D12}", idLote) + "-env-lot.xml"));
+                                File.Move(arquivosNFe[vInd], arquivosNFe[vInd].Replace("assinado.xml", String.Format("{0:D12}", idLote) + "-env-lot.xml"));
                             }
                         }
                     }
@@ -483,31 +483,31 @@ namespace nfec
                             File.Delete(path);
 
                         //Cria arquivo de inutilizacao
-                        StreamWriter Obj_StreamWriter = new StreamWriter(path, false);
+                        StreamWriter writeInut = new StreamWriter(path, false);
                         try
                         {
-                            Obj_StreamWriter.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
+                            writeInut.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                             // Configured version 1.10 is sent as 1.07. Every other verProc value
                             // is passed through unchanged.
-                            Obj_StreamWriter.WriteLine("<inutNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + ((nfe.GetValue("VerProc").ToString() == "1.10") ? "1.07" : nfe.GetValue("VerProc").ToString()) + "\">");
-                            Obj_StreamWriter.WriteLine("<infInut Id=\"" + idInutilizacao + "\">");
-                            Obj_StreamWriter.WriteLine("<tpAmb>" + nfe.GetValue("Ambiente").ToString() + "</tpAmb>");
-                            Obj_StreamWriter.WriteLine("<xServ>INUTILIZAR</xServ>");
-                            Obj_StreamWriter.WriteLine("<cUF>" + util.CodUFIBGE(nfe.GetValue("UnidadeFederada").ToString()) + "</cUF>");
-                            Obj_StreamWriter.WriteLine("<ano>" + util.CortaTextoEsquerda(ano, 2) + "</ano>");
-                            Obj_StreamWriter.WriteLine("<CNPJ>" + util.LimpaTexto(nfe.GetValue("CNPJ").ToString()) + "</CNPJ>");
-                            Obj_StreamWriter.WriteLine("<mod>" + String.Format("{0:D2}", Convert.ToInt32(nfe.GetValue("modelo").ToString())) + "</mod>");
+                            writeInut.WriteLine("<inutNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + ((nfe.GetValue("VerProc").ToString() == "1.10") ? "1.07" : nfe.GetValue("VerProc").ToString()) + "\">");
+                            writeInut.WriteLine("<infInut Id=\"" + idInutilizacao + "\">");
+                            writeInut.WriteLine("<tpAmb>" + nfe.GetValue("Ambiente").ToString() + "</tpAmb>");
+                            writeInut.WriteLine("<xServ>INUTILIZAR</xServ>");
+                            writeInut.WriteLine("<cUF>" + util.CodUFIBGE(nfe.GetValue("UnidadeFederada").ToString()) + "</cUF>");
+                            writeInut.WriteLine("<ano>" + util.CortaTextoEsquerda(ano, 2) + "</ano>");
+                            writeInut.WriteLine("<CNPJ>" + util.LimpaTexto(nfe.GetValue("CNPJ").ToString()) + "</CNPJ>");
+                            writeInut.WriteLine("<mod>" + String.Format("{0:D2}", Convert.ToInt32(nfe.GetValue("modelo").ToString())) + "</mod>");
                             // Series and numbers are written as given. They are unpadded here,
                             // even though they are padded in the Id.
-                            Obj_StreamWriter.WriteLine("<serie>" + nfe.GetValue("serie").ToString() + "</serie>");
-                            Obj_StreamWriter.WriteLine("<nNFIni>" + nNFIni + "</nNFIni>");
-                            Obj_StreamWriter.WriteLine("<nNFFin>" + nNFFin + "</nNFFin>");
-                            Obj_StreamWriter.WriteLine("<xJust>" + util.LimpaTexto(xJust) + "</xJust>");
-                            Obj_StreamWriter.WriteLine("</infInut></inutNFe>");
+                            writeInut.WriteLine("<serie>" + nfe.GetValue("serie").ToString() + "</serie>");
+                            writeInut.WriteLine("<nNFIni>" + nNFIni + "</nNFIni>");
+                            writeInut.WriteLine("<nNFFin>" + nNFFin + "</nNFFin>");
+                            writeInut.WriteLine("<xJust>" + util.LimpaTexto(xJust) + "</xJust>");
+                            writeInut.WriteLine("</infInut></inutNFe>");
                         }
                         finally
                         {
-                            Obj_StreamWriter.Close();
+                            writeInut.Close();
                         }
 
                         //Deleta arquivo da Nf-e de inutilizacao assinado
@@ -711,11 +711,11 @@ namespace nfec
 
                 #region --[Proxy]
                 // The proxy subkey and its values are optional; a missing one reads as empty.
-                RegistryKey key1 = Registry.CurrentUser.OpenSubKey(@"nfe\proxy");
-                string strProxyUri = "http://" + Convert.ToString(key1?.GetValue("Host")) + ":" + Convert.ToString(key1?.GetValue("Porta"));
-                string strProxyUsuario = Convert.ToString(key1?.GetValue("Usuario"));
-                string strProxySenha = Convert.ToString(key1?.GetValue("Senha"));
-                key1?.Close();
+                RegistryKey keyProxy = Registry.CurrentUser.OpenSubKey(@"nfe\proxy");
+                string strProxyUri = "http://" + Convert.ToString(keyProxy?.GetValue("Host")) + ":" + Convert.ToString(keyProxy?.GetValue("Porta"));
+                string strProxyUsuario = Convert.ToString(keyProxy?.GetValue("Usuario"));
+                string strProxySenha = Convert.ToString(keyProxy?.GetValue("Senha"));
+                keyProxy?.Close();
 
                 // A proxy is set only when the host, user and password are all present. Otherwise
                 // the client uses the default connection.
