@@ -5,12 +5,8 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
-using System.Xml.Serialization;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using Microsoft.Win32;
 using System.Net;
-using System.ServiceModel;
 
 #endregion
 
