@@ -49,7 +49,7 @@ namespace nfec
                 // Cabecalho do serviço
                 var scec = new sceCabecMsg {versaoDados = "1.01"};
                 sv.sceCabecMsgValue = scec;
-                sv.Url = path; ;
+                sv.Url = path;
 
                 RegistryKey proxy = Registry.CurrentUser.OpenSubKey(@"nfe\proxy");
                 // The proxy subkey and its Host, Porta, Usuario and Senha values are optional; a
@@ -129,7 +129,7 @@ namespace nfec
 
                 // The result has the form "motivo dhRecbto", with "#protocolo" appended only when
                 // nProt was found.
-                inn = Convert.ToString(RetornaValorTag(inn, "xMotivo") + " " + RetornaValorTag(inn, "dhRecbto")).Replace("<xMotivo xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty).Trim() + (protocolo == string.Empty ? string.Empty : "#" + protocolo);
+                inn = (RetornaValorTag(inn, "xMotivo") + " " + RetornaValorTag(inn, "dhRecbto")).Replace("<xMotivo xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty).Trim() + (protocolo == string.Empty ? string.Empty : "#" + protocolo);
 
                 string cStat = RetornaValorTag(cerv.InnerXml, "cStat").Replace("<cStat xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty);
                 // For statuses 126 or 127 the distribution file is also built from the -sit.xml
@@ -390,17 +390,16 @@ namespace nfec
             //Rotina que calcula o módulo 11 para a chave de acesso da Nota Fiscal Eletrônica
             int[] intMultiplicadores = new[] { 2, 3, 4, 5, 6, 7, 8, 9, 2, 3, 4, 5, 6, 7, 8, 9, 2, 3, 4, 5, 6, 7, 8, 9, 2, 3, 4, 5, 6, 7, 8, 9, 2, 3, 4, 5, 6, 7, 8, 9, 2, 3, 4 };
 
-            string strChave = chave;
-            if (strChave.Length > 43)
+            if (chave.Length > 43)
             {
                 throw new Exception("Número não suportado pela função!");
             }
 
             int intSoma = 0;
             int f = 0;
-            for (int i = strChave.Length - 1; i >= 0; i--)
+            for (int i = chave.Length - 1; i >= 0; i--)
             {
-                intSoma += Convert.ToInt32(strChave[i].ToString()) * intMultiplicadores[f];
+                intSoma += Convert.ToInt32(chave[i].ToString()) * intMultiplicadores[f];
                 f++;
             }
 
@@ -422,10 +421,8 @@ namespace nfec
         /// </summary>
         public string ChaveAcessoNFe(string cUF, string dtEmissao, string cnpjEmissor, int modelo, int serie, int noNFe, int tpEmis, int codNum)
         {
-            int numm;
-
             // A non-numeric UF such as a state abbreviation is turned into its IBGE numeric code.
-            if (!Int32.TryParse(cUF, out numm))
+            if (!Int32.TryParse(cUF, out _))
             {
                 cUF = util.CodUFIBGE(cUF).ToString();
             }
@@ -588,9 +585,6 @@ namespace nfec
                 // The list is static and shared, so it is reset on every call to avoid resending
                 // earlier attachments.
                 AttachList = new List<Attachment>();
-                string mailSubject = assunto;
-                string mailBody = msg;
-                bool isBodyHtml = true;
                 if (Anexos.Trim().Length > 0)
                 {
                     // Attachments and recipients are separated by ';'. An empty entry, such as one
@@ -607,9 +601,9 @@ namespace nfec
                 _senderMail = new MimeMailAddress(Usuario);
                 var mailMessage = new MimeMailMessage
                 {
-                    Subject = mailSubject,
-                    Body = mailBody,
-                    IsBodyHtml = isBodyHtml,
+                    Subject = assunto,
+                    Body = msg,
+                    IsBodyHtml = true,
                     From = _senderMail,
                     Sender = _senderMail,
                 };
@@ -717,8 +711,6 @@ namespace nfec
         }
         public string ObterUrlQrCode2(string Estado, string chaveNFe, string cIdToken, string csc, string versaoServico, string versaoQRCode, bool Contingencia, int opcao)
         {
-            var util = new util();
-
             using RegistryKey key = Registry.CurrentUser.OpenSubKey("nfe", true);
             // Ambiente is required in the registry, and a non-numeric value throws.
             Int16 iTipoAmbiente = Convert.ToInt16(key.GetValue("Ambiente").ToString());
@@ -726,7 +718,6 @@ namespace nfec
             // Recupera a URL Base com base no WebService escolhido
             String sURLBase = util.ObterUrlQrCode2ComParametro(iTipoAmbiente, Estado, opcao);
             // Monta primeira parte do QRCode - Campos de 'p'
-            String auxiliar = chaveNFe;
             int tpe = Convert.ToInt32(cIdToken);
 
             string cHashQRCode;
@@ -737,22 +728,21 @@ namespace nfec
                 var xmldoc = new XmlDocument();
                 xmldoc.PreserveWhitespace = true;
                 xmldoc.Load((key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\nfe\arquivos\procNFe\20" + chaveNFe.Substring(2, 4) + @"\" + chaveNFe + "-procNFe.xml");
-                var msg = xmldoc.GetElementsByTagName("NFe")[0].OuterXml.ToString();
+                var msg = xmldoc.GetElementsByTagName("NFe")[0].OuterXml;
                 var doc = new XmlDocument();
                 doc.PreserveWhitespace = true;
                 doc.LoadXml(msg);
-                var SignedXml = new SignedXml(doc);
                 XmlNodeList nodeList = doc.GetElementsByTagName("DigestValue");
                 string vdigest = util.ObterHexDeString(nodeList[0].InnerText);
                 nodeList = doc.GetElementsByTagName("dhEmi");
                 string dia = Convert.ToDateTime(nodeList[0].InnerText).Day.ToString("D2");
                 nodeList = doc.GetElementsByTagName("vNF");
-                string valor = nodeList[0].InnerText.ToString();
-                cHashQRCode = auxiliar + "|" + versaoQRCode + "|" + iTipoAmbiente + "|" + dia + "|" + valor + "|" + vdigest + "|" + tpe;
+                string valor = nodeList[0].InnerText;
+                cHashQRCode = chaveNFe + "|" + versaoQRCode + "|" + iTipoAmbiente + "|" + dia + "|" + valor + "|" + vdigest + "|" + tpe;
             }
             else
             {
-                cHashQRCode = auxiliar + "|" + versaoQRCode + "|" + iTipoAmbiente + "|" + tpe;
+                cHashQRCode = chaveNFe + "|" + versaoQRCode + "|" + iTipoAmbiente + "|" + tpe;
             }
             //Concatenar o CSC ao final da string - Qrcode
             String sAux = cHashQRCode + csc;
