@@ -31,16 +31,16 @@ namespace nfec
         {
             if (util.Autentica())
             {
-                string path = util.ParametroConfig("NfeConsultaEPEC", "",
+                string urlConsulta = util.ParametroConfig("NfeConsultaEPEC", "",
                     "nfe");
-                string status = util.ParametroConfig("AtivaTrace", "", "nfe");
-                string whiteBack = util.ParametroConfig("ambiente", "2", "nfe");
-                string sslThumbprint = util.ParametroConfig("NoSerieCertificado", "",
+                string strAtivaTrace = util.ParametroConfig("AtivaTrace", "", "nfe");
+                string ambiente = util.ParametroConfig("ambiente", "2", "nfe");
+                string nSerieCert = util.ParametroConfig("NoSerieCertificado", "",
                     "nfe");
-                bool bStatus = false;
-                if (status == "1")
+                bool boolAtivaTrace = false;
+                if (strAtivaTrace == "1")
                 {
-                    bStatus = true;
+                    boolAtivaTrace = true;
                 }
 
                 using RegistryKey key = Registry.CurrentUser.OpenSubKey("nfe", true);
@@ -49,7 +49,7 @@ namespace nfec
                 // Cabecalho do serviço
                 var scec = new sceCabecMsg {versaoDados = "1.01"};
                 sv.sceCabecMsgValue = scec;
-                sv.Url = path;
+                sv.Url = urlConsulta;
 
                 RegistryKey proxy = Registry.CurrentUser.OpenSubKey(@"nfe\proxy");
                 // The proxy subkey and its Host, Porta, Usuario and Senha values are optional; a
@@ -61,7 +61,7 @@ namespace nfec
                 proxy?.Close();
                 if (proxyUri != string.Empty && proxyUser != string.Empty && proxyPass != string.Empty)
                 {
-                    if (bStatus)
+                    if (boolAtivaTrace)
                     {
                         MessageBox.Show("uri: " + proxyUri + "\r\nUsuario: " + proxyUser + "\r\nSenha: " +
                             "***", "Proxy", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
@@ -73,11 +73,11 @@ namespace nfec
                     wp.Credentials = creds;
                     sv.Proxy = wp;
                 }
-                sv.ClientCertificates.Add(certBuscado.BuscaNroSerie(sslThumbprint, false, bStatus));
+                sv.ClientCertificates.Add(certBuscado.BuscaNroSerie(nSerieCert, false, boolAtivaTrace));
                 // Prepara e envia Consulta
                 string XMLEnviar = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>";
                 XMLEnviar += $"<consEPEC xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"{scec.versaoDados}\">";
-                XMLEnviar += "<tpAmb>" + whiteBack + "</tpAmb><verAplic>6.6.5</verAplic>";
+                XMLEnviar += "<tpAmb>" + ambiente + "</tpAmb><verAplic>6.6.5</verAplic>";
 
                 // Keys longer than 15 characters are queried as an access key (chNFe). Anything
                 // else is treated as an EPEC registration number.
@@ -92,28 +92,28 @@ namespace nfec
                 XMLEnviar += "</consEPEC>";
                 var msgCons = new XmlDocument();
                 msgCons.LoadXml(XMLEnviar);
-                if (bStatus)
+                if (boolAtivaTrace)
                 {
                     MessageBox.Show(msgCons.DocumentElement.InnerXml, "Envio de Msg - EPECConsulta - v7.0.6");
                 }
-                XmlNode cerv = sv.sceConsultaDPEC(msgCons.DocumentElement);
-                if (bStatus)
+                XmlNode retConsulta = sv.sceConsultaDPEC(msgCons.DocumentElement);
+                if (boolAtivaTrace)
                 {
-                    MessageBox.Show(cerv.InnerXml, "Retorno de Msg - EPECConsulta - v7.0.6");
+                    MessageBox.Show(retConsulta.InnerXml, "Retorno de Msg - EPECConsulta - v7.0.6");
                 }
                 sv.Dispose();
                 // The raw response is saved as <chave>-sit.xml under retornos. DistribuicaoNFe
                 // later reads it back from this exact name.
                 using (StreamWriter sr = new StreamWriter((key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\nfe\retornos\" + chaveRegDPEC + "-sit.xml"))
                 {
-                    sr.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?><retConSitEPEC>" + cerv.InnerXml + "</retConSitEPEC>");
+                    sr.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?><retConSitEPEC>" + retConsulta.InnerXml + "</retConSitEPEC>");
                 }
                 key.Close();
 
                 // Some responses carry the payload as escaped text rather than child elements, so
                 // InnerText is used when InnerXml is empty. The ns4 prefixes are removed so that
                 // the plain tag searches below match.
-                string inn = cerv.InnerXml == string.Empty ? cerv.InnerText : cerv.InnerXml;
+                string inn = retConsulta.InnerXml == string.Empty ? retConsulta.InnerText : retConsulta.InnerXml;
                 inn = inn.Replace("ns4:", string.Empty).Replace(":ns4", string.Empty);
                 // When a cStat 101 block exists after the start, parsing starts from it so nProt
                 // and xMotivo come from that block. A match at index 0 is left alone because the
@@ -131,7 +131,7 @@ namespace nfec
                 // nProt was found.
                 inn = (RetornaValorTag(inn, "xMotivo") + " " + RetornaValorTag(inn, "dhRecbto")).Replace("<xMotivo xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty).Trim() + (protocolo == string.Empty ? string.Empty : "#" + protocolo);
 
-                string cStat = RetornaValorTag(cerv.InnerXml, "cStat").Replace("<cStat xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty);
+                string cStat = RetornaValorTag(retConsulta.InnerXml, "cStat").Replace("<cStat xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty);
                 // For statuses 126 or 127 the distribution file is also built from the -sit.xml
                 // written above. That write must happen first, because DistribuicaoNFe reads it.
                 if (cStat == "126" || cStat == "127")
@@ -146,7 +146,7 @@ namespace nfec
                     }
                 }
                 if (cStat != string.Empty) { cStat += "-"; }
-                return !(inn == string.Empty) ? cStat + inn : cerv.InnerText;
+                return !(inn == string.Empty) ? cStat + inn : retConsulta.InnerText;
             }
             return "Falha na consulta.";
         }
@@ -179,20 +179,20 @@ namespace nfec
                 }
 
                 AssinarArquivoXML(pathXml, "infCanc");
-                String protocolo = string.Empty;
+                String nfeCancelamento = string.Empty;
                 // A missing NfeCancelamento registry value leaves the service address empty
                 // instead of failing.
                 try
                 {
-                    protocolo = key.GetValue("NfeCancelamento").ToString().Trim();
+                    nfeCancelamento = key.GetValue("NfeCancelamento").ToString().Trim();
                 }
                 catch
                 {
-                    protocolo = string.Empty;
+                    nfeCancelamento = string.Empty;
                 }
 
                 util dll = new util();
-                return dll.NfeCancelamento(key.GetValue("Ambiente").ToString(), key.GetValue("NoSerieCertificado").ToString(), protocolo, (key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\nfe\arquivos\assinado\" + chNFe + "-ped-can-assinado.xml",
+                return dll.NfeCancelamento(key.GetValue("Ambiente").ToString(), key.GetValue("NoSerieCertificado").ToString(), nfeCancelamento, (key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\nfe\arquivos\assinado\" + chNFe + "-ped-can-assinado.xml",
                     key.GetValue("AtivaTrace").ToString() == "1");
             }
             catch (Exception e)
@@ -245,8 +245,8 @@ namespace nfec
                 result.Append("</evento>");
                 string path = util.ParametroConfig("PathPrincipal", Application.StartupPath, "nfe");
                 StreamWriter sw;
-                string assinado = path + @"\nfe\arquivos\" + chnfe + "-ped-can.xml";
-                sw = new StreamWriter(assinado);
+                string arqpedido = path + @"\nfe\arquivos\" + chnfe + "-ped-can.xml";
+                sw = new StreamWriter(arqpedido);
                 try
                 {
                     sw.Write(result.ToString());
@@ -272,7 +272,7 @@ namespace nfec
                         var arqenv = path + @"\nfe\arquivos\assinado\cancelamento\" + chnfe + "-ped-can-assinado.xml";
                         var conteudo = new StringBuilder();
                         using var sr = new StreamReader(arqassinado);
-                        sw = new StreamWriter(arqenv); var type = true;
+                        sw = new StreamWriter(arqenv); var loteGravado = true;
                         try
                         {
                             sw.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
@@ -289,7 +289,7 @@ namespace nfec
                         {
                             retorno += util.MostrarMensagem("Falha na tentativa de escrita do arquivo de Cancelamento de NF-e." +
                                 "\r\nContate o administrador de sistemas." + "\r\n" + arqenv + "\r\n" +
-                                exlote.Message, "Cancelamento NF-e", MessageBoxButtons.OK, MessageBoxIcon.Warning); type = false;
+                                exlote.Message, "Cancelamento NF-e", MessageBoxButtons.OK, MessageBoxIcon.Warning); loteGravado = false;
                         }
 
                         finally
@@ -298,7 +298,7 @@ namespace nfec
                             sr.Close();
                         }
 
-                        if (type)
+                        if (loteGravado)
                         {
                             retorno = dll.CCeRecepcao(util.ParametroConfig("NoSerieCertificado", "xxx", "nfe"), util.ParametroConfig("NFeRecepcaoEvento", "", "nfe"), arqenv, trace);
 
@@ -316,9 +316,9 @@ namespace nfec
                                 xDoc.Load(path + @"\nfe\retornos\ret-ped-can.xml");
                                 // The event result is taken as the 7th child of ret-ped-can.xml.
                                 // This depends on the response element order, and fewer children
-                                // make nodes null.
-                                XmlNode nodes = xDoc.DocumentElement.ChildNodes.Item(6);
-                                recibo.AppendLine(nodes.InnerXml);
+                                // make retEvento null.
+                                XmlNode retEvento = xDoc.DocumentElement.ChildNodes.Item(6);
+                                recibo.AppendLine(retEvento.InnerXml);
                                 recibo.AppendLine("</retEvento>");
                                 recibo.AppendLine("</procEventoNFe>");
                                 // The yearly folder "20AA" comes from key characters 2..3, and
@@ -347,7 +347,7 @@ namespace nfec
                                 switch (retorno)
                                 {
                                     default:
-                                        return " ## Evento registrado e vinculado a NFe: " + RetornaValorTag(retorno, "chNFe") + "\r\n#Nº do Protocolo: " + RetornaValorTag(nodes.InnerXml, "nProt") + sMotivo;
+                                        return " ## Evento registrado e vinculado a NFe: " + RetornaValorTag(retorno, "chNFe") + "\r\n#Nº do Protocolo: " + RetornaValorTag(retEvento.InnerXml, "nProt") + sMotivo;
                                 }
                             }
                             else
@@ -512,22 +512,22 @@ namespace nfec
 
                     // Protocol nodes start at child index 6. The last child from 6 onward that
                     // contains this chNFe wins, and otherwise node 6 is used. Fewer than 7
-                    // children makes nn null.
-                    XmlNode nn = nodes.Item(6);
+                    // children makes noProt null.
+                    XmlNode noProt = nodes.Item(6);
                     for (int i = 6; i < nodes.Count; i++)
                     {
                         if (nodes.Item(i).InnerXml.IndexOf("<chNFe>" + chNFe + "</chNFe>") > 0)
                         {
-                            nn = nodes.Item(i);
+                            noProt = nodes.Item(i);
                         }
                     }
-                    var novoarq = nn.InnerXml;
-                    string mot = util.RetornaValorTag(novoarq, "cStat");
+                    var conteudoProt = noProt.InnerXml;
+                    string cStat = util.RetornaValorTag(conteudoProt, "cStat");
                     // Only cStat 100 (authorized) produces the nfeProc file. Any other status only
                     // shows a warning.
-                    if (mot != "100")
+                    if (cStat != "100")
                     {
-                        nLocal += util.MostrarMensagem("Arquivo de Distribuição não autorizado.\r\n" + util.RetornaValorTag(novoarq, "xMotivo"), "Distribuição NF-e", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        nLocal += util.MostrarMensagem("Arquivo de Distribuição não autorizado.\r\n" + util.RetornaValorTag(conteudoProt, "xMotivo"), "Distribuição NF-e", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
                     else
                     {
@@ -539,22 +539,22 @@ namespace nfec
                         var conteudo = new StringBuilder();
                         conteudo.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                         conteudo.Append("<nfeProc xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + key.GetValue("VerProc") + "\">");
-                        var isr = new StreamReader(impnfe);
-                        while (!isr.EndOfStream)
+                        var sr = new StreamReader(impnfe);
+                        while (!sr.EndOfStream)
                         {
                             // Each line has its first 38 characters dropped, which are meant to be
                             // the XML declaration. A line shorter than 38 characters throws, and
                             // this assumes each line starts with such a header.
-                            conteudo.Append(isr.ReadLine().Remove(0, 38));
+                            conteudo.Append(sr.ReadLine().Remove(0, 38));
                         }
-                        isr.Close();
+                        sr.Close();
                         conteudo.Append("<protNFe versao=\"" + key.GetValue("VerProc") + "\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
-                        conteudo.Append(novoarq);
+                        conteudo.Append(conteudoProt);
                         conteudo.Append("</protNFe>");
                         conteudo.Append("</nfeProc>");
-                        var osr = new StreamWriter(pathResp + chNFe + "-procNFe.xml");
-                        osr.Write(conteudo.ToString());
-                        osr.Close();
+                        var sw = new StreamWriter(pathResp + chNFe + "-procNFe.xml");
+                        sw.Write(conteudo.ToString());
+                        sw.Close();
                         nLocal = pathResp + chNFe + "-procNFe.xml";
                     }
                 }
@@ -718,9 +718,9 @@ namespace nfec
             // Recupera a URL Base com base no WebService escolhido
             String sURLBase = util.ObterUrlQrCode2ComParametro(iTipoAmbiente, Estado, opcao);
             // Monta primeira parte do QRCode - Campos de 'p'
-            int tpe = Convert.ToInt32(cIdToken);
+            int idToken = Convert.ToInt32(cIdToken);
 
-            string cHashQRCode;
+            string parametrosQRCode;
             // In contingency, the hash input also includes the issue day, vNF and the hex
             // DigestValue, all read from the stored procNFe. That file must already exist.
             if (Contingencia)
@@ -728,29 +728,29 @@ namespace nfec
                 var xmldoc = new XmlDocument();
                 xmldoc.PreserveWhitespace = true;
                 xmldoc.Load((key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\nfe\arquivos\procNFe\20" + chaveNFe.Substring(2, 4) + @"\" + chaveNFe + "-procNFe.xml");
-                var msg = xmldoc.GetElementsByTagName("NFe")[0].OuterXml;
+                var xmlNFe = xmldoc.GetElementsByTagName("NFe")[0].OuterXml;
                 var doc = new XmlDocument();
                 doc.PreserveWhitespace = true;
-                doc.LoadXml(msg);
+                doc.LoadXml(xmlNFe);
                 XmlNodeList nodeList = doc.GetElementsByTagName("DigestValue");
                 string vdigest = util.ObterHexDeString(nodeList[0].InnerText);
                 nodeList = doc.GetElementsByTagName("dhEmi");
                 string dia = Convert.ToDateTime(nodeList[0].InnerText).Day.ToString("D2");
                 nodeList = doc.GetElementsByTagName("vNF");
                 string valor = nodeList[0].InnerText;
-                cHashQRCode = chaveNFe + "|" + versaoQRCode + "|" + iTipoAmbiente + "|" + dia + "|" + valor + "|" + vdigest + "|" + tpe;
+                parametrosQRCode = chaveNFe + "|" + versaoQRCode + "|" + iTipoAmbiente + "|" + dia + "|" + valor + "|" + vdigest + "|" + idToken;
             }
             else
             {
-                cHashQRCode = chaveNFe + "|" + versaoQRCode + "|" + iTipoAmbiente + "|" + tpe;
+                parametrosQRCode = chaveNFe + "|" + versaoQRCode + "|" + iTipoAmbiente + "|" + idToken;
             }
             //Concatenar o CSC ao final da string - Qrcode
-            String sAux = cHashQRCode + csc;
+            String sAux = parametrosQRCode + csc;
             //Gerar o codigohash(apha 1 gerando de forma hexadecimal
-            String cHashQRCode2 = util.ObterHexSha1DeString(sAux);
+            String cHashQRCode = util.ObterHexSha1DeString(sAux);
             //concatenar  URL Base + codigo hash
 
-            return sURLBase + cHashQRCode + "|" + cHashQRCode2;
+            return sURLBase + parametrosQRCode + "|" + cHashQRCode;
         }
     }
 }
