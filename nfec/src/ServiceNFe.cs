@@ -27,7 +27,7 @@ namespace nfec
         /// </summary>
         public static XmlNode WsMetodo(Dados dados, servico tipo, XmlElement msg, Certificado cert)
         {
-            string @string = string.Empty;
+            string url = string.Empty;
             // WsTimeOut is in minutes. Zero or a negative value becomes 2 minutes, and that value
             // is written back into dados, so the caller sees the change.
             if (dados.WsTimeOut <= 0)
@@ -63,17 +63,17 @@ namespace nfec
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                 {
-                                    @string = "https://www.svc.fazenda.gov.br/NFeStatusServico4/NFeStatusServico4.asmx?WSDL";
+                                    url = "https://www.svc.fazenda.gov.br/NFeStatusServico4/NFeStatusServico4.asmx?WSDL";
                                 }
                                 else
                                 {
-                                    @string = "https://hom.svc.fazenda.gov.br/NFeStatusServico4/NFeStatusServico4.asmx?WSDL";
+                                    url = "https://hom.svc.fazenda.gov.br/NFeStatusServico4/NFeStatusServico4.asmx?WSDL";
                                 }
                                 // With Trace on, a modal box shows the URL and the header node.
                                 // The call waits until the user closes it.
                                 if (dados.Trace)
-                                    System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress remoteAddress = new EndpointAddress(@string.Trim());
+                                    System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                                EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
                                 return new StatusServicoSVC.NFeStatusServico4SoapClient(binding, remoteAddress)
                                 {
                                     ClientCredentials =
@@ -93,15 +93,15 @@ namespace nfec
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                 {
-                                    @string = "https://nfe.svrs.rs.gov.br/ws/NfeStatusServico/NfeStatusServico4.asmx?WSDL";
+                                    url = "https://nfe.svrs.rs.gov.br/ws/NfeStatusServico/NfeStatusServico4.asmx?WSDL";
                                 }
                                 else
                                 {
-                                    @string = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeStatusServico/NfeStatusServico4.asmx?WSDL";
+                                    url = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeStatusServico/NfeStatusServico4.asmx?WSDL";
                                 }
                                 if (dados.Trace)
-                                    System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress remoteAddress2 = new EndpointAddress(@string.Trim());
+                                    System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                                EndpointAddress remoteAddress2 = new EndpointAddress(url.Trim());
                                 return new StatusServicoSVCRS.NfeStatusServico4SoapClient(binding2, remoteAddress2)
                                 {
                                     ClientCredentials =
@@ -128,21 +128,21 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://www.sefazvirtual.fazenda.gov.br/NFeStatusServico4/NFeStatusServico4.asmx?WSDL";
+                                url = "https://www.sefazvirtual.fazenda.gov.br/NFeStatusServico4/NFeStatusServico4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://hom.sefazvirtual.fazenda.gov.br/NFeStatusServico4/NFeStatusServico4.asmx?WSDL";
+                                url = "https://hom.sefazvirtual.fazenda.gov.br/NFeStatusServico4/NFeStatusServico4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress endpointAddress = new EndpointAddress(url.Trim());
                             // This is an ASMX client, so the WCF binding settings above, such as
                             // ReceiveTimeout and MaxReceivedMessageSize, do not apply to it. It
                             // uses its own Url and certificate collection.
                             return new NFeStatusServico4.NFeStatusServico4
                             {
-                                Url = @string,
+                                Url = url,
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             }.nfeStatusServicoNF(msg);
                         }
@@ -157,18 +157,18 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.svrs.rs.gov.br/ws/NfeStatusServico/NfeStatusServico4.asmx";
+                                url = "https://nfe.svrs.rs.gov.br/ws/NfeStatusServico/NfeStatusServico4.asmx";
                             }
                             else
                             {
-                                @string = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeStatusServico/NfeStatusServico4.asmx";
+                                url = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeStatusServico/NfeStatusServico4.asmx";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress2 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress endpointAddress2 = new EndpointAddress(url.Trim());
                             return new NFeStatusServico4.NFeStatusServico4
                             {
-                                Url = @string,
+                                Url = url,
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             }.nfeStatusServicoNF(msg);
                         }
@@ -183,15 +183,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ba.gov.br/webservices/NFeStatusServico4/NFeStatusServico4.asmx?WSDL";
+                                url = "https://nfe.sefaz.ba.gov.br/webservices/NFeStatusServico4/NFeStatusServico4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://hnfe.sefaz.ba.gov.br/webservices/NFeStatusServico4/NFeStatusServico4.asmx?WSDL";
+                                url = "https://hnfe.sefaz.ba.gov.br/webservices/NFeStatusServico4/NFeStatusServico4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress3 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress3 = new EndpointAddress(url.Trim());
                             return new StatusServicoBA.NFeStatusServico4SoapClient(binding5, remoteAddress3)
                             {
                                 ClientCredentials =
@@ -211,15 +211,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ce.gov.br/nfe4/services/NFeStatusServico4?WSDL";
+                                url = "https://nfe.sefaz.ce.gov.br/nfe4/services/NFeStatusServico4?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfeh.sefaz.ce.gov.br/nfe4/services/NFeStatusServico4?WSDL";
+                                url = "https://nfeh.sefaz.ce.gov.br/nfe4/services/NFeStatusServico4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress4 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress4 = new EndpointAddress(url.Trim());
                             return new StatusServicoCE.NFeStatusServicoSoapClient(binding6, remoteAddress4)
                             {
                                 ClientCredentials =
@@ -241,15 +241,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.go.gov.br/nfe/services/NFeStatusServico4?WSDL";
+                                url = "https://nfe.sefaz.go.gov.br/nfe/services/NFeStatusServico4?WSDL";
                             }
                             else
                             {
-                                @string = "https://homolog.sefaz.go.gov.br/nfe/services/NFeStatusServico4?WSDL";
+                                url = "https://homolog.sefaz.go.gov.br/nfe/services/NFeStatusServico4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress5 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress5 = new EndpointAddress(url.Trim());
                             return new StatusServicoGO.NFeStatusServico4ServiceClient(binding7, remoteAddress5)
                             {
                                 ClientCredentials =
@@ -272,15 +272,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.fazenda.mg.gov.br/nfe2/services/NFeStatusServico4";
+                                url = "https://nfe.fazenda.mg.gov.br/nfe2/services/NFeStatusServico4";
                             }
                             else
                             {
-                                @string = "https://hnfe.fazenda.mg.gov.br/nfe2/services/NFeStatusServico4";
+                                url = "https://hnfe.fazenda.mg.gov.br/nfe2/services/NFeStatusServico4";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress6 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress6 = new EndpointAddress(url.Trim());
                             StatusServicoMG.NFeStatusServico4SoapClient nFeStatusServico4SoapClient = new StatusServicoMG.NFeStatusServico4SoapClient(binding8, remoteAddress6);
                             nFeStatusServico4SoapClient.ClientCredentials.ClientCertificate.Certificate = cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace);
                             StatusServicoMG.nfeDadosMsg nfeDadosMsg = new StatusServicoMG.nfeDadosMsg();
@@ -337,16 +337,16 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ms.gov.br/ws/NFeStatusServico4?WSDL";
+                                url = "https://nfe.sefaz.ms.gov.br/ws/NFeStatusServico4?WSDL";
                             }
                             else
                             {
-                                @string = "https://hom.nfe.sefaz.ms.gov.br/ws/NFeStatusServico4?WSDL";
+                                url = "https://hom.nfe.sefaz.ms.gov.br/ws/NFeStatusServico4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
                             StatusServicoMS.NFeStatusServico4 nFeStatusServico = new StatusServicoMS.NFeStatusServico4();
-                            nFeStatusServico.Url = @string;
+                            nFeStatusServico.Url = url;
                             nFeStatusServico.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             // The document is wrapped in nfeResultMsg, and the first node of the
                             // reply's Any array is returned.
@@ -379,15 +379,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.mt.gov.br/nfews/v2/services/NfeStatusServico4?WSDL";
+                                url = "https://nfe.sefaz.mt.gov.br/nfews/v2/services/NfeStatusServico4?WSDL";
                             }
                             else
                             {
-                                @string = "https://homologacao.sefaz.mt.gov.br/nfews/v2/services/NfeStatusServico4?WSDL";
+                                url = "https://homologacao.sefaz.mt.gov.br/nfews/v2/services/NfeStatusServico4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress7 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress7 = new EndpointAddress(url.Trim());
                             return new StatusServicoMT.NfeStatusServico4SoapClient(binding9, remoteAddress7)
                             {
                                 ClientCredentials =
@@ -407,15 +407,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.pe.gov.br/nfe-service/services/NFeStatusServico4?WSDL";
+                                url = "https://nfe.sefaz.pe.gov.br/nfe-service/services/NFeStatusServico4?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfehomolog.sefaz.pe.gov.br/nfe-service/services/NFeStatusServico4?WSDL";
+                                url = "https://nfehomolog.sefaz.pe.gov.br/nfe-service/services/NFeStatusServico4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress8 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress8 = new EndpointAddress(url.Trim());
                             return new StatusServicoPE.NFeStatusServico4Soap12Client(binding10, remoteAddress8)
                             {
                                 ClientCredentials =
@@ -435,15 +435,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefa.pr.gov.br/nfe/NFeStatusServico4?WSDL";
+                                url = "https://nfe.sefa.pr.gov.br/nfe/NFeStatusServico4?WSDL";
                             }
                             else
                             {
-                                @string = "https://homologacao.nfe.sefa.pr.gov.br/nfe/NFeStatusServico4?WSDL";
+                                url = "https://homologacao.nfe.sefa.pr.gov.br/nfe/NFeStatusServico4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress9 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress9 = new EndpointAddress(url.Trim());
                             return new StatusServicoPR.NFeStatusServico4Soap12Client(binding11, remoteAddress9)
                             {
                                 ClientCredentials =
@@ -463,15 +463,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefazrs.rs.gov.br/ws/NfeStatusServico/NfeStatusServico4.asmx?WSDL";
+                                url = "https://nfe.sefazrs.rs.gov.br/ws/NfeStatusServico/NfeStatusServico4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfe-homologacao.sefazrs.rs.gov.br/ws/NfeStatusServico/NfeStatusServico4.asmx?WSDL";
+                                url = "https://nfe-homologacao.sefazrs.rs.gov.br/ws/NfeStatusServico/NfeStatusServico4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress10 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress10 = new EndpointAddress(url.Trim());
                             return new StatusServicoRS.NfeStatusServico4SoapClient(binding12, remoteAddress10)
                             {
                                 ClientCredentials =
@@ -491,18 +491,18 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.fazenda.sp.gov.br/ws/nfestatusservico4.asmx";
+                                url = "https://nfe.fazenda.sp.gov.br/ws/nfestatusservico4.asmx";
                             }
                             else
                             {
-                                @string = "https://homologacao.nfe.fazenda.sp.gov.br/ws/nfestatusservico4.asmx";
+                                url = "https://homologacao.nfe.fazenda.sp.gov.br/ws/nfestatusservico4.asmx";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress3 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress endpointAddress3 = new EndpointAddress(url.Trim());
                             return new NFeStatusServico4.NFeStatusServico4
                             {
-                                Url = @string,
+                                Url = url,
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             }.nfeStatusServicoNF(msg);
                         }
@@ -513,19 +513,19 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.am.gov.br/services2/services/NfeStatusServico4";
+                                url = "https://nfe.sefaz.am.gov.br/services2/services/NfeStatusServico4";
                             }
                             else
                             {
-                                @string = "https://homnfe.sefaz.am.gov.br/services2/services/NfeStatusServico4";
+                                url = "https://homnfe.sefaz.am.gov.br/services2/services/NfeStatusServico4";
                             }
                             NFeStatusServico4.NFeStatusServico4 nFeStatusServico2 = new NFeStatusServico4.NFeStatusServico4
                             {
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             };
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'NFeStatusServico4' - Ambiente (" + dados.TipoAmbiente + ")");
-                            nFeStatusServico2.Url = @string;
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'NFeStatusServico4' - Ambiente (" + dados.TipoAmbiente + ")");
+                            nFeStatusServico2.Url = url;
                             return nFeStatusServico2.nfeStatusServicoNF(msg);
                         }
                         else
@@ -539,15 +539,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.svrs.rs.gov.br/ws/NfeStatusServico/NfeStatusServico4.asmx?WSDL";
+                                url = "https://nfe.svrs.rs.gov.br/ws/NfeStatusServico/NfeStatusServico4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeStatusServico/NfeStatusServico4.asmx?WSDL";
+                                url = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeStatusServico/NfeStatusServico4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress11 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress11 = new EndpointAddress(url.Trim());
                             return new StatusServicoSVRS.NfeStatusServico4SoapClient(binding14, remoteAddress11)
                             {
                                 ClientCredentials =
@@ -556,10 +556,10 @@ namespace nfec
                                 }
                             }.nfeStatusServicoNF(msg);
                         }
-                        // This is reached only after the contingency message box. @string is still
+                        // This is reached only after the contingency message box. url is still
                         // empty, so the element has empty text.
                         documentElement = xmlDocument.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
-                        documentElement.InnerText = @string;
+                        documentElement.InnerText = url;
                         return documentElement;
                     }
                     catch (Exception ex)
@@ -589,15 +589,15 @@ namespace nfec
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                 {
-                                    @string = "https://www.svc.fazenda.gov.br/NFeAutorizacao4/NFeAutorizacao4.asmx?WSDL";
+                                    url = "https://www.svc.fazenda.gov.br/NFeAutorizacao4/NFeAutorizacao4.asmx?WSDL";
                                 }
                                 else
                                 {
-                                    @string = "https://hom.svc.fazenda.gov.br/NFeAutorizacao4/NFeAutorizacao4.asmx?WSDL";
+                                    url = "https://hom.svc.fazenda.gov.br/NFeAutorizacao4/NFeAutorizacao4.asmx?WSDL";
                                 }
                                 if (dados.Trace)
-                                    System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress remoteAddress12 = new EndpointAddress(@string.Trim());
+                                    System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                                EndpointAddress remoteAddress12 = new EndpointAddress(url.Trim());
                                 return new AutorizacaoSVCAN.NFeAutorizacao4SoapClient(binding16, remoteAddress12)
                                 {
                                     ClientCredentials =
@@ -617,15 +617,15 @@ namespace nfec
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                 {
-                                    @string = "https://nfe.svrs.rs.gov.br/ws/NfeAutorizacao/NFeAutorizacao4.asmx?WSDL";
+                                    url = "https://nfe.svrs.rs.gov.br/ws/NfeAutorizacao/NFeAutorizacao4.asmx?WSDL";
                                 }
                                 else
                                 {
-                                    @string = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeAutorizacao/NFeAutorizacao4.asmx?WSDL";
+                                    url = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeAutorizacao/NFeAutorizacao4.asmx?WSDL";
                                 }
                                 if (dados.Trace)
-                                    System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress remoteAddress13 = new EndpointAddress(@string.Trim());
+                                    System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                                EndpointAddress remoteAddress13 = new EndpointAddress(url.Trim());
                                 return new AutorizacaoSVCRS.NFeAutorizacao4SoapClient(binding17, remoteAddress13)
                                 {
                                     ClientCredentials =
@@ -650,18 +650,18 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.svrs.rs.gov.br/ws/NfeAutorizacao/NFeAutorizacao4.asmx";
+                                url = "https://nfe.svrs.rs.gov.br/ws/NfeAutorizacao/NFeAutorizacao4.asmx";
                             }
                             else
                             {
-                                @string = "\thttps://nfe-homologacao.svrs.rs.gov.br/ws/NfeAutorizacao/NFeAutorizacao4.asmx";
+                                url = "\thttps://nfe-homologacao.svrs.rs.gov.br/ws/NfeAutorizacao/NFeAutorizacao4.asmx";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress4 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress endpointAddress4 = new EndpointAddress(url.Trim());
                             return new NFeAutorizacao4.NFeAutorizacao4
                             {
-                                Url = @string,
+                                Url = url,
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             }.nfeAutorizacaoLote(msg);
                         }
@@ -676,15 +676,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ba.gov.br/webservices/NFeAutorizacao4/NFeAutorizacao4.asmx?WSDL";
+                                url = "https://nfe.sefaz.ba.gov.br/webservices/NFeAutorizacao4/NFeAutorizacao4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://hnfe.sefaz.ba.gov.br/webservices/NFeAutorizacao4/NFeAutorizacao4.asmx?WSDL";
+                                url = "https://hnfe.sefaz.ba.gov.br/webservices/NFeAutorizacao4/NFeAutorizacao4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress14 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress14 = new EndpointAddress(url.Trim());
                             return new AutorizacaoBA.NFeAutorizacao4SoapClient(binding19, remoteAddress14)
                             {
                                 ClientCredentials =
@@ -704,15 +704,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ce.gov.br/nfe4/services/NFeAutorizacao4?WSDL";
+                                url = "https://nfe.sefaz.ce.gov.br/nfe4/services/NFeAutorizacao4?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfeh.sefaz.ce.gov.br/nfe4/services/NFeAutorizacao4?WSDL";
+                                url = "https://nfeh.sefaz.ce.gov.br/nfe4/services/NFeAutorizacao4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress15 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress15 = new EndpointAddress(url.Trim());
                             return new AutorizacaoCE.NFeAutorizacaoSoapClient(binding20, remoteAddress15)
                             {
                                 ClientCredentials =
@@ -732,15 +732,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.go.gov.br/nfe/services/NFeAutorizacao4?WSDL";
+                                url = "https://nfe.sefaz.go.gov.br/nfe/services/NFeAutorizacao4?WSDL";
                             }
                             else
                             {
-                                @string = "https://homolog.sefaz.go.gov.br/nfe/services/NFeAutorizacao4?WSDL";
+                                url = "https://homolog.sefaz.go.gov.br/nfe/services/NFeAutorizacao4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress16 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress16 = new EndpointAddress(url.Trim());
                             return new AutorizacaoGO.NFeAutorizacao4ServiceClient(binding21, remoteAddress16)
                             {
                                 ClientCredentials =
@@ -761,15 +761,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.fazenda.mg.gov.br/nfe2/services/NFeAutorizacao4?WSDL";
+                                url = "https://nfe.fazenda.mg.gov.br/nfe2/services/NFeAutorizacao4?WSDL";
                             }
                             else
                             {
-                                @string = "https://hnfe.fazenda.mg.gov.br/nfe2/services/NFeAutorizacao4?WSDL";
+                                url = "https://hnfe.fazenda.mg.gov.br/nfe2/services/NFeAutorizacao4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress17 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress17 = new EndpointAddress(url.Trim());
                             AutorizacaoMG.NFeAutorizacao4SoapClient nFeAutorizacao4SoapClient = new AutorizacaoMG.NFeAutorizacao4SoapClient(binding22, remoteAddress17);
                             nFeAutorizacao4SoapClient.ClientCredentials.ClientCertificate.Certificate = cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace);
                             AutorizacaoMG.nfeDadosMsg nfeDadosMsg2 = new AutorizacaoMG.nfeDadosMsg();
@@ -811,16 +811,16 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ms.gov.br/ws/NFeAutorizacao4?WSDL";
+                                url = "https://nfe.sefaz.ms.gov.br/ws/NFeAutorizacao4?WSDL";
                             }
                             else
                             {
-                                @string = "https://hom.nfe.sefaz.ms.gov.br/ws/NFeAutorizacao4?WSDL";
+                                url = "https://hom.nfe.sefaz.ms.gov.br/ws/NFeAutorizacao4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
                             AutorizacaoMS.NFeAutorizacao4 nFeAutorizacao5 = new AutorizacaoMS.NFeAutorizacao4();
-                            nFeAutorizacao5.Url = @string;
+                            nFeAutorizacao5.Url = url;
                             nFeAutorizacao5.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             AutorizacaoMS.nfeResultMsg nfeResultMsg2 = new AutorizacaoMS.nfeResultMsg();
                             new AutorizacaoMS.nfeResultMsg1();
@@ -851,15 +851,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.mt.gov.br/nfews/v2/services/NfeAutorizacao4?WSDL";
+                                url = "https://nfe.sefaz.mt.gov.br/nfews/v2/services/NfeAutorizacao4?WSDL";
                             }
                             else
                             {
-                                @string = "https://homologacao.sefaz.mt.gov.br/nfews/v2/services/NfeAutorizacao4?WSDL";
+                                url = "https://homologacao.sefaz.mt.gov.br/nfews/v2/services/NfeAutorizacao4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress18 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress18 = new EndpointAddress(url.Trim());
                             return new AutorizacaoMT.NfeAutorizacao4SoapClient(binding23, remoteAddress18)
                             {
                                 ClientCredentials =
@@ -879,15 +879,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.pe.gov.br/nfe-service/services/NFeAutorizacao4?WSDL";
+                                url = "https://nfe.sefaz.pe.gov.br/nfe-service/services/NFeAutorizacao4?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfehomolog.sefaz.pe.gov.br/nfe-service/services/NFeAutorizacao4?WSDL";
+                                url = "https://nfehomolog.sefaz.pe.gov.br/nfe-service/services/NFeAutorizacao4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress19 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress19 = new EndpointAddress(url.Trim());
                             return new AutorizacaoPE.NFeAutorizacao4Soap12Client(binding24, remoteAddress19)
                             {
                                 ClientCredentials =
@@ -903,17 +903,17 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefa.pr.gov.br/nfe/NFeAutorizacao4?WSDL";
+                                url = "https://nfe.sefa.pr.gov.br/nfe/NFeAutorizacao4?WSDL";
                             }
                             else
                             {
-                                @string = "https://homologacao.nfe.sefa.pr.gov.br/nfe/NFeAutorizacao4?WSDL";
+                                url = "https://homologacao.nfe.sefa.pr.gov.br/nfe/NFeAutorizacao4?WSDL";
                             }
                             NFeAutorizacao4.NFeAutorizacao4 nFeAutorizacao6 = new NFeAutorizacao4.NFeAutorizacao4();
-                            nFeAutorizacao6.Url = @string;
+                            nFeAutorizacao6.Url = url;
                             nFeAutorizacao6.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
                             return nFeAutorizacao6.nfeAutorizacaoLote(msg);
                         }
                         else if (dados.UF == "RS")
@@ -927,15 +927,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefazrs.rs.gov.br/ws/NfeAutorizacao/NFeAutorizacao4.asmx?WSDL";
+                                url = "https://nfe.sefazrs.rs.gov.br/ws/NfeAutorizacao/NFeAutorizacao4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfe-homologacao.sefazrs.rs.gov.br/ws/NfeAutorizacao/NFeAutorizacao4.asmx?WSDL";
+                                url = "https://nfe-homologacao.sefazrs.rs.gov.br/ws/NfeAutorizacao/NFeAutorizacao4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress20 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress20 = new EndpointAddress(url.Trim());
                             return new AutorizacaoRS.NFeAutorizacao4SoapClient(binding25, remoteAddress20)
                             {
                                 ClientCredentials =
@@ -955,18 +955,18 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.fazenda.sp.gov.br/ws/nfeautorizacao4.asmx?WSDL";
+                                url = "https://nfe.fazenda.sp.gov.br/ws/nfeautorizacao4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://homologacao.nfe.fazenda.sp.gov.br/ws/nfeautorizacao4.asmx?WSDL";
+                                url = "https://homologacao.nfe.fazenda.sp.gov.br/ws/nfeautorizacao4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress5 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress endpointAddress5 = new EndpointAddress(url.Trim());
                             return new NFeAutorizacao4.NFeAutorizacao4
                             {
-                                Url = @string,
+                                Url = url,
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             }.nfeAutorizacaoLote(msg);
                         }
@@ -975,19 +975,19 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.am.gov.br/services2/services/NfeAutorizacao4";
+                                url = "https://nfe.sefaz.am.gov.br/services2/services/NfeAutorizacao4";
                             }
                             else
                             {
-                                @string = "https://homnfe.sefaz.am.gov.br/services2/services/NfeAutorizacao4";
+                                url = "https://homnfe.sefaz.am.gov.br/services2/services/NfeAutorizacao4";
                             }
                             NFeAutorizacao4.NFeAutorizacao4 nFeAutorizacao7 = new NFeAutorizacao4.NFeAutorizacao4
                             {
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             };
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'NFeAutorizacao4' - Ambiente (" + dados.TipoAmbiente + ")");
-                            nFeAutorizacao7.Url = @string;
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'NFeAutorizacao4' - Ambiente (" + dados.TipoAmbiente + ")");
+                            nFeAutorizacao7.Url = url;
                             return nFeAutorizacao7.nfeAutorizacaoLote(msg);
                         }
                         else
@@ -1001,15 +1001,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.svrs.rs.gov.br/ws/NfeAutorizacao/NFeAutorizacao4.asmx?WSDL";
+                                url = "https://nfe.svrs.rs.gov.br/ws/NfeAutorizacao/NFeAutorizacao4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeAutorizacao/NFeAutorizacao4.asmx?WSDL";
+                                url = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeAutorizacao/NFeAutorizacao4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'AutorizacaoSVRS' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress21 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'AutorizacaoSVRS' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress21 = new EndpointAddress(url.Trim());
                             return new AutorizacaoSVRS.NFeAutorizacao4SoapClient(binding27, remoteAddress21)
                             {
                                 ClientCredentials =
@@ -1021,7 +1021,7 @@ namespace nfec
                         // This is reached only after the contingency message box. The suffix is
                         // empty, so only the fixed text remains.
                         documentElement = xmlDocument.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
-                        documentElement.InnerText = "Problemas ao executar a operação. " + @string;
+                        documentElement.InnerText = "Problemas ao executar a operação. " + url;
                         return documentElement;
                     }
                     catch (Exception ex2)
@@ -1047,15 +1047,15 @@ namespace nfec
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                 {
-                                    @string = "https://www.svc.fazenda.gov.br/NFeRetAutorizacao4/NFeRetAutorizacao4.asmx?WSDL";
+                                    url = "https://www.svc.fazenda.gov.br/NFeRetAutorizacao4/NFeRetAutorizacao4.asmx?WSDL";
                                 }
                                 else
                                 {
-                                    @string = "https://hom.svc.fazenda.gov.br/NFeRetAutorizacao4/NFeRetAutorizacao4.asmx?WSDL";
+                                    url = "https://hom.svc.fazenda.gov.br/NFeRetAutorizacao4/NFeRetAutorizacao4.asmx?WSDL";
                                 }
                                 if (dados.Trace)
-                                    System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress remoteAddress22 = new EndpointAddress(@string.Trim());
+                                    System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
+                                EndpointAddress remoteAddress22 = new EndpointAddress(url.Trim());
                                 return new RetAutorizacaoSVCAN.NFeRetAutorizacao4SoapClient(binding28, remoteAddress22)
                                 {
                                     ClientCredentials =
@@ -1075,15 +1075,15 @@ namespace nfec
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                 {
-                                    @string = "https://nfe.svrs.rs.gov.br/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx?WSDL";
+                                    url = "https://nfe.svrs.rs.gov.br/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx?WSDL";
                                 }
                                 else
                                 {
-                                    @string = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx?WSDL";
+                                    url = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx?WSDL";
                                 }
                                 if (dados.Trace)
-                                    System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress remoteAddress23 = new EndpointAddress(@string.Trim());
+                                    System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
+                                EndpointAddress remoteAddress23 = new EndpointAddress(url.Trim());
                                 return new RetAutorizacaoSVCRS.NFeRetAutorizacao4SoapClient(binding29, remoteAddress23)
                                 {
                                     ClientCredentials =
@@ -1108,18 +1108,18 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.svrs.rs.gov.br/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx";
+                                url = "https://nfe.svrs.rs.gov.br/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx";
                             }
                             else
                             {
-                                @string = "\thttps://nfe-homologacao.svrs.rs.gov.br/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx";
+                                url = "\thttps://nfe-homologacao.svrs.rs.gov.br/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress6 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress endpointAddress6 = new EndpointAddress(url.Trim());
                             return new NFeRetAutorizacao4.NFeRetAutorizacao4
                             {
-                                Url = @string,
+                                Url = url,
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             }.nfeRetAutorizacaoLote(msg);
                         }
@@ -1134,15 +1134,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ba.gov.br/webservices/NFeRetAutorizacao4/NFeRetAutorizacao4.asmx?WSDL";
+                                url = "https://nfe.sefaz.ba.gov.br/webservices/NFeRetAutorizacao4/NFeRetAutorizacao4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://hnfe.sefaz.ba.gov.br/webservices/NFeRetAutorizacao4/NFeRetAutorizacao4.asmx?WSDL";
+                                url = "https://hnfe.sefaz.ba.gov.br/webservices/NFeRetAutorizacao4/NFeRetAutorizacao4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress24 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress24 = new EndpointAddress(url.Trim());
                             return new RetAutorizacaoBA.NFeRetAutorizacao4SoapClient(binding31, remoteAddress24)
                             {
                                 ClientCredentials =
@@ -1162,15 +1162,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ce.gov.br/nfe4/services/NFeRetAutorizacao4?WSDL";
+                                url = "https://nfe.sefaz.ce.gov.br/nfe4/services/NFeRetAutorizacao4?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfeh.sefaz.ce.gov.br/nfe4/services/NFeRetAutorizacao4?WSDL";
+                                url = "https://nfeh.sefaz.ce.gov.br/nfe4/services/NFeRetAutorizacao4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress25 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress25 = new EndpointAddress(url.Trim());
                             return new RetAutorizacaoCE.NFeRetAutorizacaoSoapClient(binding32, remoteAddress25)
                             {
                                 ClientCredentials =
@@ -1190,15 +1190,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.go.gov.br/nfe/services/NFeRetAutorizacao4?wsdl";
+                                url = "https://nfe.sefaz.go.gov.br/nfe/services/NFeRetAutorizacao4?wsdl";
                             }
                             else
                             {
-                                @string = "https://homolog.sefaz.go.gov.br/nfe/services/NFeRetAutorizacao4?wsdl";
+                                url = "https://homolog.sefaz.go.gov.br/nfe/services/NFeRetAutorizacao4?wsdl";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress26 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress26 = new EndpointAddress(url.Trim());
                             return new RetAutorizacaoGO.NFeRetAutorizacao4ServiceClient(binding33, remoteAddress26)
                             {
                                 ClientCredentials =
@@ -1219,15 +1219,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.fazenda.mg.gov.br/nfe2/services/NFeRetAutorizacao4?WSDL";
+                                url = "https://nfe.fazenda.mg.gov.br/nfe2/services/NFeRetAutorizacao4?WSDL";
                             }
                             else
                             {
-                                @string = "https://hnfe.fazenda.mg.gov.br/nfe2/services/NFeRetAutorizacao4?WSDL";
+                                url = "https://hnfe.fazenda.mg.gov.br/nfe2/services/NFeRetAutorizacao4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress27 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress27 = new EndpointAddress(url.Trim());
                             RetAutorizacaoMG.NFeRetAutorizacao4SoapClient nFeRetAutorizacao4SoapClient = new RetAutorizacaoMG.NFeRetAutorizacao4SoapClient(binding34, remoteAddress27);
                             nFeRetAutorizacao4SoapClient.ClientCredentials.ClientCertificate.Certificate = cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace);
                             RetAutorizacaoMG.nfeDadosMsg nfeDadosMsg3 = new RetAutorizacaoMG.nfeDadosMsg();
@@ -1267,17 +1267,17 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ms.gov.br/ws/NFeRetAutorizacao4";
+                                url = "https://nfe.sefaz.ms.gov.br/ws/NFeRetAutorizacao4";
                             }
                             else
                             {
-                                @string = "https://hom.nfe.sefaz.ms.gov.br/ws/NFeRetAutorizacao4";
+                                url = "https://hom.nfe.sefaz.ms.gov.br/ws/NFeRetAutorizacao4";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
                             // This case wraps the document in nfeDadosMsg instead of nfeResultMsg.
                             RetAutorizacaoMS.NFeRetAutorizacao4 nFeRetAutorizacao5 = new RetAutorizacaoMS.NFeRetAutorizacao4();
-                            nFeRetAutorizacao5.Url = @string;
+                            nFeRetAutorizacao5.Url = url;
                             nFeRetAutorizacao5.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             RetAutorizacaoMS.nfeDadosMsg nfeDadosMsg4 = new RetAutorizacaoMS.nfeDadosMsg();
                             new RetAutorizacaoMS.nfeResultMsg();
@@ -1308,15 +1308,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.mt.gov.br/nfews/v2/services/NfeRetAutorizacao4?wsdl";
+                                url = "https://nfe.sefaz.mt.gov.br/nfews/v2/services/NfeRetAutorizacao4?wsdl";
                             }
                             else
                             {
-                                @string = "https://homologacao.sefaz.mt.gov.br/nfews/v2/services/NfeRetAutorizacao4?wsdl";
+                                url = "https://homologacao.sefaz.mt.gov.br/nfews/v2/services/NfeRetAutorizacao4?wsdl";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress28 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress28 = new EndpointAddress(url.Trim());
                             return new RetAutorizacaoMT.NfeRetAutorizacao4SoapClient(binding35, remoteAddress28)
                             {
                                 ClientCredentials =
@@ -1336,15 +1336,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.pe.gov.br/nfe-service/services/NFeRetAutorizacao4?WSDL";
+                                url = "https://nfe.sefaz.pe.gov.br/nfe-service/services/NFeRetAutorizacao4?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfehomolog.sefaz.pe.gov.br/nfe-service/services/NFeRetAutorizacao4?WSDL";
+                                url = "https://nfehomolog.sefaz.pe.gov.br/nfe-service/services/NFeRetAutorizacao4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress29 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress29 = new EndpointAddress(url.Trim());
                             return new RetAutorizacaoPE.NFeRetAutorizacao4Soap12Client(binding36, remoteAddress29)
                             {
                                 ClientCredentials =
@@ -1364,15 +1364,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefa.pr.gov.br/nfe/NFeRetAutorizacao4?wsdl";
+                                url = "https://nfe.sefa.pr.gov.br/nfe/NFeRetAutorizacao4?wsdl";
                             }
                             else
                             {
-                                @string = "https://homologacao.nfe.sefa.pr.gov.br/nfe/NFeRetAutorizacao4?wsdl";
+                                url = "https://homologacao.nfe.sefa.pr.gov.br/nfe/NFeRetAutorizacao4?wsdl";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress30 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress30 = new EndpointAddress(url.Trim());
                             return new RetAutorizacaoPR.NFeRetAutorizacao4Soap12Client(binding37, remoteAddress30)
                             {
                                 ClientCredentials =
@@ -1392,15 +1392,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefazrs.rs.gov.br/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx?WSDL";
+                                url = "https://nfe.sefazrs.rs.gov.br/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfe-homologacao.sefazrs.rs.gov.br/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx?WSDL";
+                                url = "https://nfe-homologacao.sefazrs.rs.gov.br/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress31 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress31 = new EndpointAddress(url.Trim());
                             return new RetAutorizacaoRS.NFeRetAutorizacao4SoapClient(binding38, remoteAddress31)
                             {
                                 ClientCredentials =
@@ -1420,18 +1420,18 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.fazenda.sp.gov.br/ws/nferetautorizacao4.asmx?WSDL";
+                                url = "https://nfe.fazenda.sp.gov.br/ws/nferetautorizacao4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://homologacao.nfe.fazenda.sp.gov.br/ws/nferetautorizacao4.asmx?WSDL";
+                                url = "https://homologacao.nfe.fazenda.sp.gov.br/ws/nferetautorizacao4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress7 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress endpointAddress7 = new EndpointAddress(url.Trim());
                             return new NFeRetAutorizacao4.NFeRetAutorizacao4
                             {
-                                Url = @string,
+                                Url = url,
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             }.nfeRetAutorizacaoLote(msg);
                         }
@@ -1440,19 +1440,19 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.am.gov.br/services2/services/NfeRetAutorizacao4";
+                                url = "https://nfe.sefaz.am.gov.br/services2/services/NfeRetAutorizacao4";
                             }
                             else
                             {
-                                @string = "https://homnfe.sefaz.am.gov.br/services2/services/NfeRetAutorizacao4";
+                                url = "https://homnfe.sefaz.am.gov.br/services2/services/NfeRetAutorizacao4";
                             }
                             NFeRetAutorizacao4.NFeRetAutorizacao4 nFeRetAutorizacao6 = new NFeRetAutorizacao4.NFeRetAutorizacao4
                             {
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             };
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'NFeRetAutorizacao4' - Ambiente (" + dados.TipoAmbiente + ")");
-                            nFeRetAutorizacao6.Url = @string;
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'NFeRetAutorizacao4' - Ambiente (" + dados.TipoAmbiente + ")");
+                            nFeRetAutorizacao6.Url = url;
                             return nFeRetAutorizacao6.nfeRetAutorizacaoLote(msg);
                         }
                         else
@@ -1466,15 +1466,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.svrs.rs.gov.br/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx?WSDL";
+                                url = "https://nfe.svrs.rs.gov.br/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx?WSDL";
+                                url = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress32 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress32 = new EndpointAddress(url.Trim());
                             return new RetAutorizacaoSVRS.NFeRetAutorizacao4SoapClient(binding40, remoteAddress32)
                             {
                                 ClientCredentials =
@@ -1484,7 +1484,7 @@ namespace nfec
                             }.nfeRetAutorizacaoLote(msg);
                         }
                         documentElement = xmlDocument.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
-                        documentElement.InnerText = "Problemas ao executar a operação. " + @string;
+                        documentElement.InnerText = "Problemas ao executar a operação. " + url;
                         return documentElement;
                     }
                     catch (Exception ex3)
@@ -1510,15 +1510,15 @@ namespace nfec
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                 {
-                                    @string = "https://www.svc.fazenda.gov.br/NFeRecepcaoEvento4/NFeRecepcaoEvento4.asmx?WSDL";
+                                    url = "https://www.svc.fazenda.gov.br/NFeRecepcaoEvento4/NFeRecepcaoEvento4.asmx?WSDL";
                                 }
                                 else
                                 {
-                                    @string = "https://hom.svc.fazenda.gov.br/NFeRecepcaoEvento4/NFeRecepcaoEvento4.asmx?WSDL";
+                                    url = "https://hom.svc.fazenda.gov.br/NFeRecepcaoEvento4/NFeRecepcaoEvento4.asmx?WSDL";
                                 }
                                 if (dados.Trace)
-                                    System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress remoteAddress33 = new EndpointAddress(@string.Trim());
+                                    System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
+                                EndpointAddress remoteAddress33 = new EndpointAddress(url.Trim());
                                 return new RecepcaoEventoSVCAN.NFeRecepcaoEvento4SoapClient(binding41, remoteAddress33)
                                 {
                                     ClientCredentials =
@@ -1538,15 +1538,15 @@ namespace nfec
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                 {
-                                    @string = "https://nfe.svrs.rs.gov.br/ws/recepcaoevento/recepcaoevento4.asmx?WSDL";
+                                    url = "https://nfe.svrs.rs.gov.br/ws/recepcaoevento/recepcaoevento4.asmx?WSDL";
                                 }
                                 else
                                 {
-                                    @string = "https://nfe-homologacao.svrs.rs.gov.br/ws/recepcaoevento/recepcaoevento4.asmx?WSDL";
+                                    url = "https://nfe-homologacao.svrs.rs.gov.br/ws/recepcaoevento/recepcaoevento4.asmx?WSDL";
                                 }
                                 if (dados.Trace)
-                                    System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress remoteAddress34 = new EndpointAddress(@string.Trim());
+                                    System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
+                                EndpointAddress remoteAddress34 = new EndpointAddress(url.Trim());
                                 return new RecepcaoEventoSVCRS.NFeRecepcaoEvento4SoapClient(binding42, remoteAddress34)
                                 {
                                     ClientCredentials =
@@ -1571,18 +1571,18 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "\thttps://nfe.svrs.rs.gov.br/ws/recepcaoevento/recepcaoevento4.asmx";
+                                url = "\thttps://nfe.svrs.rs.gov.br/ws/recepcaoevento/recepcaoevento4.asmx";
                             }
                             else
                             {
-                                @string = "https://nfe-homologacao.svrs.rs.gov.br/ws/recepcaoevento/recepcaoevento4.asmx";
+                                url = "https://nfe-homologacao.svrs.rs.gov.br/ws/recepcaoevento/recepcaoevento4.asmx";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress8 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress endpointAddress8 = new EndpointAddress(url.Trim());
                             return new NFeRecepcaoEvento4.NFeRecepcaoEvento4
                             {
-                                Url = @string,
+                                Url = url,
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             }.nfeRecepcaoEventoNF(msg);
                         }
@@ -1597,15 +1597,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ba.gov.br/webservices/NFeRecepcaoEvento4/NFeRecepcaoEvento4.asmx?WSDL";
+                                url = "https://nfe.sefaz.ba.gov.br/webservices/NFeRecepcaoEvento4/NFeRecepcaoEvento4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://hnfe.sefaz.ba.gov.br/webservices/NFeRecepcaoEvento4/NFeRecepcaoEvento4.asmx?WSDL";
+                                url = "https://hnfe.sefaz.ba.gov.br/webservices/NFeRecepcaoEvento4/NFeRecepcaoEvento4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress35 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress35 = new EndpointAddress(url.Trim());
                             return new RecepcaoEventoBA.NFeRecepcaoEvento4SoapClient(binding44, remoteAddress35)
                             {
                                 ClientCredentials =
@@ -1625,15 +1625,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ce.gov.br/nfe4/services/NFeRecepcaoEvento4?wsdl";
+                                url = "https://nfe.sefaz.ce.gov.br/nfe4/services/NFeRecepcaoEvento4?wsdl";
                             }
                             else
                             {
-                                @string = "https://nfeh.sefaz.ce.gov.br/nfe4/services/NFeRecepcaoEvento4?WSDL";
+                                url = "https://nfeh.sefaz.ce.gov.br/nfe4/services/NFeRecepcaoEvento4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress36 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress36 = new EndpointAddress(url.Trim());
                             return new RecepcaoEventoCE.NFeRecepcaoEventoSoapClient(binding45, remoteAddress36)
                             {
                                 ClientCredentials =
@@ -1653,15 +1653,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.go.gov.br/nfe/services/NFeRecepcaoEvento4?WSDL";
+                                url = "https://nfe.sefaz.go.gov.br/nfe/services/NFeRecepcaoEvento4?WSDL";
                             }
                             else
                             {
-                                @string = "https://homolog.sefaz.go.gov.br/nfe/services/NFeRecepcaoEvento4?WSDL";
+                                url = "https://homolog.sefaz.go.gov.br/nfe/services/NFeRecepcaoEvento4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress37 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress37 = new EndpointAddress(url.Trim());
                             return new RecepcaoEventoGO.NFeRecepcaoEvento4ServiceClient(binding46, remoteAddress37)
                             {
                                 ClientCredentials =
@@ -1682,15 +1682,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.fazenda.mg.gov.br/nfe2/services/NFeRecepcaoEvento4?WSDL";
+                                url = "https://nfe.fazenda.mg.gov.br/nfe2/services/NFeRecepcaoEvento4?WSDL";
                             }
                             else
                             {
-                                @string = "https://hnfe.fazenda.mg.gov.br/nfe2/services/NFeRecepcaoEvento4?WSDL";
+                                url = "https://hnfe.fazenda.mg.gov.br/nfe2/services/NFeRecepcaoEvento4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress38 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress38 = new EndpointAddress(url.Trim());
                             RecepcaoEventoMG.NFeRecepcaoEvento4SoapClient nFeRecepcaoEvento4SoapClient = new RecepcaoEventoMG.NFeRecepcaoEvento4SoapClient(binding47, remoteAddress38);
                             nFeRecepcaoEvento4SoapClient.ClientCredentials.ClientCertificate.Certificate = cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace);
                             RecepcaoEventoMG.nfeDadosMsg nfeDadosMsg5 = new RecepcaoEventoMG.nfeDadosMsg();
@@ -1730,16 +1730,16 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ms.gov.br/ws/NFeRecepcaoEvento4?WSDL";
+                                url = "https://nfe.sefaz.ms.gov.br/ws/NFeRecepcaoEvento4?WSDL";
                             }
                             else
                             {
-                                @string = "https://hom.nfe.sefaz.ms.gov.br/ws/NFeRecepcaoEvento4?WSDL";
+                                url = "https://hom.nfe.sefaz.ms.gov.br/ws/NFeRecepcaoEvento4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
                             RecepcaoEventoMS.NFeRecepcaoEvento4 nFeRecepcaoEvento = new RecepcaoEventoMS.NFeRecepcaoEvento4();
-                            nFeRecepcaoEvento.Url = @string;
+                            nFeRecepcaoEvento.Url = url;
                             nFeRecepcaoEvento.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             RecepcaoEventoMS.nfeResultMsg nfeResultMsg3 = new RecepcaoEventoMS.nfeResultMsg();
                             new RecepcaoEventoMS.nfeResultMsg1();
@@ -1770,15 +1770,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.mt.gov.br/nfews/v2/services/RecepcaoEvento4?WSDL";
+                                url = "https://nfe.sefaz.mt.gov.br/nfews/v2/services/RecepcaoEvento4?WSDL";
                             }
                             else
                             {
-                                @string = "https://homologacao.sefaz.mt.gov.br/nfews/v2/services/RecepcaoEvento4?WSDL";
+                                url = "https://homologacao.sefaz.mt.gov.br/nfews/v2/services/RecepcaoEvento4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress39 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress39 = new EndpointAddress(url.Trim());
                             return new RecepcaoEventoMT.RecepcaoEvento4SoapClient(binding48, remoteAddress39)
                             {
                                 ClientCredentials =
@@ -1798,15 +1798,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.pe.gov.br/nfe-service/services/NFeRecepcaoEvento4?WSDL";
+                                url = "https://nfe.sefaz.pe.gov.br/nfe-service/services/NFeRecepcaoEvento4?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfehomolog.sefaz.pe.gov.br/nfe-service/services/NFeRecepcaoEvento4?WSDL";
+                                url = "https://nfehomolog.sefaz.pe.gov.br/nfe-service/services/NFeRecepcaoEvento4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress40 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress40 = new EndpointAddress(url.Trim());
                             return new RecepcaoEventoPE.NFeRecepcaoEvento4Soap12Client(binding49, remoteAddress40)
                             {
                                 ClientCredentials =
@@ -1826,15 +1826,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefa.pr.gov.br/nfe/NFeRecepcaoEvento4?WSDL";
+                                url = "https://nfe.sefa.pr.gov.br/nfe/NFeRecepcaoEvento4?WSDL";
                             }
                             else
                             {
-                                @string = "https://homologacao.nfe.sefa.pr.gov.br/nfe/NFeRecepcaoEvento4?WSDL";
+                                url = "https://homologacao.nfe.sefa.pr.gov.br/nfe/NFeRecepcaoEvento4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress41 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress41 = new EndpointAddress(url.Trim());
                             return new RecepcaoEventoPR.NFeRecepcaoEvento4Soap12Client(binding50, remoteAddress41)
                             {
                                 ClientCredentials =
@@ -1854,15 +1854,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefazrs.rs.gov.br/ws/recepcaoevento/recepcaoevento4.asmx?WSDL";
+                                url = "https://nfe.sefazrs.rs.gov.br/ws/recepcaoevento/recepcaoevento4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfe-homologacao.sefazrs.rs.gov.br/ws/recepcaoevento/recepcaoevento4.asmx?WSDL";
+                                url = "https://nfe-homologacao.sefazrs.rs.gov.br/ws/recepcaoevento/recepcaoevento4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress42 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress42 = new EndpointAddress(url.Trim());
                             return new RecepcaoEventoRS.NFeRecepcaoEvento4SoapClient(binding51, remoteAddress42)
                             {
                                 ClientCredentials =
@@ -1882,18 +1882,18 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.fazenda.sp.gov.br/ws/nferecepcaoevento4.asmx?WSDL";
+                                url = "https://nfe.fazenda.sp.gov.br/ws/nferecepcaoevento4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://homologacao.nfe.fazenda.sp.gov.br/ws/nferecepcaoevento4.asmx?WSDL";
+                                url = "https://homologacao.nfe.fazenda.sp.gov.br/ws/nferecepcaoevento4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress9 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress endpointAddress9 = new EndpointAddress(url.Trim());
                             return new NFeRecepcaoEvento4.NFeRecepcaoEvento4
                             {
-                                Url = @string,
+                                Url = url,
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             }.nfeRecepcaoEventoNF(msg);
                         }
@@ -1902,19 +1902,19 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.am.gov.br/services2/services/RecepcaoEvento4";
+                                url = "https://nfe.sefaz.am.gov.br/services2/services/RecepcaoEvento4";
                             }
                             else
                             {
-                                @string = "https://homnfe.sefaz.am.gov.br/services2/services/RecepcaoEvento4";
+                                url = "https://homnfe.sefaz.am.gov.br/services2/services/RecepcaoEvento4";
                             }
                             NFeRecepcaoEvento4.NFeRecepcaoEvento4 nFeRecepcaoEvento2 = new NFeRecepcaoEvento4.NFeRecepcaoEvento4
                             {
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             };
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'NFeRecepcaoEvento4' - Ambiente (" + dados.TipoAmbiente + ")");
-                            nFeRecepcaoEvento2.Url = @string;
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'NFeRecepcaoEvento4' - Ambiente (" + dados.TipoAmbiente + ")");
+                            nFeRecepcaoEvento2.Url = url;
                             return nFeRecepcaoEvento2.nfeRecepcaoEventoNF(msg);
                         }
                         else
@@ -1928,15 +1928,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.svrs.rs.gov.br/ws/recepcaoevento/recepcaoevento4.asmx?WSDL";
+                                url = "https://nfe.svrs.rs.gov.br/ws/recepcaoevento/recepcaoevento4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfe-homologacao.svrs.rs.gov.br/ws/recepcaoevento/recepcaoevento4.asmx?WSDL";
+                                url = "https://nfe-homologacao.svrs.rs.gov.br/ws/recepcaoevento/recepcaoevento4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress43 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress43 = new EndpointAddress(url.Trim());
                             return new RecepcaoEventoSVRS.NFeRecepcaoEvento4SoapClient(binding53, remoteAddress43)
                             {
                                 ClientCredentials =
@@ -1946,7 +1946,7 @@ namespace nfec
                             }.nfeRecepcaoEvento(msg);
                         }
                         documentElement = xmlDocument.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
-                        documentElement.InnerText = "Problemas ao executar a operação. " + @string;
+                        documentElement.InnerText = "Problemas ao executar a operação. " + url;
                         return documentElement;
                     }
                     catch (Exception ex4)
@@ -1972,15 +1972,15 @@ namespace nfec
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                 {
-                                    @string = "https://www.svc.fazenda.gov.br/NFeConsultaProtocolo4/NFeConsultaProtocolo4.asmx?WSDL";
+                                    url = "https://www.svc.fazenda.gov.br/NFeConsultaProtocolo4/NFeConsultaProtocolo4.asmx?WSDL";
                                 }
                                 else
                                 {
-                                    @string = "https://hom.svc.fazenda.gov.br/NFeConsultaProtocolo4/NFeConsultaProtocolo4.asmx?WSDL";
+                                    url = "https://hom.svc.fazenda.gov.br/NFeConsultaProtocolo4/NFeConsultaProtocolo4.asmx?WSDL";
                                 }
                                 if (dados.Trace)
-                                    System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress remoteAddress44 = new EndpointAddress(@string.Trim());
+                                    System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
+                                EndpointAddress remoteAddress44 = new EndpointAddress(url.Trim());
                                 return new ConsultaSVCAN.NFeConsultaProtocolo4SoapClient(binding54, remoteAddress44)
                                 {
                                     ClientCredentials =
@@ -2000,15 +2000,15 @@ namespace nfec
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                 {
-                                    @string = "https://nfe.svrs.rs.gov.br/ws/NfeConsulta/NfeConsulta4.asmx?WSDL";
+                                    url = "https://nfe.svrs.rs.gov.br/ws/NfeConsulta/NfeConsulta4.asmx?WSDL";
                                 }
                                 else
                                 {
-                                    @string = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeConsulta/NfeConsulta4.asmx?WSDL";
+                                    url = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeConsulta/NfeConsulta4.asmx?WSDL";
                                 }
                                 if (dados.Trace)
-                                    System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress remoteAddress45 = new EndpointAddress(@string.Trim());
+                                    System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
+                                EndpointAddress remoteAddress45 = new EndpointAddress(url.Trim());
                                 return new ConsultaSVCRS.NFeConsultaProtocolo4SoapClient(binding55, remoteAddress45)
                                 {
                                     ClientCredentials =
@@ -2033,18 +2033,18 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.svrs.rs.gov.br/ws/NfeConsulta/NfeConsulta4.asmx";
+                                url = "https://nfe.svrs.rs.gov.br/ws/NfeConsulta/NfeConsulta4.asmx";
                             }
                             else
                             {
-                                @string = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeConsulta/NfeConsulta4.asmx";
+                                url = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeConsulta/NfeConsulta4.asmx";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress10 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress endpointAddress10 = new EndpointAddress(url.Trim());
                             return new NFeConsultaProtocolo4.NFeConsultaProtocolo4
                             {
-                                Url = @string,
+                                Url = url,
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             }.nfeConsultaNF(msg);
                         }
@@ -2059,15 +2059,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ba.gov.br/webservices/NFeConsultaProtocolo4/NFeConsultaProtocolo4.asmx?WSDL";
+                                url = "https://nfe.sefaz.ba.gov.br/webservices/NFeConsultaProtocolo4/NFeConsultaProtocolo4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://hnfe.sefaz.ba.gov.br/webservices/NFeConsultaProtocolo4/NFeConsultaProtocolo4.asmx?WSDL";
+                                url = "https://hnfe.sefaz.ba.gov.br/webservices/NFeConsultaProtocolo4/NFeConsultaProtocolo4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress46 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress46 = new EndpointAddress(url.Trim());
                             return new ConsultaBA.NFeConsultaProtocolo4SoapClient(binding57, remoteAddress46)
                             {
                                 ClientCredentials =
@@ -2087,15 +2087,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ce.gov.br/nfe4/services/NFeConsultaProtocolo4?WSDL";
+                                url = "https://nfe.sefaz.ce.gov.br/nfe4/services/NFeConsultaProtocolo4?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfeh.sefaz.ce.gov.br/nfe4/services/NFeConsultaProtocolo4?WSDL";
+                                url = "https://nfeh.sefaz.ce.gov.br/nfe4/services/NFeConsultaProtocolo4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress47 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress47 = new EndpointAddress(url.Trim());
                             return new ConsultaCE.NFeConsultaProtocoloSoapClient(binding58, remoteAddress47)
                             {
                                 ClientCredentials =
@@ -2115,15 +2115,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.go.gov.br/nfe/services/NFeConsultaProtocolo4?WSDL";
+                                url = "https://nfe.sefaz.go.gov.br/nfe/services/NFeConsultaProtocolo4?WSDL";
                             }
                             else
                             {
-                                @string = "https://homolog.sefaz.go.gov.br/nfe/services/NFeConsultaProtocolo4?WSDL";
+                                url = "https://homolog.sefaz.go.gov.br/nfe/services/NFeConsultaProtocolo4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress48 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress48 = new EndpointAddress(url.Trim());
                             return new ConsultaGO.NFeConsultaProtocolo4ServiceClient(binding59, remoteAddress48)
                             {
                                 ClientCredentials =
@@ -2144,15 +2144,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.fazenda.mg.gov.br/nfe2/services/NFeConsultaProtocolo4?WSDL";
+                                url = "https://nfe.fazenda.mg.gov.br/nfe2/services/NFeConsultaProtocolo4?WSDL";
                             }
                             else
                             {
-                                @string = "https://hnfe.fazenda.mg.gov.br/nfe2/services/NFeConsultaProtocolo4?WSDL";
+                                url = "https://hnfe.fazenda.mg.gov.br/nfe2/services/NFeConsultaProtocolo4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress49 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress49 = new EndpointAddress(url.Trim());
                             ConsultaMG.NFeConsultaProtocolo4SoapClient nFeConsultaProtocolo4SoapClient = new ConsultaMG.NFeConsultaProtocolo4SoapClient(binding60, remoteAddress49);
                             nFeConsultaProtocolo4SoapClient.ClientCredentials.ClientCertificate.Certificate = cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace);
                             ConsultaMG.nfeDadosMsg nfeDadosMsg6 = new ConsultaMG.nfeDadosMsg();
@@ -2206,16 +2206,16 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ms.gov.br/ws/NFeConsultaProtocolo4?WSDL";
+                                url = "https://nfe.sefaz.ms.gov.br/ws/NFeConsultaProtocolo4?WSDL";
                             }
                             else
                             {
-                                @string = "https://hom.nfe.sefaz.ms.gov.br/ws/NFeConsultaProtocolo4?WSDL";
+                                url = "https://hom.nfe.sefaz.ms.gov.br/ws/NFeConsultaProtocolo4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
                             ConsultaMS.NFeConsultaProtocolo4 nFeConsultaProtocolo5 = new ConsultaMS.NFeConsultaProtocolo4();
-                            nFeConsultaProtocolo5.Url = @string;
+                            nFeConsultaProtocolo5.Url = url;
                             nFeConsultaProtocolo5.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             ConsultaMS.nfeResultMsg nfeResultMsg4 = new ConsultaMS.nfeResultMsg();
                             new ConsultaMS.nfeResultMsg1();
@@ -2246,15 +2246,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.mt.gov.br/nfews/v2/services/NfeConsulta4?WSDL";
+                                url = "https://nfe.sefaz.mt.gov.br/nfews/v2/services/NfeConsulta4?WSDL";
                             }
                             else
                             {
-                                @string = "https://homologacao.sefaz.mt.gov.br/nfews/v2/services/NfeConsulta4?WSDL";
+                                url = "https://homologacao.sefaz.mt.gov.br/nfews/v2/services/NfeConsulta4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress50 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress50 = new EndpointAddress(url.Trim());
                             return new ConsultaMT.NfeConsulta4SoapClient(binding61, remoteAddress50)
                             {
                                 ClientCredentials =
@@ -2274,15 +2274,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.pe.gov.br/nfe-service/services/NFeConsultaProtocolo4?WSDL";
+                                url = "https://nfe.sefaz.pe.gov.br/nfe-service/services/NFeConsultaProtocolo4?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfehomolog.sefaz.pe.gov.br/nfe-service/services/NFeConsultaProtocolo4?WSDL";
+                                url = "https://nfehomolog.sefaz.pe.gov.br/nfe-service/services/NFeConsultaProtocolo4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress51 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress51 = new EndpointAddress(url.Trim());
                             return new ConsultaPE.NFeConsultaProtocolo4Soap12Client(binding62, remoteAddress51)
                             {
                                 ClientCredentials =
@@ -2302,15 +2302,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefa.pr.gov.br/nfe/NFeConsultaProtocolo4?WSDL";
+                                url = "https://nfe.sefa.pr.gov.br/nfe/NFeConsultaProtocolo4?WSDL";
                             }
                             else
                             {
-                                @string = "https://homologacao.nfe.sefa.pr.gov.br/nfe/NFeConsultaProtocolo4?wsdl";
+                                url = "https://homologacao.nfe.sefa.pr.gov.br/nfe/NFeConsultaProtocolo4?wsdl";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress52 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress52 = new EndpointAddress(url.Trim());
                             return new ConsultaPR.NFeConsultaProtocolo4Soap12Client(binding63, remoteAddress52)
                             {
                                 ClientCredentials =
@@ -2330,15 +2330,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefazrs.rs.gov.br/ws/NfeConsulta/NfeConsulta4.asmx?WSDL";
+                                url = "https://nfe.sefazrs.rs.gov.br/ws/NfeConsulta/NfeConsulta4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfe-homologacao.sefazrs.rs.gov.br/ws/NfeConsulta/NfeConsulta4.asmx?WSDL";
+                                url = "https://nfe-homologacao.sefazrs.rs.gov.br/ws/NfeConsulta/NfeConsulta4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress53 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress53 = new EndpointAddress(url.Trim());
                             return new ConsultaRS.NFeConsultaProtocolo4SoapClient(binding64, remoteAddress53)
                             {
                                 ClientCredentials =
@@ -2358,18 +2358,18 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.fazenda.sp.gov.br/ws/nfeconsultaprotocolo4.asmx?WSDL";
+                                url = "https://nfe.fazenda.sp.gov.br/ws/nfeconsultaprotocolo4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://homologacao.nfe.fazenda.sp.gov.br/ws/nfeconsultaprotocolo4.asmx?WSDL";
+                                url = "https://homologacao.nfe.fazenda.sp.gov.br/ws/nfeconsultaprotocolo4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress11 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress endpointAddress11 = new EndpointAddress(url.Trim());
                             return new NFeConsultaProtocolo4.NFeConsultaProtocolo4
                             {
-                                Url = @string,
+                                Url = url,
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             }.nfeConsultaNF(msg);
                         }
@@ -2378,19 +2378,19 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.am.gov.br/services2/services/NfeConsulta4";
+                                url = "https://nfe.sefaz.am.gov.br/services2/services/NfeConsulta4";
                             }
                             else
                             {
-                                @string = "https://homnfe.sefaz.am.gov.br/services2/services/NfeConsulta4";
+                                url = "https://homnfe.sefaz.am.gov.br/services2/services/NfeConsulta4";
                             }
                             NFeConsultaProtocolo4.NFeConsultaProtocolo4 nFeConsultaProtocolo6 = new NFeConsultaProtocolo4.NFeConsultaProtocolo4
                             {
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             };
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'NFeConsultaProtocolo4' - Ambiente (" + dados.TipoAmbiente + ")");
-                            nFeConsultaProtocolo6.Url = @string;
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'NFeConsultaProtocolo4' - Ambiente (" + dados.TipoAmbiente + ")");
+                            nFeConsultaProtocolo6.Url = url;
                             return nFeConsultaProtocolo6.nfeConsultaNF(msg);
                         }
                         else
@@ -2404,15 +2404,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.svrs.rs.gov.br/ws/NfeConsulta/NfeConsulta4.asmx?WSDL";
+                                url = "https://nfe.svrs.rs.gov.br/ws/NfeConsulta/NfeConsulta4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeConsulta/NfeConsulta4.asmx?WSDL";
+                                url = "https://nfe-homologacao.svrs.rs.gov.br/ws/NfeConsulta/NfeConsulta4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress54 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress54 = new EndpointAddress(url.Trim());
                             return new ConsultaSVRS.NFeConsultaProtocolo4SoapClient(binding66, remoteAddress54)
                             {
                                 ClientCredentials =
@@ -2422,7 +2422,7 @@ namespace nfec
                             }.nfeConsultaNF(msg);
                         }
                         documentElement = xmlDocument.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
-                        documentElement.InnerText = "Problemas ao executar a operação. " + @string;
+                        documentElement.InnerText = "Problemas ao executar a operação. " + url;
                         return documentElement;
                     }
                     catch (Exception ex5)
@@ -2448,15 +2448,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ba.gov.br/webservices/CadConsultaCadastro4/CadConsultaCadastro4.asmx?WSDL";
+                                url = "https://nfe.sefaz.ba.gov.br/webservices/CadConsultaCadastro4/CadConsultaCadastro4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://hnfe.sefaz.ba.gov.br/webservices/CadConsultaCadastro4/CadConsultaCadastro4.asmx?WSDL";
+                                url = "https://hnfe.sefaz.ba.gov.br/webservices/CadConsultaCadastro4/CadConsultaCadastro4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress55 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress55 = new EndpointAddress(url.Trim());
                             return new ConsultaCadastroBA.CadConsultaCadastro4SoapClient(binding67, remoteAddress55)
                             {
                                 ClientCredentials =
@@ -2476,10 +2476,10 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             // CE always uses the production URL, whatever TipoAmbiente says. The
                             // trace box for CE shows only the URL.
-                            @string = "https://nfe.sefaz.ce.gov.br/nfe4/services/CadConsultaCadastro4?WSDL";
+                            url = "https://nfe.sefaz.ce.gov.br/nfe4/services/CadConsultaCadastro4?WSDL";
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress56 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress56 = new EndpointAddress(url.Trim());
                             return new ConsultaCadastroCE.CadConsultaCadastroSoap12Client(binding68, remoteAddress56)
                             {
                                 ClientCredentials =
@@ -2499,15 +2499,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.go.gov.br/nfe/services/CadConsultaCadastro4?WSDL";
+                                url = "https://nfe.sefaz.go.gov.br/nfe/services/CadConsultaCadastro4?WSDL";
                             }
                             else
                             {
-                                @string = "https://homolog.sefaz.go.gov.br/nfe/services/CadConsultaCadastro4?WSDL";
+                                url = "https://homolog.sefaz.go.gov.br/nfe/services/CadConsultaCadastro4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress57 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress57 = new EndpointAddress(url.Trim());
                             return new ConsultaCadastroGO.CadConsultaCadastro4ServiceClient(binding69, remoteAddress57)
                             {
                                 ClientCredentials =
@@ -2522,16 +2522,16 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ms.gov.br/ws/CadConsultaCadastro4?WSDL";
+                                url = "https://nfe.sefaz.ms.gov.br/ws/CadConsultaCadastro4?WSDL";
                             }
                             else
                             {
-                                @string = "https://hom.nfe.sefaz.ms.gov.br/ws/CadConsultaCadastro4?WSDL";
+                                url = "https://hom.nfe.sefaz.ms.gov.br/ws/CadConsultaCadastro4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
                             ConsultaCadastroMS.CadConsultaCadastro4 cadConsultaCadastro = new ConsultaCadastroMS.CadConsultaCadastro4();
-                            cadConsultaCadastro.Url = @string;
+                            cadConsultaCadastro.Url = url;
                             cadConsultaCadastro.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             // The declaration is removed from the caller's document, and the
                             // document itself is passed as the request.
@@ -2557,15 +2557,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.mt.gov.br/nfews/v2/services/CadConsultaCadastro4?WSDL";
+                                url = "https://nfe.sefaz.mt.gov.br/nfews/v2/services/CadConsultaCadastro4?WSDL";
                             }
                             else
                             {
-                                @string = "https://homologacao.sefaz.mt.gov.br/nfews/v2/services/CadConsultaCadastro4?WSDL";
+                                url = "https://homologacao.sefaz.mt.gov.br/nfews/v2/services/CadConsultaCadastro4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress58 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress58 = new EndpointAddress(url.Trim());
                             return new ConsultaCadastroMT.CadConsultaCadastroSoapClient(binding70, remoteAddress58)
                             {
                                 ClientCredentials =
@@ -2585,15 +2585,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefa.pr.gov.br/nfe/CadConsultaCadastro4?WSDL";
+                                url = "https://nfe.sefa.pr.gov.br/nfe/CadConsultaCadastro4?WSDL";
                             }
                             else
                             {
-                                @string = "https://homologacao.nfe.sefa.pr.gov.br/nfe/CadConsultaCadastro4?WSDL";
+                                url = "https://homologacao.nfe.sefa.pr.gov.br/nfe/CadConsultaCadastro4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress59 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress59 = new EndpointAddress(url.Trim());
                             return new ConsultaCadastroPR.CadConsultaCadastro4Soap12Client(binding71, remoteAddress59)
                             {
                                 ClientCredentials =
@@ -2607,7 +2607,7 @@ namespace nfec
                             // RS uses the version 2 service with a SOAP header. cUF comes from
                             // util.CodUFIBGE and versaoDados is fixed at "2.00". The URL is always
                             // production.
-                            @string = "https://sef.sefaz.rs.gov.br/ws/cadconsultacadastro/cadconsultacadastro2.asmx";
+                            url = "https://sef.sefaz.rs.gov.br/ws/cadconsultacadastro/cadconsultacadastro2.asmx";
                             NFeCadastro2.CadConsultaCadastro2 cadConsultaCadastro2 = new NFeCadastro2.CadConsultaCadastro2();
                             NFeCadastro2.nfeCabecMsg nfeCabecMsg = new NFeCadastro2.nfeCabecMsg();
                             NFeCadastro2.nfeCabecMsg nfeCabecMsg2 = nfeCabecMsg;
@@ -2615,10 +2615,10 @@ namespace nfec
                             nfeCabecMsg2.cUF = num.ToString();
                             nfeCabecMsg.versaoDados = "2.00";
                             cadConsultaCadastro2.nfeCabecMsgValue = nfeCabecMsg;
-                            cadConsultaCadastro2.Url = @string;
+                            cadConsultaCadastro2.Url = url;
                             cadConsultaCadastro2.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
                             return cadConsultaCadastro2.consultaCadastro2(msg);
                         }
                         else if (dados.UF == "SP")
@@ -2632,18 +2632,18 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.fazenda.sp.gov.br/ws/cadconsultacadastro4.asmx?WSDL";
+                                url = "https://nfe.fazenda.sp.gov.br/ws/cadconsultacadastro4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://homologacao.nfe.fazenda.sp.gov.br/ws/cadconsultacadastro4.asmx?WSDL";
+                                url = "https://homologacao.nfe.fazenda.sp.gov.br/ws/cadconsultacadastro4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress12 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress endpointAddress12 = new EndpointAddress(url.Trim());
                             return new CadConsultaCadastro4.CadConsultaCadastro4
                             {
-                                Url = @string,
+                                Url = url,
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             }.consultaCadastro(msg);
                         }
@@ -2651,7 +2651,7 @@ namespace nfec
                         {
                             // MG uses the same version 2 header setup as RS, also with a fixed
                             // production URL.
-                            @string = "https://nfe.fazenda.mg.gov.br/nfe2/services/cadconsultacadastro2?WSDL";
+                            url = "https://nfe.fazenda.mg.gov.br/nfe2/services/cadconsultacadastro2?WSDL";
                             NFeCadastro2.CadConsultaCadastro2 cadConsultaCadastro3 = new NFeCadastro2.CadConsultaCadastro2();
                             NFeCadastro2.nfeCabecMsg nfeCabecMsg3 = new NFeCadastro2.nfeCabecMsg();
                             NFeCadastro2.nfeCabecMsg nfeCabecMsg4 = nfeCabecMsg3;
@@ -2659,10 +2659,10 @@ namespace nfec
                             nfeCabecMsg4.cUF = num.ToString();
                             nfeCabecMsg3.versaoDados = "2.00";
                             cadConsultaCadastro3.nfeCabecMsgValue = nfeCabecMsg3;
-                            cadConsultaCadastro3.Url = @string;
+                            cadConsultaCadastro3.Url = url;
                             cadConsultaCadastro3.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
                             return cadConsultaCadastro3.consultaCadastro2(msg);
                         }
                         else if (dados.UF == "AM")
@@ -2671,11 +2671,11 @@ namespace nfec
                             // set last in the process is used.
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.am.gov.br/services2/services/cadconsultacadastro2";
+                                url = "https://nfe.sefaz.am.gov.br/services2/services/cadconsultacadastro2";
                             }
                             else
                             {
-                                @string = "https://homnfe.sefaz.am.gov.br/services2/services/cadconsultacadastro2";
+                                url = "https://homnfe.sefaz.am.gov.br/services2/services/cadconsultacadastro2";
                             }
                             NFeCadastro2.CadConsultaCadastro2 cadConsultaCadastro4 = new NFeCadastro2.CadConsultaCadastro2();
                             NFeCadastro2.nfeCabecMsg nfeCabecMsg5 = new NFeCadastro2.nfeCabecMsg();
@@ -2684,10 +2684,10 @@ namespace nfec
                             nfeCabecMsg6.cUF = num.ToString();
                             nfeCabecMsg5.versaoDados = "2.00";
                             cadConsultaCadastro4.nfeCabecMsgValue = nfeCabecMsg5;
-                            cadConsultaCadastro4.Url = @string;
+                            cadConsultaCadastro4.Url = url;
                             cadConsultaCadastro4.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
                             return cadConsultaCadastro4.consultaCadastro2(msg);
                         }
                         else
@@ -2701,10 +2701,10 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             // Every other UF uses the svrs registry service, always at its
                             // production URL.
-                            @string = "https://cad.svrs.rs.gov.br/ws/cadconsultacadastro/cadconsultacadastro4.asmx?WSDL";
+                            url = "https://cad.svrs.rs.gov.br/ws/cadconsultacadastro/cadconsultacadastro4.asmx?WSDL";
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress60 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress60 = new EndpointAddress(url.Trim());
                             return new ConsultaCadastroSVRS.CadConsultaCadastro4SoapClient(binding73, remoteAddress60)
                             {
                                 ClientCredentials =
@@ -2738,15 +2738,15 @@ namespace nfec
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                         if (dados.TipoAmbiente == "1")
                         {
-                            @string = "https://www.nfe.fazenda.gov.br/NFeRecepcaoEvento4/NFeRecepcaoEvento4.asmx?WSDL";
+                            url = "https://www.nfe.fazenda.gov.br/NFeRecepcaoEvento4/NFeRecepcaoEvento4.asmx?WSDL";
                         }
                         else
                         {
-                            @string = "https://hom.nfe.fazenda.gov.br/NFeRecepcaoEvento4/NFeRecepcaoEvento4.asmx?WSDL";
+                            url = "https://hom.nfe.fazenda.gov.br/NFeRecepcaoEvento4/NFeRecepcaoEvento4.asmx?WSDL";
                         }
                         if (dados.Trace)
-                            System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'ManifestacaoDestinatario' - Ambiente (" + dados.TipoAmbiente + ")");
-                        EndpointAddress remoteAddress61 = new EndpointAddress(@string.Trim());
+                            System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ManifestacaoDestinatario' - Ambiente (" + dados.TipoAmbiente + ")");
+                        EndpointAddress remoteAddress61 = new EndpointAddress(url.Trim());
                         return new RecepcaoEventoAN.NFeRecepcaoEvento4SoapClient(binding74, remoteAddress61)
                         {
                             ClientCredentials =
@@ -2782,18 +2782,18 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.svrs.rs.gov.br/ws/nfeinutilizacao/nfeinutilizacao4.asmx";
+                                url = "https://nfe.svrs.rs.gov.br/ws/nfeinutilizacao/nfeinutilizacao4.asmx";
                             }
                             else
                             {
-                                @string = "https://nfe-homologacao.svrs.rs.gov.br/ws/nfeinutilizacao/nfeinutilizacao4.asmx";
+                                url = "https://nfe-homologacao.svrs.rs.gov.br/ws/nfeinutilizacao/nfeinutilizacao4.asmx";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress13 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress endpointAddress13 = new EndpointAddress(url.Trim());
                             return new NFeInutilizacao4.NFeInutilizacao4
                             {
-                                Url = @string,
+                                Url = url,
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             }.nfeInutilizacaoNF(msg);
                         }
@@ -2808,15 +2808,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ba.gov.br/webservices/NFeInutilizacao4/NFeInutilizacao4.asmx?WSDL";
+                                url = "https://nfe.sefaz.ba.gov.br/webservices/NFeInutilizacao4/NFeInutilizacao4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://hnfe.sefaz.ba.gov.br/webservices/NFeInutilizacao4/NFeInutilizacao4.asmx?WSDL";
+                                url = "https://hnfe.sefaz.ba.gov.br/webservices/NFeInutilizacao4/NFeInutilizacao4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress62 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress62 = new EndpointAddress(url.Trim());
                             return new InutilizacaoBA.NFeInutilizacao4SoapClient(binding76, remoteAddress62)
                             {
                                 ClientCredentials =
@@ -2836,15 +2836,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ce.gov.br/nfe4/services/NFeInutilizacao4?WSDL";
+                                url = "https://nfe.sefaz.ce.gov.br/nfe4/services/NFeInutilizacao4?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfeh.sefaz.ce.gov.br/nfe4/services/NFeInutilizacao4?WSDL";
+                                url = "https://nfeh.sefaz.ce.gov.br/nfe4/services/NFeInutilizacao4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress63 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress63 = new EndpointAddress(url.Trim());
                             return new InutilizacaoCE.NFeInutilizacaoSoapClient(binding77, remoteAddress63)
                             {
                                 ClientCredentials =
@@ -2864,15 +2864,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.go.gov.br/nfe/services/NFeInutilizacao4?WSDL";
+                                url = "https://nfe.sefaz.go.gov.br/nfe/services/NFeInutilizacao4?WSDL";
                             }
                             else
                             {
-                                @string = "https://homolog.sefaz.go.gov.br/nfe/services/NFeInutilizacao4?WSDL";
+                                url = "https://homolog.sefaz.go.gov.br/nfe/services/NFeInutilizacao4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress64 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress64 = new EndpointAddress(url.Trim());
                             return new InutilizacaoGO.NFeInutilizacao4ServiceClient(binding78, remoteAddress64)
                             {
                                 ClientCredentials =
@@ -2893,15 +2893,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.fazenda.mg.gov.br/nfe2/services/NFeInutilizacao4?WSDL";
+                                url = "https://nfe.fazenda.mg.gov.br/nfe2/services/NFeInutilizacao4?WSDL";
                             }
                             else
                             {
-                                @string = "https://hnfe.fazenda.mg.gov.br/nfe2/services/NFeInutilizacao4?WSDL";
+                                url = "https://hnfe.fazenda.mg.gov.br/nfe2/services/NFeInutilizacao4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress65 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress65 = new EndpointAddress(url.Trim());
                             InutilizacaoMG.NFeInutilizacao4SoapClient nFeInutilizacao4SoapClient = new InutilizacaoMG.NFeInutilizacao4SoapClient(binding79, remoteAddress65);
                             nFeInutilizacao4SoapClient.ClientCredentials.ClientCertificate.Certificate = cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace);
                             InutilizacaoMG.nfeDadosMsg nfeDadosMsg7 = new InutilizacaoMG.nfeDadosMsg();
@@ -2943,16 +2943,16 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.ms.gov.br/ws/NFeInutilizacao4?WSDL";
+                                url = "https://nfe.sefaz.ms.gov.br/ws/NFeInutilizacao4?WSDL";
                             }
                             else
                             {
-                                @string = "https://hom.nfe.sefaz.ms.gov.br/ws/NFeInutilizacao4?WSDL";
+                                url = "https://hom.nfe.sefaz.ms.gov.br/ws/NFeInutilizacao4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
                             InutilizacaoMS.NFeInutilizacao4 nFeInutilizacao5 = new InutilizacaoMS.NFeInutilizacao4();
-                            nFeInutilizacao5.Url = @string;
+                            nFeInutilizacao5.Url = url;
                             nFeInutilizacao5.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             InutilizacaoMS.nfeResultMsg nfeResultMsg5 = new InutilizacaoMS.nfeResultMsg();
                             new InutilizacaoMS.nfeResultMsg1();
@@ -2983,15 +2983,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "\thttps://nfe.sefaz.mt.gov.br/nfews/v2/services/NfeInutilizacao4?WSDL";
+                                url = "\thttps://nfe.sefaz.mt.gov.br/nfews/v2/services/NfeInutilizacao4?WSDL";
                             }
                             else
                             {
-                                @string = "https://homologacao.sefaz.mt.gov.br/nfews/v2/services/NfeInutilizacao4?WSDL";
+                                url = "https://homologacao.sefaz.mt.gov.br/nfews/v2/services/NfeInutilizacao4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress66 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress66 = new EndpointAddress(url.Trim());
                             return new InutilizacaoMT.NfeInutilizacao4SoapClient(binding80, remoteAddress66)
                             {
                                 ClientCredentials =
@@ -3011,15 +3011,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.pe.gov.br/nfe-service/services/NFeInutilizacao4?WSDL";
+                                url = "https://nfe.sefaz.pe.gov.br/nfe-service/services/NFeInutilizacao4?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfehomolog.sefaz.pe.gov.br/nfe-service/services/NFeInutilizacao4?WSDL";
+                                url = "https://nfehomolog.sefaz.pe.gov.br/nfe-service/services/NFeInutilizacao4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress67 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress67 = new EndpointAddress(url.Trim());
                             return new InutilizacaoPE.NFeInutilizacao4Soap12Client(binding81, remoteAddress67)
                             {
                                 ClientCredentials =
@@ -3039,15 +3039,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefa.pr.gov.br/nfe/NFeInutilizacao4?WSDL";
+                                url = "https://nfe.sefa.pr.gov.br/nfe/NFeInutilizacao4?WSDL";
                             }
                             else
                             {
-                                @string = "https://homologacao.nfe.sefa.pr.gov.br/nfe/NFeInutilizacao4?WSDL";
+                                url = "https://homologacao.nfe.sefa.pr.gov.br/nfe/NFeInutilizacao4?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress68 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress68 = new EndpointAddress(url.Trim());
                             return new InutilizacaoPR.NFeInutilizacao4Soap12Client(binding82, remoteAddress68)
                             {
                                 ClientCredentials =
@@ -3067,15 +3067,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefazrs.rs.gov.br/ws/nfeinutilizacao/nfeinutilizacao4.asmx?WSDL";
+                                url = "https://nfe.sefazrs.rs.gov.br/ws/nfeinutilizacao/nfeinutilizacao4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfe-homologacao.sefazrs.rs.gov.br/ws/nfeinutilizacao/nfeinutilizacao4.asmx?WSDL";
+                                url = "https://nfe-homologacao.sefazrs.rs.gov.br/ws/nfeinutilizacao/nfeinutilizacao4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress69 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress69 = new EndpointAddress(url.Trim());
                             return new InutilizacaoRS.NFeInutilizacao4SoapClient(binding83, remoteAddress69)
                             {
                                 ClientCredentials =
@@ -3095,18 +3095,18 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.fazenda.sp.gov.br/ws/nfeinutilizacao4.asmx?WSDL";
+                                url = "https://nfe.fazenda.sp.gov.br/ws/nfeinutilizacao4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://homologacao.nfe.fazenda.sp.gov.br/ws/nfeinutilizacao4.asmx?WSDL";
+                                url = "https://homologacao.nfe.fazenda.sp.gov.br/ws/nfeinutilizacao4.asmx?WSDL";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress14 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress endpointAddress14 = new EndpointAddress(url.Trim());
                             return new NFeInutilizacao4.NFeInutilizacao4
                             {
-                                Url = @string,
+                                Url = url,
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             }.nfeInutilizacaoNF(msg);
                         }
@@ -3115,19 +3115,19 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.sefaz.am.gov.br/services2/services/NfeInutilizacao4";
+                                url = "https://nfe.sefaz.am.gov.br/services2/services/NfeInutilizacao4";
                             }
                             else
                             {
-                                @string = "https://homnfe.sefaz.am.gov.br/services2/services/NfeInutilizacao4";
+                                url = "https://homnfe.sefaz.am.gov.br/services2/services/NfeInutilizacao4";
                             }
                             NFeInutilizacao4.NFeInutilizacao4 nFeInutilizacao6 = new NFeInutilizacao4.NFeInutilizacao4
                             {
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             };
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'NFeInutilizacao4' - Ambiente (" + dados.TipoAmbiente + ")");
-                            nFeInutilizacao6.Url = @string;
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'NFeInutilizacao4' - Ambiente (" + dados.TipoAmbiente + ")");
+                            nFeInutilizacao6.Url = url;
                             return nFeInutilizacao6.nfeInutilizacaoNF(msg);
                         }
                         else
@@ -3141,15 +3141,15 @@ namespace nfec
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                             {
-                                @string = "https://nfe.svrs.rs.gov.br/ws/nfeinutilizacao/nfeinutilizacao4.asmx?WSDL";
+                                url = "https://nfe.svrs.rs.gov.br/ws/nfeinutilizacao/nfeinutilizacao4.asmx?WSDL";
                             }
                             else
                             {
-                                @string = "https://nfe-homologacao.svrs.rs.gov.br/ws/nfeinutilizacao/nfeinutilizacao4.asmx";
+                                url = "https://nfe-homologacao.svrs.rs.gov.br/ws/nfeinutilizacao/nfeinutilizacao4.asmx";
                             }
                             if (dados.Trace)
-                                System.Windows.Forms.MessageBox.Show(@string + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress70 = new EndpointAddress(@string.Trim());
+                                System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
+                            EndpointAddress remoteAddress70 = new EndpointAddress(url.Trim());
                             return new InutilizacaoSVRS.NFeInutilizacao4SoapClient(binding85, remoteAddress70)
                             {
                                 ClientCredentials =
@@ -3171,12 +3171,12 @@ namespace nfec
                 // An unknown tipo returns the fixed text with an empty suffix.
                 default:
                     documentElement = xmlDocument.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
-                    documentElement.InnerText = "Problemas ao executar a operação. " + @string;
+                    documentElement.InnerText = "Problemas ao executar a operação. " + url;
                     return documentElement;
             }
-            // Reached only from the Inutilizacao contingency path. @string is empty at that point.
+            // Reached only from the Inutilizacao contingency path. url is empty at that point.
             documentElement = xmlDocument.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
-            documentElement.InnerText = @string;
+            documentElement.InnerText = url;
             return documentElement;
         }
 
