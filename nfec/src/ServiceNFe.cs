@@ -32,7 +32,7 @@ namespace nfec
             // is written back into dados, so the caller sees the change.
             if (dados.WsTimeOut <= 0)
             {
-                dados.WsTimeOut = Convert.ToInt32(2);
+                dados.WsTimeOut = 2;
             }
             XmlDocument xmlDocument = new XmlDocument();
             // The values are put into the attributes as they are. A quote or '<' in any of them
@@ -56,7 +56,7 @@ namespace nfec
                                 {
                                     Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                     ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                    MaxReceivedMessageSize = 2147483647L
+                                    MaxReceivedMessageSize = int.MaxValue
                                 };
                                 // SecurityProtocol is process-wide, so this setting also applies
                                 // to every other HTTPS connection the process opens afterwards.
@@ -88,7 +88,7 @@ namespace nfec
                                 {
                                     Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                     ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                    MaxReceivedMessageSize = 2147483647L
+                                    MaxReceivedMessageSize = int.MaxValue
                                 };
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
@@ -123,7 +123,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -152,7 +152,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -178,7 +178,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -206,7 +206,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -236,7 +236,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -264,7 +264,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             // Expect100Continue is process-wide and stays true for later calls to
                             // every other state.
@@ -374,7 +374,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -402,7 +402,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -430,7 +430,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -458,7 +458,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -486,7 +486,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -534,7 +534,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -584,7 +584,7 @@ namespace nfec
                                 {
                                     Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                     ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                    MaxReceivedMessageSize = 2147483647L
+                                    MaxReceivedMessageSize = int.MaxValue
                                 };
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
@@ -612,7 +612,7 @@ namespace nfec
                                 {
                                     Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                     ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                    MaxReceivedMessageSize = 2147483647L
+                                    MaxReceivedMessageSize = int.MaxValue
                                 };
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
@@ -645,7 +645,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -671,7 +671,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -699,7 +699,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -727,7 +727,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -755,7 +755,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.Expect100Continue = true;
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -846,7 +846,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -874,7 +874,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -922,7 +922,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -950,7 +950,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -996,7 +996,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1042,7 +1042,7 @@ namespace nfec
                                 {
                                     Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                     ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                    MaxReceivedMessageSize = 2147483647L
+                                    MaxReceivedMessageSize = int.MaxValue
                                 };
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
@@ -1070,7 +1070,7 @@ namespace nfec
                                 {
                                     Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                     ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                    MaxReceivedMessageSize = 2147483647L
+                                    MaxReceivedMessageSize = int.MaxValue
                                 };
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
@@ -1103,7 +1103,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1129,7 +1129,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1157,7 +1157,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1185,7 +1185,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1213,7 +1213,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.Expect100Continue = true;
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -1303,7 +1303,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1331,7 +1331,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1359,7 +1359,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1387,7 +1387,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1415,7 +1415,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1461,7 +1461,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1505,7 +1505,7 @@ namespace nfec
                                 {
                                     Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                     ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                    MaxReceivedMessageSize = 2147483647L
+                                    MaxReceivedMessageSize = int.MaxValue
                                 };
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
@@ -1533,7 +1533,7 @@ namespace nfec
                                 {
                                     Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                     ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                    MaxReceivedMessageSize = 2147483647L
+                                    MaxReceivedMessageSize = int.MaxValue
                                 };
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
@@ -1566,7 +1566,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1592,7 +1592,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1620,7 +1620,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1648,7 +1648,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1676,7 +1676,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.Expect100Continue = true;
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -1765,7 +1765,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1793,7 +1793,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1821,7 +1821,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1849,7 +1849,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1877,7 +1877,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1923,7 +1923,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -1967,7 +1967,7 @@ namespace nfec
                                 {
                                     Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                     ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                    MaxReceivedMessageSize = 2147483647L
+                                    MaxReceivedMessageSize = int.MaxValue
                                 };
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
@@ -1995,7 +1995,7 @@ namespace nfec
                                 {
                                     Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                     ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                    MaxReceivedMessageSize = 2147483647L
+                                    MaxReceivedMessageSize = int.MaxValue
                                 };
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
@@ -2028,7 +2028,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -2054,7 +2054,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -2082,7 +2082,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -2110,7 +2110,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -2138,7 +2138,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.Expect100Continue = true;
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -2241,7 +2241,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -2269,7 +2269,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -2297,7 +2297,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -2325,7 +2325,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -2353,7 +2353,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -2399,7 +2399,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -2443,7 +2443,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -2471,7 +2471,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             // CE always uses the production URL, whatever TipoAmbiente says. The
@@ -2494,7 +2494,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -2552,7 +2552,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -2580,7 +2580,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -2627,7 +2627,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -2696,7 +2696,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             // Every other UF uses the svrs registry service, always at its
@@ -2730,7 +2730,7 @@ namespace nfec
                         {
                             Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                             ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                            MaxReceivedMessageSize = 2147483647L
+                            MaxReceivedMessageSize = int.MaxValue
                         };
                         // Like the MG and MS paths, this leaves Expect100Continue on for the whole
                         // process.
@@ -2777,7 +2777,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -2803,7 +2803,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -2831,7 +2831,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -2859,7 +2859,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -2887,7 +2887,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.Expect100Continue = true;
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -2978,7 +2978,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -3006,7 +3006,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -3034,7 +3034,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -3062,7 +3062,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -3090,7 +3090,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
@@ -3136,7 +3136,7 @@ namespace nfec
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
-                                MaxReceivedMessageSize = 2147483647L
+                                MaxReceivedMessageSize = int.MaxValue
                             };
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
