@@ -294,14 +294,13 @@ namespace nfec
                                     ownerDocument.RemoveChild(node);
                                 }
                             }
-                            XmlNode xmlNode = ownerDocument;
                             // The whole owner document is sent as the body, not just the msg
                             // element. Any is set twice to the same node.
                             nfeDadosMsg.Any = new XmlNode[]
                             {
                                 ownerDocument
                             };
-                            nfeDadosMsg.Any[0] = xmlNode;
+                            nfeDadosMsg.Any[0] = ownerDocument;
                             // The reply is read as a node array; the first element of the returned
                             // object array holds it.
                             XmlNode[] array = (XmlNode[])nFeStatusServico4SoapClient.nfeStatusServico4(nfeDadosMsg)[0];
@@ -323,8 +322,7 @@ namespace nfec
                                 }
                                 else
                                 {
-                                    XmlNode xmlNode3 = xmlNode2;
-                                    xmlNode3.InnerXml = xmlNode3.InnerXml + "<" + array[i].Name + ">" + array[i].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + array[i].Name + ">";
+                                    xmlNode2.InnerXml = xmlNode2.InnerXml + "<" + array[i].Name + ">" + array[i].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + array[i].Name + ">";
                                 }
                             }
                             return xmlNode2;
@@ -351,7 +349,6 @@ namespace nfec
                             // The document is wrapped in nfeResultMsg, and the first node of the
                             // reply's Any array is returned.
                             StatusServicoMS.nfeResultMsg nfeResultMsg = new StatusServicoMS.nfeResultMsg();
-                            new StatusServicoMS.nfeResultMsg1();
                             XmlDocument ownerDocument2 = msg.OwnerDocument;
                             foreach (XmlNode node2 in ownerDocument2)
                             {
@@ -360,12 +357,11 @@ namespace nfec
                                     ownerDocument2.RemoveChild(node2);
                                 }
                             }
-                            XmlNode any = ownerDocument2;
                             nfeResultMsg.Any = new XmlNode[]
                             {
                                 ownerDocument2
                             };
-                            nfeResultMsg.Any[0] = any;
+                            nfeResultMsg.Any[0] = ownerDocument2;
                             return (XmlNode)nFeStatusServico.nfeStatusServicoNF(nfeResultMsg).Any[0];
                         }
                         else if (dados.UF == "MT")
@@ -781,12 +777,11 @@ namespace nfec
                                     ownerDocument3.RemoveChild(node3);
                                 }
                             }
-                            XmlNode xmlNode4 = ownerDocument3;
                             nfeDadosMsg2.Any = new XmlNode[]
                             {
                                 ownerDocument3
                             };
-                            nfeDadosMsg2.Any[0] = xmlNode4;
+                            nfeDadosMsg2.Any[0] = ownerDocument3;
                             // The MG reply is flattened the same way as for StatusServico: reply
                             // nodes from index 2 on are merged into an unattached "ret" element.
                             XmlNode[] array2 = (XmlNode[])nFeAutorizacao4SoapClient.NFeAutorizacao4Lote(nfeDadosMsg2)[0];
@@ -799,8 +794,7 @@ namespace nfec
                                 }
                                 else
                                 {
-                                    XmlNode xmlNode3 = xmlNode5;
-                                    xmlNode3.InnerXml = xmlNode3.InnerXml + "<" + array2[j].Name + ">" + array2[j].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + array2[j].Name + ">";
+                                    xmlNode5.InnerXml = xmlNode5.InnerXml + "<" + array2[j].Name + ">" + array2[j].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + array2[j].Name + ">";
                                 }
                             }
                             return xmlNode5;
@@ -823,7 +817,6 @@ namespace nfec
                             nFeAutorizacao5.Url = url;
                             nFeAutorizacao5.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             AutorizacaoMS.nfeResultMsg nfeResultMsg2 = new AutorizacaoMS.nfeResultMsg();
-                            new AutorizacaoMS.nfeResultMsg1();
                             XmlDocument ownerDocument4 = msg.OwnerDocument;
                             foreach (XmlNode node4 in ownerDocument4)
                             {
@@ -832,12 +825,11 @@ namespace nfec
                                     ownerDocument4.RemoveChild(node4);
                                 }
                             }
-                            XmlNode any2 = ownerDocument4;
                             nfeResultMsg2.Any = new XmlNode[]
                             {
                                 ownerDocument4
                             };
-                            nfeResultMsg2.Any[0] = any2;
+                            nfeResultMsg2.Any[0] = ownerDocument4;
                             return (XmlNode)nFeAutorizacao5.nfeAutorizacaoLote(nfeResultMsg2).Any[0];
                         }
                         else if (dados.UF == "MT")
@@ -1239,12 +1231,11 @@ namespace nfec
                                     ownerDocument5.RemoveChild(node5);
                                 }
                             }
-                            XmlNode xmlNode6 = ownerDocument5;
                             nfeDadosMsg3.Any = new XmlNode[]
                             {
                                 ownerDocument5
                             };
-                            nfeDadosMsg3.Any[0] = xmlNode6;
+                            nfeDadosMsg3.Any[0] = ownerDocument5;
                             XmlNode[] array3 = (XmlNode[])nFeRetAutorizacao4SoapClient.nfeRetAutorizacao4(nfeDadosMsg3)[0];
                             XmlNode xmlNode7 = ownerDocument5.CreateNode("element", "ret", "");
                             for (int k = 2; k < array3.Length; k++)
@@ -1255,8 +1246,7 @@ namespace nfec
                                 }
                                 else
                                 {
-                                    XmlNode xmlNode3 = xmlNode7;
-                                    xmlNode3.InnerXml = xmlNode3.InnerXml + "<" + array3[k].Name + ">" + array3[k].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + array3[k].Name + ">";
+                                    xmlNode7.InnerXml = xmlNode7.InnerXml + "<" + array3[k].Name + ">" + array3[k].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + array3[k].Name + ">";
                                 }
                             }
                             return xmlNode7;
@@ -1280,7 +1270,6 @@ namespace nfec
                             nFeRetAutorizacao5.Url = url;
                             nFeRetAutorizacao5.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             RetAutorizacaoMS.nfeDadosMsg nfeDadosMsg4 = new RetAutorizacaoMS.nfeDadosMsg();
-                            new RetAutorizacaoMS.nfeResultMsg();
                             XmlDocument ownerDocument6 = msg.OwnerDocument;
                             foreach (XmlNode node6 in ownerDocument6)
                             {
@@ -1289,12 +1278,11 @@ namespace nfec
                                     ownerDocument6.RemoveChild(node6);
                                 }
                             }
-                            XmlNode any3 = ownerDocument6;
                             nfeDadosMsg4.Any = new XmlNode[]
                             {
                                 ownerDocument6
                             };
-                            nfeDadosMsg4.Any[0] = any3;
+                            nfeDadosMsg4.Any[0] = ownerDocument6;
                             return (XmlNode)nFeRetAutorizacao5.nfeRetAutorizacaoLote(nfeDadosMsg4).Any[0];
                         }
                         else if (dados.UF == "MT")
@@ -1702,12 +1690,11 @@ namespace nfec
                                     ownerDocument7.RemoveChild(node7);
                                 }
                             }
-                            XmlNode xmlNode8 = ownerDocument7;
                             nfeDadosMsg5.Any = new XmlNode[]
                             {
                                 ownerDocument7
                             };
-                            nfeDadosMsg5.Any[0] = xmlNode8;
+                            nfeDadosMsg5.Any[0] = ownerDocument7;
                             XmlNode[] array4 = (XmlNode[])nFeRecepcaoEvento4SoapClient.nfeRecepcaoEvento(nfeDadosMsg5)[0];
                             XmlNode xmlNode9 = ownerDocument7.CreateNode("element", "ret", "");
                             for (int l = 2; l < array4.Length; l++)
@@ -1718,8 +1705,7 @@ namespace nfec
                                 }
                                 else
                                 {
-                                    XmlNode xmlNode3 = xmlNode9;
-                                    xmlNode3.InnerXml = xmlNode3.InnerXml + "<" + array4[l].Name + ">" + array4[l].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + array4[l].Name + ">";
+                                    xmlNode9.InnerXml = xmlNode9.InnerXml + "<" + array4[l].Name + ">" + array4[l].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + array4[l].Name + ">";
                                 }
                             }
                             return xmlNode9;
@@ -1742,7 +1728,6 @@ namespace nfec
                             nFeRecepcaoEvento.Url = url;
                             nFeRecepcaoEvento.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             RecepcaoEventoMS.nfeResultMsg nfeResultMsg3 = new RecepcaoEventoMS.nfeResultMsg();
-                            new RecepcaoEventoMS.nfeResultMsg1();
                             XmlDocument ownerDocument8 = msg.OwnerDocument;
                             foreach (XmlNode node8 in ownerDocument8)
                             {
@@ -1751,12 +1736,11 @@ namespace nfec
                                     ownerDocument8.RemoveChild(node8);
                                 }
                             }
-                            XmlNode any4 = ownerDocument8;
                             nfeResultMsg3.Any = new XmlNode[]
                             {
                                 ownerDocument8
                             };
-                            nfeResultMsg3.Any[0] = any4;
+                            nfeResultMsg3.Any[0] = ownerDocument8;
                             return (XmlNode)nFeRecepcaoEvento.nfeRecepcaoEvento(nfeResultMsg3).Any[0];
                         }
                         else if (dados.UF == "MT")
@@ -2164,12 +2148,11 @@ namespace nfec
                                     ownerDocument9.RemoveChild(node9);
                                 }
                             }
-                            XmlNode xmlNode10 = ownerDocument9;
                             nfeDadosMsg6.Any = new XmlNode[]
                             {
                                 ownerDocument9
                             };
-                            nfeDadosMsg6.Any[0] = xmlNode10;
+                            nfeDadosMsg6.Any[0] = ownerDocument9;
                             // MG protocol lookup reply, flattened below with an extra wrapper.
                             XmlNode[] array5 = (XmlNode[])nFeConsultaProtocolo4SoapClient.nfeConsultaNF(nfeDadosMsg6)[0];
                             XmlNode xmlNode11 = ownerDocument9.CreateNode("element", "ret", "");
@@ -2218,7 +2201,6 @@ namespace nfec
                             nFeConsultaProtocolo5.Url = url;
                             nFeConsultaProtocolo5.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             ConsultaMS.nfeResultMsg nfeResultMsg4 = new ConsultaMS.nfeResultMsg();
-                            new ConsultaMS.nfeResultMsg1();
                             XmlDocument ownerDocument10 = msg.OwnerDocument;
                             foreach (XmlNode node10 in ownerDocument10)
                             {
@@ -2227,12 +2209,11 @@ namespace nfec
                                     ownerDocument10.RemoveChild(node10);
                                 }
                             }
-                            XmlNode any5 = ownerDocument10;
                             nfeResultMsg4.Any = new XmlNode[]
                             {
                                 ownerDocument10
                             };
-                            nfeResultMsg4.Any[0] = any5;
+                            nfeResultMsg4.Any[0] = ownerDocument10;
                             return (XmlNode)nFeConsultaProtocolo5.nfeConsultaNF(nfeResultMsg4).Any[0];
                         }
                         else if (dados.UF == "MT")
@@ -2543,8 +2524,7 @@ namespace nfec
                                     ownerDocument11.RemoveChild(node11);
                                 }
                             }
-                            XmlNode any6 = ownerDocument11;
-                            return cadConsultaCadastro.consultaCadastro(any6);
+                            return cadConsultaCadastro.consultaCadastro(ownerDocument11);
                         }
                         else if (dados.UF == "MT")
                         {
@@ -2610,9 +2590,8 @@ namespace nfec
                             url = "https://sef.sefaz.rs.gov.br/ws/cadconsultacadastro/cadconsultacadastro2.asmx";
                             NFeCadastro2.CadConsultaCadastro2 cadConsultaCadastro2 = new NFeCadastro2.CadConsultaCadastro2();
                             NFeCadastro2.nfeCabecMsg nfeCabecMsg = new NFeCadastro2.nfeCabecMsg();
-                            NFeCadastro2.nfeCabecMsg nfeCabecMsg2 = nfeCabecMsg;
                             int num = util.CodUFIBGE(dados.UF);
-                            nfeCabecMsg2.cUF = num.ToString();
+                            nfeCabecMsg.cUF = num.ToString();
                             nfeCabecMsg.versaoDados = "2.00";
                             cadConsultaCadastro2.nfeCabecMsgValue = nfeCabecMsg;
                             cadConsultaCadastro2.Url = url;
@@ -2654,9 +2633,8 @@ namespace nfec
                             url = "https://nfe.fazenda.mg.gov.br/nfe2/services/cadconsultacadastro2?WSDL";
                             NFeCadastro2.CadConsultaCadastro2 cadConsultaCadastro3 = new NFeCadastro2.CadConsultaCadastro2();
                             NFeCadastro2.nfeCabecMsg nfeCabecMsg3 = new NFeCadastro2.nfeCabecMsg();
-                            NFeCadastro2.nfeCabecMsg nfeCabecMsg4 = nfeCabecMsg3;
                             int num = util.CodUFIBGE(dados.UF);
-                            nfeCabecMsg4.cUF = num.ToString();
+                            nfeCabecMsg3.cUF = num.ToString();
                             nfeCabecMsg3.versaoDados = "2.00";
                             cadConsultaCadastro3.nfeCabecMsgValue = nfeCabecMsg3;
                             cadConsultaCadastro3.Url = url;
@@ -2679,9 +2657,8 @@ namespace nfec
                             }
                             NFeCadastro2.CadConsultaCadastro2 cadConsultaCadastro4 = new NFeCadastro2.CadConsultaCadastro2();
                             NFeCadastro2.nfeCabecMsg nfeCabecMsg5 = new NFeCadastro2.nfeCabecMsg();
-                            NFeCadastro2.nfeCabecMsg nfeCabecMsg6 = nfeCabecMsg5;
                             int num = util.CodUFIBGE(dados.UF);
-                            nfeCabecMsg6.cUF = num.ToString();
+                            nfeCabecMsg5.cUF = num.ToString();
                             nfeCabecMsg5.versaoDados = "2.00";
                             cadConsultaCadastro4.nfeCabecMsgValue = nfeCabecMsg5;
                             cadConsultaCadastro4.Url = url;
@@ -2913,12 +2890,11 @@ namespace nfec
                                     ownerDocument12.RemoveChild(node12);
                                 }
                             }
-                            XmlNode xmlNode12 = ownerDocument12;
                             nfeDadosMsg7.Any = new XmlNode[]
                             {
                                 ownerDocument12
                             };
-                            nfeDadosMsg7.Any[0] = xmlNode12;
+                            nfeDadosMsg7.Any[0] = ownerDocument12;
                             XmlNode[] array6 = (XmlNode[])nFeInutilizacao4SoapClient.nfeInutilizacao4(nfeDadosMsg7)[0];
                             XmlNode xmlNode13 = ownerDocument12.CreateNode("element", "ret", "");
                             // Here the first four reply nodes are skipped, not two as in the other
@@ -2931,8 +2907,7 @@ namespace nfec
                                 }
                                 else
                                 {
-                                    XmlNode xmlNode3 = xmlNode13;
-                                    xmlNode3.InnerXml = xmlNode3.InnerXml + "<" + array6[n].Name + ">" + array6[n].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + array6[n].Name + ">";
+                                    xmlNode13.InnerXml = xmlNode13.InnerXml + "<" + array6[n].Name + ">" + array6[n].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + array6[n].Name + ">";
                                 }
                             }
                             return xmlNode13;
@@ -2955,7 +2930,6 @@ namespace nfec
                             nFeInutilizacao5.Url = url;
                             nFeInutilizacao5.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             InutilizacaoMS.nfeResultMsg nfeResultMsg5 = new InutilizacaoMS.nfeResultMsg();
-                            new InutilizacaoMS.nfeResultMsg1();
                             XmlDocument ownerDocument13 = msg.OwnerDocument;
                             foreach (XmlNode node13 in ownerDocument13)
                             {
@@ -2964,12 +2938,11 @@ namespace nfec
                                     ownerDocument13.RemoveChild(node13);
                                 }
                             }
-                            XmlNode any7 = ownerDocument13;
                             nfeResultMsg5.Any = new XmlNode[]
                             {
                                 ownerDocument13
                             };
-                            nfeResultMsg5.Any[0] = any7;
+                            nfeResultMsg5.Any[0] = ownerDocument13;
                             return (XmlNode)nFeInutilizacao5.nfeInutilizacaoNF(nfeResultMsg5).Any[0];
                         }
                         else if (dados.UF == "MT")
