@@ -136,7 +136,6 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress = new EndpointAddress(url.Trim());
                             // This is an ASMX client, so the WCF binding settings above, such as
                             // ReceiveTimeout and MaxReceivedMessageSize, do not apply to it. It
                             // uses its own Url and certificate collection.
@@ -165,7 +164,6 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress2 = new EndpointAddress(url.Trim());
                             return new NFeStatusServico4.NFeStatusServico4
                             {
                                 Url = url,
@@ -495,7 +493,6 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress3 = new EndpointAddress(url.Trim());
                             return new NFeStatusServico4.NFeStatusServico4
                             {
                                 Url = url,
@@ -654,7 +651,6 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress4 = new EndpointAddress(url.Trim());
                             return new NFeAutorizacao4.NFeAutorizacao4
                             {
                                 Url = url,
@@ -955,7 +951,6 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress5 = new EndpointAddress(url.Trim());
                             return new NFeAutorizacao4.NFeAutorizacao4
                             {
                                 Url = url,
@@ -1108,7 +1103,6 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress6 = new EndpointAddress(url.Trim());
                             return new NFeRetAutorizacao4.NFeRetAutorizacao4
                             {
                                 Url = url,
@@ -1416,7 +1410,6 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress7 = new EndpointAddress(url.Trim());
                             return new NFeRetAutorizacao4.NFeRetAutorizacao4
                             {
                                 Url = url,
@@ -1567,7 +1560,6 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress8 = new EndpointAddress(url.Trim());
                             return new NFeRecepcaoEvento4.NFeRecepcaoEvento4
                             {
                                 Url = url,
@@ -1874,7 +1866,6 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress9 = new EndpointAddress(url.Trim());
                             return new NFeRecepcaoEvento4.NFeRecepcaoEvento4
                             {
                                 Url = url,
@@ -2025,7 +2016,6 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress10 = new EndpointAddress(url.Trim());
                             return new NFeConsultaProtocolo4.NFeConsultaProtocolo4
                             {
                                 Url = url,
@@ -2347,7 +2337,6 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress11 = new EndpointAddress(url.Trim());
                             return new NFeConsultaProtocolo4.NFeConsultaProtocolo4
                             {
                                 Url = url,
@@ -2619,7 +2608,6 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress12 = new EndpointAddress(url.Trim());
                             return new CadConsultaCadastro4.CadConsultaCadastro4
                             {
                                 Url = url,
@@ -2767,7 +2755,6 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress13 = new EndpointAddress(url.Trim());
                             return new NFeInutilizacao4.NFeInutilizacao4
                             {
                                 Url = url,
@@ -3076,7 +3063,6 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress endpointAddress14 = new EndpointAddress(url.Trim());
                             return new NFeInutilizacao4.NFeInutilizacao4
                             {
                                 Url = url,
