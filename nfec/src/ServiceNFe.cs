@@ -301,29 +301,29 @@ namespace nfec
                             nfeDadosMsg.Any[0] = ownerDocument;
                             // The reply is read as a node array; the first element of the returned
                             // object array holds it.
-                            XmlNode[] array = (XmlNode[])nFeStatusServico4SoapClient.nfeStatusServico4(nfeDadosMsg)[0];
+                            XmlNode[] resposta = (XmlNode[])nFeStatusServico4SoapClient.nfeStatusServico4(nfeDadosMsg)[0];
                             // The "ret" element is created in msg's document but is never attached
                             // to it.
-                            XmlNode xmlNode2 = ownerDocument.CreateNode("element", "ret", "");
+                            XmlNode ret = ownerDocument.CreateNode("element", "ret", "");
                             // The first two reply nodes are skipped. A node whose content already
                             // contains a closing tag is copied as inner XML. Otherwise it is
                             // wrapped in a tag of its own name: a node cStat with text 107 becomes
                             // <cStat>107</cStat>. The portalfiscal namespace declaration is
                             // removed, so the children come out unqualified.
-                            for (int i = 2; i < array.Length; i++)
+                            for (int i = 2; i < resposta.Length; i++)
                             {
-                                if (array[i].InnerXml.IndexOf("</") > 0)
+                                if (resposta[i].InnerXml.IndexOf("</") > 0)
                                 {
                                     // InnerXml is parsed again on each pass, so the text gathered
                                     // so far must stay well-formed at every step.
-                                    xmlNode2.InnerXml += array[i].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty);
+                                    ret.InnerXml += resposta[i].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty);
                                 }
                                 else
                                 {
-                                    xmlNode2.InnerXml = xmlNode2.InnerXml + "<" + array[i].Name + ">" + array[i].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + array[i].Name + ">";
+                                    ret.InnerXml = ret.InnerXml + "<" + resposta[i].Name + ">" + resposta[i].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + resposta[i].Name + ">";
                                 }
                             }
-                            return xmlNode2;
+                            return ret;
                         }
                         else if (dados.UF == "MS")
                         {
@@ -780,20 +780,20 @@ namespace nfec
                             nfeDadosMsg2.Any[0] = ownerDocument3;
                             // The MG reply is flattened the same way as for StatusServico: reply
                             // nodes from index 2 on are merged into an unattached "ret" element.
-                            XmlNode[] array2 = (XmlNode[])nFeAutorizacao4SoapClient.NFeAutorizacao4Lote(nfeDadosMsg2)[0];
-                            XmlNode xmlNode5 = ownerDocument3.CreateNode("element", "ret", "");
-                            for (int j = 2; j < array2.Length; j++)
+                            XmlNode[] resposta = (XmlNode[])nFeAutorizacao4SoapClient.NFeAutorizacao4Lote(nfeDadosMsg2)[0];
+                            XmlNode ret = ownerDocument3.CreateNode("element", "ret", "");
+                            for (int i = 2; i < resposta.Length; i++)
                             {
-                                if (array2[j].InnerXml.IndexOf("</") > 0)
+                                if (resposta[i].InnerXml.IndexOf("</") > 0)
                                 {
-                                    xmlNode5.InnerXml += array2[j].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty);
+                                    ret.InnerXml += resposta[i].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty);
                                 }
                                 else
                                 {
-                                    xmlNode5.InnerXml = xmlNode5.InnerXml + "<" + array2[j].Name + ">" + array2[j].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + array2[j].Name + ">";
+                                    ret.InnerXml = ret.InnerXml + "<" + resposta[i].Name + ">" + resposta[i].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + resposta[i].Name + ">";
                                 }
                             }
-                            return xmlNode5;
+                            return ret;
                         }
                         else if (dados.UF == "MS")
                         {
@@ -1230,20 +1230,20 @@ namespace nfec
                                 ownerDocument5
                             };
                             nfeDadosMsg3.Any[0] = ownerDocument5;
-                            XmlNode[] array3 = (XmlNode[])nFeRetAutorizacao4SoapClient.nfeRetAutorizacao4(nfeDadosMsg3)[0];
-                            XmlNode xmlNode7 = ownerDocument5.CreateNode("element", "ret", "");
-                            for (int k = 2; k < array3.Length; k++)
+                            XmlNode[] resposta = (XmlNode[])nFeRetAutorizacao4SoapClient.nfeRetAutorizacao4(nfeDadosMsg3)[0];
+                            XmlNode ret = ownerDocument5.CreateNode("element", "ret", "");
+                            for (int i = 2; i < resposta.Length; i++)
                             {
-                                if (array3[k].InnerXml.IndexOf("</") > 0)
+                                if (resposta[i].InnerXml.IndexOf("</") > 0)
                                 {
-                                    xmlNode7.InnerXml += array3[k].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty);
+                                    ret.InnerXml += resposta[i].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty);
                                 }
                                 else
                                 {
-                                    xmlNode7.InnerXml = xmlNode7.InnerXml + "<" + array3[k].Name + ">" + array3[k].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + array3[k].Name + ">";
+                                    ret.InnerXml = ret.InnerXml + "<" + resposta[i].Name + ">" + resposta[i].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + resposta[i].Name + ">";
                                 }
                             }
-                            return xmlNode7;
+                            return ret;
                         }
                         else if (dados.UF == "MS")
                         {
@@ -1687,20 +1687,20 @@ namespace nfec
                                 ownerDocument7
                             };
                             nfeDadosMsg5.Any[0] = ownerDocument7;
-                            XmlNode[] array4 = (XmlNode[])nFeRecepcaoEvento4SoapClient.nfeRecepcaoEvento(nfeDadosMsg5)[0];
-                            XmlNode xmlNode9 = ownerDocument7.CreateNode("element", "ret", "");
-                            for (int l = 2; l < array4.Length; l++)
+                            XmlNode[] resposta = (XmlNode[])nFeRecepcaoEvento4SoapClient.nfeRecepcaoEvento(nfeDadosMsg5)[0];
+                            XmlNode ret = ownerDocument7.CreateNode("element", "ret", "");
+                            for (int i = 2; i < resposta.Length; i++)
                             {
-                                if (array4[l].InnerXml.IndexOf("</") > 0)
+                                if (resposta[i].InnerXml.IndexOf("</") > 0)
                                 {
-                                    xmlNode9.InnerXml += array4[l].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty);
+                                    ret.InnerXml += resposta[i].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty);
                                 }
                                 else
                                 {
-                                    xmlNode9.InnerXml = xmlNode9.InnerXml + "<" + array4[l].Name + ">" + array4[l].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + array4[l].Name + ">";
+                                    ret.InnerXml = ret.InnerXml + "<" + resposta[i].Name + ">" + resposta[i].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + resposta[i].Name + ">";
                                 }
                             }
-                            return xmlNode9;
+                            return ret;
                         }
                         else if (dados.UF == "MS")
                         {
@@ -2144,34 +2144,34 @@ namespace nfec
                             };
                             nfeDadosMsg6.Any[0] = ownerDocument9;
                             // MG protocol lookup reply, flattened below with an extra wrapper.
-                            XmlNode[] array5 = (XmlNode[])nFeConsultaProtocolo4SoapClient.nfeConsultaNF(nfeDadosMsg6)[0];
-                            XmlNode xmlNode11 = ownerDocument9.CreateNode("element", "ret", "");
-                            string text = string.Empty;
+                            XmlNode[] resposta = (XmlNode[])nFeConsultaProtocolo4SoapClient.nfeConsultaNF(nfeDadosMsg6)[0];
+                            XmlNode ret = ownerDocument9.CreateNode("element", "ret", "");
+                            string conteudo = string.Empty;
                             // The nodes from index 2 on are joined as text. The node at index 9 is
                             // wrapped in <protNFe>...</protNFe>, so the result depends on the
                             // position of each node in the reply. InnerXml is reassigned on every
                             // pass, so the text must parse after each step.
-                            for (int m = 2; m < array5.Length; m++)
+                            for (int i = 2; i < resposta.Length; i++)
                             {
-                                if (m == 9)
+                                if (i == 9)
                                 {
-                                    text += "<protNFe>";
+                                    conteudo += "<protNFe>";
                                 }
-                                if (array5[m].InnerXml.IndexOf("</") > 0)
+                                if (resposta[i].InnerXml.IndexOf("</") > 0)
                                 {
-                                    text += array5[m].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty);
+                                    conteudo += resposta[i].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty);
                                 }
                                 else
                                 {
-                                    text = text + "<" + array5[m].Name + ">" + array5[m].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + array5[m].Name + ">";
+                                    conteudo = conteudo + "<" + resposta[i].Name + ">" + resposta[i].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + resposta[i].Name + ">";
                                 }
-                                if (m == 9)
+                                if (i == 9)
                                 {
-                                    text += "</protNFe>";
+                                    conteudo += "</protNFe>";
                                 }
-                                xmlNode11.InnerXml = text;
+                                ret.InnerXml = conteudo;
                             }
-                            return xmlNode11;
+                            return ret;
                         }
                         else if (dados.UF == "MS")
                         {
@@ -2579,8 +2579,8 @@ namespace nfec
                             url = "https://sef.sefaz.rs.gov.br/ws/cadconsultacadastro/cadconsultacadastro2.asmx";
                             NFeCadastro2.CadConsultaCadastro2 cadConsultaCadastro2 = new NFeCadastro2.CadConsultaCadastro2();
                             NFeCadastro2.nfeCabecMsg nfeCabecMsg = new NFeCadastro2.nfeCabecMsg();
-                            int num = util.CodUFIBGE(dados.UF);
-                            nfeCabecMsg.cUF = num.ToString();
+                            int cUF = util.CodUFIBGE(dados.UF);
+                            nfeCabecMsg.cUF = cUF.ToString();
                             nfeCabecMsg.versaoDados = "2.00";
                             cadConsultaCadastro2.nfeCabecMsgValue = nfeCabecMsg;
                             cadConsultaCadastro2.Url = url;
@@ -2621,8 +2621,8 @@ namespace nfec
                             url = "https://nfe.fazenda.mg.gov.br/nfe2/services/cadconsultacadastro2?WSDL";
                             NFeCadastro2.CadConsultaCadastro2 cadConsultaCadastro3 = new NFeCadastro2.CadConsultaCadastro2();
                             NFeCadastro2.nfeCabecMsg nfeCabecMsg3 = new NFeCadastro2.nfeCabecMsg();
-                            int num = util.CodUFIBGE(dados.UF);
-                            nfeCabecMsg3.cUF = num.ToString();
+                            int cUF = util.CodUFIBGE(dados.UF);
+                            nfeCabecMsg3.cUF = cUF.ToString();
                             nfeCabecMsg3.versaoDados = "2.00";
                             cadConsultaCadastro3.nfeCabecMsgValue = nfeCabecMsg3;
                             cadConsultaCadastro3.Url = url;
@@ -2645,8 +2645,8 @@ namespace nfec
                             }
                             NFeCadastro2.CadConsultaCadastro2 cadConsultaCadastro4 = new NFeCadastro2.CadConsultaCadastro2();
                             NFeCadastro2.nfeCabecMsg nfeCabecMsg5 = new NFeCadastro2.nfeCabecMsg();
-                            int num = util.CodUFIBGE(dados.UF);
-                            nfeCabecMsg5.cUF = num.ToString();
+                            int cUF = util.CodUFIBGE(dados.UF);
+                            nfeCabecMsg5.cUF = cUF.ToString();
                             nfeCabecMsg5.versaoDados = "2.00";
                             cadConsultaCadastro4.nfeCabecMsgValue = nfeCabecMsg5;
                             cadConsultaCadastro4.Url = url;
@@ -2882,22 +2882,22 @@ namespace nfec
                                 ownerDocument12
                             };
                             nfeDadosMsg7.Any[0] = ownerDocument12;
-                            XmlNode[] array6 = (XmlNode[])nFeInutilizacao4SoapClient.nfeInutilizacao4(nfeDadosMsg7)[0];
-                            XmlNode xmlNode13 = ownerDocument12.CreateNode("element", "ret", "");
+                            XmlNode[] resposta = (XmlNode[])nFeInutilizacao4SoapClient.nfeInutilizacao4(nfeDadosMsg7)[0];
+                            XmlNode ret = ownerDocument12.CreateNode("element", "ret", "");
                             // Here the first four reply nodes are skipped, not two as in the other
                             // MG cases.
-                            for (int n = 4; n < array6.Length; n++)
+                            for (int i = 4; i < resposta.Length; i++)
                             {
-                                if (array6[n].InnerXml.IndexOf("</") > 0)
+                                if (resposta[i].InnerXml.IndexOf("</") > 0)
                                 {
-                                    xmlNode13.InnerXml += array6[n].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty);
+                                    ret.InnerXml += resposta[i].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty);
                                 }
                                 else
                                 {
-                                    xmlNode13.InnerXml = xmlNode13.InnerXml + "<" + array6[n].Name + ">" + array6[n].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + array6[n].Name + ">";
+                                    ret.InnerXml = ret.InnerXml + "<" + resposta[i].Name + ">" + resposta[i].InnerXml.Replace(" xmlns=\"http://www.portalfiscal.inf.br/nfe\"", string.Empty) + "</" + resposta[i].Name + ">";
                                 }
                             }
-                            return xmlNode13;
+                            return ret;
                         }
                         else if (dados.UF == "MS")
                         {
