@@ -84,7 +84,7 @@ namespace nfec
                             }
                             else if (dados.UF == "AM" || dados.UF == "BA" || dados.UF == "CE" || dados.UF == "GO" || dados.UF == "MA" || dados.UF == "MS" || dados.UF == "MT" || dados.UF == "PA" || dados.UF == "PE" || dados.UF == "PI" || dados.UF == "PR")
                             {
-                                BasicHttpBinding binding2 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                                BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                                 {
                                     Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                     ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -101,8 +101,8 @@ namespace nfec
                                 }
                                 if (dados.Trace)
                                     System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress remoteAddress2 = new EndpointAddress(url.Trim());
-                                return new StatusServicoSVCRS.NfeStatusServico4SoapClient(binding2, remoteAddress2)
+                                EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                                return new StatusServicoSVCRS.NfeStatusServico4SoapClient(binding, remoteAddress)
                                 {
                                     ClientCredentials =
                                     {
@@ -119,7 +119,7 @@ namespace nfec
                         }
                         else if (dados.UF == "MA")
                         {
-                            BasicHttpBinding binding3 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -147,7 +147,7 @@ namespace nfec
                         }
                         else if (dados.UF == "PA")
                         {
-                            BasicHttpBinding binding4 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -172,7 +172,7 @@ namespace nfec
                         }
                         else if (dados.UF == "BA")
                         {
-                            BasicHttpBinding binding5 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -189,8 +189,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress3 = new EndpointAddress(url.Trim());
-                            return new StatusServicoBA.NFeStatusServico4SoapClient(binding5, remoteAddress3)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new StatusServicoBA.NFeStatusServico4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -200,7 +200,7 @@ namespace nfec
                         }
                         else if (dados.UF == "CE")
                         {
-                            BasicHttpBinding binding6 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -217,8 +217,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress4 = new EndpointAddress(url.Trim());
-                            return new StatusServicoCE.NFeStatusServicoSoapClient(binding6, remoteAddress4)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new StatusServicoCE.NFeStatusServicoSoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -230,7 +230,7 @@ namespace nfec
                         {
                             // GO uses WSHttpBinding instead of BasicHttpBinding. Changing the
                             // binding type changes the SOAP envelope the service receives.
-                            WSHttpBinding binding7 = new WSHttpBinding(SecurityMode.Transport)
+                            WSHttpBinding binding = new WSHttpBinding(SecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -247,8 +247,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress5 = new EndpointAddress(url.Trim());
-                            return new StatusServicoGO.NFeStatusServico4ServiceClient(binding7, remoteAddress5)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new StatusServicoGO.NFeStatusServico4ServiceClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -258,7 +258,7 @@ namespace nfec
                         }
                         else if (dados.UF == "MG")
                         {
-                            BasicHttpBinding binding8 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -278,8 +278,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress6 = new EndpointAddress(url.Trim());
-                            StatusServicoMG.NFeStatusServico4SoapClient nFeStatusServico4SoapClient = new StatusServicoMG.NFeStatusServico4SoapClient(binding8, remoteAddress6);
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            StatusServicoMG.NFeStatusServico4SoapClient nFeStatusServico4SoapClient = new StatusServicoMG.NFeStatusServico4SoapClient(binding, remoteAddress);
                             nFeStatusServico4SoapClient.ClientCredentials.ClientCertificate.Certificate = cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace);
                             StatusServicoMG.nfeDadosMsg nfeDadosMsg = new StatusServicoMG.nfeDadosMsg();
                             // This works on msg's owner document, so the XML declaration is
@@ -347,24 +347,24 @@ namespace nfec
                             // The document is wrapped in nfeResultMsg, and the first node of the
                             // reply's Any array is returned.
                             StatusServicoMS.nfeResultMsg nfeResultMsg = new StatusServicoMS.nfeResultMsg();
-                            XmlDocument ownerDocument2 = msg.OwnerDocument;
-                            foreach (XmlNode node2 in ownerDocument2)
+                            XmlDocument ownerDocument = msg.OwnerDocument;
+                            foreach (XmlNode node in ownerDocument)
                             {
-                                if (node2.NodeType == XmlNodeType.XmlDeclaration)
+                                if (node.NodeType == XmlNodeType.XmlDeclaration)
                                 {
-                                    ownerDocument2.RemoveChild(node2);
+                                    ownerDocument.RemoveChild(node);
                                 }
                             }
                             nfeResultMsg.Any = new XmlNode[]
                             {
-                                ownerDocument2
+                                ownerDocument
                             };
-                            nfeResultMsg.Any[0] = ownerDocument2;
+                            nfeResultMsg.Any[0] = ownerDocument;
                             return (XmlNode)nFeStatusServico.nfeStatusServicoNF(nfeResultMsg).Any[0];
                         }
                         else if (dados.UF == "MT")
                         {
-                            BasicHttpBinding binding9 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -381,8 +381,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress7 = new EndpointAddress(url.Trim());
-                            return new StatusServicoMT.NfeStatusServico4SoapClient(binding9, remoteAddress7)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new StatusServicoMT.NfeStatusServico4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -392,7 +392,7 @@ namespace nfec
                         }
                         else if (dados.UF == "PE")
                         {
-                            BasicHttpBinding binding10 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -409,8 +409,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress8 = new EndpointAddress(url.Trim());
-                            return new StatusServicoPE.NFeStatusServico4Soap12Client(binding10, remoteAddress8)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new StatusServicoPE.NFeStatusServico4Soap12Client(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -420,7 +420,7 @@ namespace nfec
                         }
                         else if (dados.UF == "PR")
                         {
-                            WSHttpBinding binding11 = new WSHttpBinding(SecurityMode.Transport)
+                            WSHttpBinding binding = new WSHttpBinding(SecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -437,8 +437,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress9 = new EndpointAddress(url.Trim());
-                            return new StatusServicoPR.NFeStatusServico4Soap12Client(binding11, remoteAddress9)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new StatusServicoPR.NFeStatusServico4Soap12Client(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -448,7 +448,7 @@ namespace nfec
                         }
                         else if (dados.UF == "RS")
                         {
-                            BasicHttpBinding binding12 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -465,8 +465,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress10 = new EndpointAddress(url.Trim());
-                            return new StatusServicoRS.NfeStatusServico4SoapClient(binding12, remoteAddress10)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new StatusServicoRS.NfeStatusServico4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -476,7 +476,7 @@ namespace nfec
                         }
                         else if (dados.UF == "SP")
                         {
-                            BasicHttpBinding binding13 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -512,18 +512,18 @@ namespace nfec
                             {
                                 url = "https://homnfe.sefaz.am.gov.br/services2/services/NfeStatusServico4";
                             }
-                            NFeStatusServico4.NFeStatusServico4 nFeStatusServico2 = new NFeStatusServico4.NFeStatusServico4
+                            NFeStatusServico4.NFeStatusServico4 nFeStatusServico = new NFeStatusServico4.NFeStatusServico4
                             {
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             };
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'NFeStatusServico4' - Ambiente (" + dados.TipoAmbiente + ")");
-                            nFeStatusServico2.Url = url;
-                            return nFeStatusServico2.nfeStatusServicoNF(msg);
+                            nFeStatusServico.Url = url;
+                            return nFeStatusServico.nfeStatusServicoNF(msg);
                         }
                         else
                         {
-                            BasicHttpBinding binding14 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -540,8 +540,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress11 = new EndpointAddress(url.Trim());
-                            return new StatusServicoSVRS.NfeStatusServico4SoapClient(binding14, remoteAddress11)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new StatusServicoSVRS.NfeStatusServico4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -573,7 +573,7 @@ namespace nfec
                             // The contingency groups are the same as for StatusServico.
                             if (dados.UF == "AC" || dados.UF == "AL" || dados.UF == "DF" || dados.UF == "MG" || dados.UF == "PB" || dados.UF == "RJ" || dados.UF == "RN" || dados.UF == "RO" || dados.UF == "RR" || dados.UF == "RS" || dados.UF == "SC" || dados.UF == "SP" || dados.UF == "TO" || dados.UF == "ES" || dados.UF == "AP" || dados.UF == "SE")
                             {
-                                BasicHttpBinding binding16 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                                BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                                 {
                                     Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                     ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -590,8 +590,8 @@ namespace nfec
                                 }
                                 if (dados.Trace)
                                     System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress remoteAddress12 = new EndpointAddress(url.Trim());
-                                return new AutorizacaoSVCAN.NFeAutorizacao4SoapClient(binding16, remoteAddress12)
+                                EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                                return new AutorizacaoSVCAN.NFeAutorizacao4SoapClient(binding, remoteAddress)
                                 {
                                     ClientCredentials =
                                     {
@@ -601,7 +601,7 @@ namespace nfec
                             }
                             else if (dados.UF == "AM" || dados.UF == "BA" || dados.UF == "CE" || dados.UF == "GO" || dados.UF == "MA" || dados.UF == "MS" || dados.UF == "MT" || dados.UF == "PA" || dados.UF == "PE" || dados.UF == "PI" || dados.UF == "PR")
                             {
-                                BasicHttpBinding binding17 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                                BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                                 {
                                     Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                     ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -618,8 +618,8 @@ namespace nfec
                                 }
                                 if (dados.Trace)
                                     System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress remoteAddress13 = new EndpointAddress(url.Trim());
-                                return new AutorizacaoSVCRS.NFeAutorizacao4SoapClient(binding17, remoteAddress13)
+                                EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                                return new AutorizacaoSVCRS.NFeAutorizacao4SoapClient(binding, remoteAddress)
                                 {
                                     ClientCredentials =
                                     {
@@ -634,7 +634,7 @@ namespace nfec
                         }
                         else if (dados.UF == "MA" || dados.UF == "PA")
                         {
-                            BasicHttpBinding binding18 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -659,7 +659,7 @@ namespace nfec
                         }
                         else if (dados.UF == "BA")
                         {
-                            BasicHttpBinding binding19 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -676,8 +676,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress14 = new EndpointAddress(url.Trim());
-                            return new AutorizacaoBA.NFeAutorizacao4SoapClient(binding19, remoteAddress14)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new AutorizacaoBA.NFeAutorizacao4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -687,7 +687,7 @@ namespace nfec
                         }
                         else if (dados.UF == "CE")
                         {
-                            BasicHttpBinding binding20 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -704,8 +704,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress15 = new EndpointAddress(url.Trim());
-                            return new AutorizacaoCE.NFeAutorizacaoSoapClient(binding20, remoteAddress15)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new AutorizacaoCE.NFeAutorizacaoSoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -715,7 +715,7 @@ namespace nfec
                         }
                         else if (dados.UF == "GO")
                         {
-                            WSHttpBinding binding21 = new WSHttpBinding(SecurityMode.Transport)
+                            WSHttpBinding binding = new WSHttpBinding(SecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -732,8 +732,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress16 = new EndpointAddress(url.Trim());
-                            return new AutorizacaoGO.NFeAutorizacao4ServiceClient(binding21, remoteAddress16)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new AutorizacaoGO.NFeAutorizacao4ServiceClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -743,7 +743,7 @@ namespace nfec
                         }
                         else if (dados.UF == "MG")
                         {
-                            BasicHttpBinding binding22 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -761,27 +761,27 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress17 = new EndpointAddress(url.Trim());
-                            AutorizacaoMG.NFeAutorizacao4SoapClient nFeAutorizacao4SoapClient = new AutorizacaoMG.NFeAutorizacao4SoapClient(binding22, remoteAddress17);
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            AutorizacaoMG.NFeAutorizacao4SoapClient nFeAutorizacao4SoapClient = new AutorizacaoMG.NFeAutorizacao4SoapClient(binding, remoteAddress);
                             nFeAutorizacao4SoapClient.ClientCredentials.ClientCertificate.Certificate = cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace);
-                            AutorizacaoMG.nfeDadosMsg nfeDadosMsg2 = new AutorizacaoMG.nfeDadosMsg();
-                            XmlDocument ownerDocument3 = msg.OwnerDocument;
-                            foreach (XmlNode node3 in ownerDocument3)
+                            AutorizacaoMG.nfeDadosMsg nfeDadosMsg = new AutorizacaoMG.nfeDadosMsg();
+                            XmlDocument ownerDocument = msg.OwnerDocument;
+                            foreach (XmlNode node in ownerDocument)
                             {
-                                if (node3.NodeType == XmlNodeType.XmlDeclaration)
+                                if (node.NodeType == XmlNodeType.XmlDeclaration)
                                 {
-                                    ownerDocument3.RemoveChild(node3);
+                                    ownerDocument.RemoveChild(node);
                                 }
                             }
-                            nfeDadosMsg2.Any = new XmlNode[]
+                            nfeDadosMsg.Any = new XmlNode[]
                             {
-                                ownerDocument3
+                                ownerDocument
                             };
-                            nfeDadosMsg2.Any[0] = ownerDocument3;
+                            nfeDadosMsg.Any[0] = ownerDocument;
                             // The MG reply is flattened the same way as for StatusServico: reply
                             // nodes from index 2 on are merged into an unattached "ret" element.
-                            XmlNode[] resposta = (XmlNode[])nFeAutorizacao4SoapClient.NFeAutorizacao4Lote(nfeDadosMsg2)[0];
-                            XmlNode ret = ownerDocument3.CreateNode("element", "ret", "");
+                            XmlNode[] resposta = (XmlNode[])nFeAutorizacao4SoapClient.NFeAutorizacao4Lote(nfeDadosMsg)[0];
+                            XmlNode ret = ownerDocument.CreateNode("element", "ret", "");
                             for (int i = 2; i < resposta.Length; i++)
                             {
                                 if (resposta[i].InnerXml.IndexOf("</") > 0)
@@ -809,28 +809,28 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            AutorizacaoMS.NFeAutorizacao4 nFeAutorizacao5 = new AutorizacaoMS.NFeAutorizacao4();
-                            nFeAutorizacao5.Url = url;
-                            nFeAutorizacao5.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
-                            AutorizacaoMS.nfeResultMsg nfeResultMsg2 = new AutorizacaoMS.nfeResultMsg();
-                            XmlDocument ownerDocument4 = msg.OwnerDocument;
-                            foreach (XmlNode node4 in ownerDocument4)
+                            AutorizacaoMS.NFeAutorizacao4 nFeAutorizacao = new AutorizacaoMS.NFeAutorizacao4();
+                            nFeAutorizacao.Url = url;
+                            nFeAutorizacao.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
+                            AutorizacaoMS.nfeResultMsg nfeResultMsg = new AutorizacaoMS.nfeResultMsg();
+                            XmlDocument ownerDocument = msg.OwnerDocument;
+                            foreach (XmlNode node in ownerDocument)
                             {
-                                if (node4.NodeType == XmlNodeType.XmlDeclaration)
+                                if (node.NodeType == XmlNodeType.XmlDeclaration)
                                 {
-                                    ownerDocument4.RemoveChild(node4);
+                                    ownerDocument.RemoveChild(node);
                                 }
                             }
-                            nfeResultMsg2.Any = new XmlNode[]
+                            nfeResultMsg.Any = new XmlNode[]
                             {
-                                ownerDocument4
+                                ownerDocument
                             };
-                            nfeResultMsg2.Any[0] = ownerDocument4;
-                            return (XmlNode)nFeAutorizacao5.nfeAutorizacaoLote(nfeResultMsg2).Any[0];
+                            nfeResultMsg.Any[0] = ownerDocument;
+                            return (XmlNode)nFeAutorizacao.nfeAutorizacaoLote(nfeResultMsg).Any[0];
                         }
                         else if (dados.UF == "MT")
                         {
-                            BasicHttpBinding binding23 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -847,8 +847,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress18 = new EndpointAddress(url.Trim());
-                            return new AutorizacaoMT.NfeAutorizacao4SoapClient(binding23, remoteAddress18)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new AutorizacaoMT.NfeAutorizacao4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -858,7 +858,7 @@ namespace nfec
                         }
                         else if (dados.UF == "PE")
                         {
-                            BasicHttpBinding binding24 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -875,8 +875,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress19 = new EndpointAddress(url.Trim());
-                            return new AutorizacaoPE.NFeAutorizacao4Soap12Client(binding24, remoteAddress19)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new AutorizacaoPE.NFeAutorizacao4Soap12Client(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -897,16 +897,16 @@ namespace nfec
                             {
                                 url = "https://homologacao.nfe.sefa.pr.gov.br/nfe/NFeAutorizacao4?WSDL";
                             }
-                            NFeAutorizacao4.NFeAutorizacao4 nFeAutorizacao6 = new NFeAutorizacao4.NFeAutorizacao4();
-                            nFeAutorizacao6.Url = url;
-                            nFeAutorizacao6.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
+                            NFeAutorizacao4.NFeAutorizacao4 nFeAutorizacao = new NFeAutorizacao4.NFeAutorizacao4();
+                            nFeAutorizacao.Url = url;
+                            nFeAutorizacao.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            return nFeAutorizacao6.nfeAutorizacaoLote(msg);
+                            return nFeAutorizacao.nfeAutorizacaoLote(msg);
                         }
                         else if (dados.UF == "RS")
                         {
-                            BasicHttpBinding binding25 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -923,8 +923,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress20 = new EndpointAddress(url.Trim());
-                            return new AutorizacaoRS.NFeAutorizacao4SoapClient(binding25, remoteAddress20)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new AutorizacaoRS.NFeAutorizacao4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -934,7 +934,7 @@ namespace nfec
                         }
                         else if (dados.UF == "SP")
                         {
-                            BasicHttpBinding binding26 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -968,18 +968,18 @@ namespace nfec
                             {
                                 url = "https://homnfe.sefaz.am.gov.br/services2/services/NfeAutorizacao4";
                             }
-                            NFeAutorizacao4.NFeAutorizacao4 nFeAutorizacao7 = new NFeAutorizacao4.NFeAutorizacao4
+                            NFeAutorizacao4.NFeAutorizacao4 nFeAutorizacao = new NFeAutorizacao4.NFeAutorizacao4
                             {
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             };
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'NFeAutorizacao4' - Ambiente (" + dados.TipoAmbiente + ")");
-                            nFeAutorizacao7.Url = url;
-                            return nFeAutorizacao7.nfeAutorizacaoLote(msg);
+                            nFeAutorizacao.Url = url;
+                            return nFeAutorizacao.nfeAutorizacaoLote(msg);
                         }
                         else
                         {
-                            BasicHttpBinding binding27 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -996,8 +996,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'AutorizacaoSVRS' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress21 = new EndpointAddress(url.Trim());
-                            return new AutorizacaoSVRS.NFeAutorizacao4SoapClient(binding27, remoteAddress21)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new AutorizacaoSVRS.NFeAutorizacao4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -1011,10 +1011,10 @@ namespace nfec
                         documentElement.InnerText = "Problemas ao executar a operação. " + url;
                         return documentElement;
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
                         documentElement = xmlDocument.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
-                        documentElement.InnerText = ex2.Message + " " + ex2.InnerException;
+                        documentElement.InnerText = ex.Message + " " + ex.InnerException;
                         return documentElement;
                     }
                     break;
@@ -1025,7 +1025,7 @@ namespace nfec
                         {
                             if (dados.UF == "AC" || dados.UF == "AL" || dados.UF == "DF" || dados.UF == "MG" || dados.UF == "PB" || dados.UF == "RJ" || dados.UF == "RN" || dados.UF == "RO" || dados.UF == "RR" || dados.UF == "RS" || dados.UF == "SC" || dados.UF == "SP" || dados.UF == "TO" || dados.UF == "ES" || dados.UF == "AP" || dados.UF == "SE")
                             {
-                                BasicHttpBinding binding28 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                                BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                                 {
                                     Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                     ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1042,8 +1042,8 @@ namespace nfec
                                 }
                                 if (dados.Trace)
                                     System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress remoteAddress22 = new EndpointAddress(url.Trim());
-                                return new RetAutorizacaoSVCAN.NFeRetAutorizacao4SoapClient(binding28, remoteAddress22)
+                                EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                                return new RetAutorizacaoSVCAN.NFeRetAutorizacao4SoapClient(binding, remoteAddress)
                                 {
                                     ClientCredentials =
                                     {
@@ -1053,7 +1053,7 @@ namespace nfec
                             }
                             else if (dados.UF == "AM" || dados.UF == "BA" || dados.UF == "CE" || dados.UF == "GO" || dados.UF == "MA" || dados.UF == "MS" || dados.UF == "MT" || dados.UF == "PA" || dados.UF == "PE" || dados.UF == "PI" || dados.UF == "PR")
                             {
-                                BasicHttpBinding binding29 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                                BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                                 {
                                     Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                     ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1070,8 +1070,8 @@ namespace nfec
                                 }
                                 if (dados.Trace)
                                     System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress remoteAddress23 = new EndpointAddress(url.Trim());
-                                return new RetAutorizacaoSVCRS.NFeRetAutorizacao4SoapClient(binding29, remoteAddress23)
+                                EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                                return new RetAutorizacaoSVCRS.NFeRetAutorizacao4SoapClient(binding, remoteAddress)
                                 {
                                     ClientCredentials =
                                     {
@@ -1086,7 +1086,7 @@ namespace nfec
                         }
                         else if (dados.UF == "MA" || dados.UF == "PA")
                         {
-                            BasicHttpBinding binding30 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1111,7 +1111,7 @@ namespace nfec
                         }
                         else if (dados.UF == "BA")
                         {
-                            BasicHttpBinding binding31 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1128,8 +1128,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress24 = new EndpointAddress(url.Trim());
-                            return new RetAutorizacaoBA.NFeRetAutorizacao4SoapClient(binding31, remoteAddress24)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new RetAutorizacaoBA.NFeRetAutorizacao4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -1139,7 +1139,7 @@ namespace nfec
                         }
                         else if (dados.UF == "CE")
                         {
-                            BasicHttpBinding binding32 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1156,8 +1156,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress25 = new EndpointAddress(url.Trim());
-                            return new RetAutorizacaoCE.NFeRetAutorizacaoSoapClient(binding32, remoteAddress25)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new RetAutorizacaoCE.NFeRetAutorizacaoSoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -1167,7 +1167,7 @@ namespace nfec
                         }
                         else if (dados.UF == "GO")
                         {
-                            WSHttpBinding binding33 = new WSHttpBinding(SecurityMode.Transport)
+                            WSHttpBinding binding = new WSHttpBinding(SecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1184,8 +1184,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress26 = new EndpointAddress(url.Trim());
-                            return new RetAutorizacaoGO.NFeRetAutorizacao4ServiceClient(binding33, remoteAddress26)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new RetAutorizacaoGO.NFeRetAutorizacao4ServiceClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -1195,7 +1195,7 @@ namespace nfec
                         }
                         else if (dados.UF == "MG")
                         {
-                            BasicHttpBinding binding34 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1213,25 +1213,25 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress27 = new EndpointAddress(url.Trim());
-                            RetAutorizacaoMG.NFeRetAutorizacao4SoapClient nFeRetAutorizacao4SoapClient = new RetAutorizacaoMG.NFeRetAutorizacao4SoapClient(binding34, remoteAddress27);
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            RetAutorizacaoMG.NFeRetAutorizacao4SoapClient nFeRetAutorizacao4SoapClient = new RetAutorizacaoMG.NFeRetAutorizacao4SoapClient(binding, remoteAddress);
                             nFeRetAutorizacao4SoapClient.ClientCredentials.ClientCertificate.Certificate = cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace);
-                            RetAutorizacaoMG.nfeDadosMsg nfeDadosMsg3 = new RetAutorizacaoMG.nfeDadosMsg();
-                            XmlDocument ownerDocument5 = msg.OwnerDocument;
-                            foreach (XmlNode node5 in ownerDocument5)
+                            RetAutorizacaoMG.nfeDadosMsg nfeDadosMsg = new RetAutorizacaoMG.nfeDadosMsg();
+                            XmlDocument ownerDocument = msg.OwnerDocument;
+                            foreach (XmlNode node in ownerDocument)
                             {
-                                if (node5.NodeType == XmlNodeType.XmlDeclaration)
+                                if (node.NodeType == XmlNodeType.XmlDeclaration)
                                 {
-                                    ownerDocument5.RemoveChild(node5);
+                                    ownerDocument.RemoveChild(node);
                                 }
                             }
-                            nfeDadosMsg3.Any = new XmlNode[]
+                            nfeDadosMsg.Any = new XmlNode[]
                             {
-                                ownerDocument5
+                                ownerDocument
                             };
-                            nfeDadosMsg3.Any[0] = ownerDocument5;
-                            XmlNode[] resposta = (XmlNode[])nFeRetAutorizacao4SoapClient.nfeRetAutorizacao4(nfeDadosMsg3)[0];
-                            XmlNode ret = ownerDocument5.CreateNode("element", "ret", "");
+                            nfeDadosMsg.Any[0] = ownerDocument;
+                            XmlNode[] resposta = (XmlNode[])nFeRetAutorizacao4SoapClient.nfeRetAutorizacao4(nfeDadosMsg)[0];
+                            XmlNode ret = ownerDocument.CreateNode("element", "ret", "");
                             for (int i = 2; i < resposta.Length; i++)
                             {
                                 if (resposta[i].InnerXml.IndexOf("</") > 0)
@@ -1260,28 +1260,28 @@ namespace nfec
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
                             // This case wraps the document in nfeDadosMsg instead of nfeResultMsg.
-                            RetAutorizacaoMS.NFeRetAutorizacao4 nFeRetAutorizacao5 = new RetAutorizacaoMS.NFeRetAutorizacao4();
-                            nFeRetAutorizacao5.Url = url;
-                            nFeRetAutorizacao5.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
-                            RetAutorizacaoMS.nfeDadosMsg nfeDadosMsg4 = new RetAutorizacaoMS.nfeDadosMsg();
-                            XmlDocument ownerDocument6 = msg.OwnerDocument;
-                            foreach (XmlNode node6 in ownerDocument6)
+                            RetAutorizacaoMS.NFeRetAutorizacao4 nFeRetAutorizacao = new RetAutorizacaoMS.NFeRetAutorizacao4();
+                            nFeRetAutorizacao.Url = url;
+                            nFeRetAutorizacao.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
+                            RetAutorizacaoMS.nfeDadosMsg nfeDadosMsg = new RetAutorizacaoMS.nfeDadosMsg();
+                            XmlDocument ownerDocument = msg.OwnerDocument;
+                            foreach (XmlNode node in ownerDocument)
                             {
-                                if (node6.NodeType == XmlNodeType.XmlDeclaration)
+                                if (node.NodeType == XmlNodeType.XmlDeclaration)
                                 {
-                                    ownerDocument6.RemoveChild(node6);
+                                    ownerDocument.RemoveChild(node);
                                 }
                             }
-                            nfeDadosMsg4.Any = new XmlNode[]
+                            nfeDadosMsg.Any = new XmlNode[]
                             {
-                                ownerDocument6
+                                ownerDocument
                             };
-                            nfeDadosMsg4.Any[0] = ownerDocument6;
-                            return (XmlNode)nFeRetAutorizacao5.nfeRetAutorizacaoLote(nfeDadosMsg4).Any[0];
+                            nfeDadosMsg.Any[0] = ownerDocument;
+                            return (XmlNode)nFeRetAutorizacao.nfeRetAutorizacaoLote(nfeDadosMsg).Any[0];
                         }
                         else if (dados.UF == "MT")
                         {
-                            BasicHttpBinding binding35 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1298,8 +1298,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress28 = new EndpointAddress(url.Trim());
-                            return new RetAutorizacaoMT.NfeRetAutorizacao4SoapClient(binding35, remoteAddress28)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new RetAutorizacaoMT.NfeRetAutorizacao4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -1309,7 +1309,7 @@ namespace nfec
                         }
                         else if (dados.UF == "PE")
                         {
-                            BasicHttpBinding binding36 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1326,8 +1326,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress29 = new EndpointAddress(url.Trim());
-                            return new RetAutorizacaoPE.NFeRetAutorizacao4Soap12Client(binding36, remoteAddress29)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new RetAutorizacaoPE.NFeRetAutorizacao4Soap12Client(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -1337,7 +1337,7 @@ namespace nfec
                         }
                         else if (dados.UF == "PR")
                         {
-                            WSHttpBinding binding37 = new WSHttpBinding(SecurityMode.Transport)
+                            WSHttpBinding binding = new WSHttpBinding(SecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1354,8 +1354,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress30 = new EndpointAddress(url.Trim());
-                            return new RetAutorizacaoPR.NFeRetAutorizacao4Soap12Client(binding37, remoteAddress30)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new RetAutorizacaoPR.NFeRetAutorizacao4Soap12Client(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -1365,7 +1365,7 @@ namespace nfec
                         }
                         else if (dados.UF == "RS")
                         {
-                            BasicHttpBinding binding38 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1382,8 +1382,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress31 = new EndpointAddress(url.Trim());
-                            return new RetAutorizacaoRS.NFeRetAutorizacao4SoapClient(binding38, remoteAddress31)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new RetAutorizacaoRS.NFeRetAutorizacao4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -1393,7 +1393,7 @@ namespace nfec
                         }
                         else if (dados.UF == "SP")
                         {
-                            BasicHttpBinding binding39 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1427,18 +1427,18 @@ namespace nfec
                             {
                                 url = "https://homnfe.sefaz.am.gov.br/services2/services/NfeRetAutorizacao4";
                             }
-                            NFeRetAutorizacao4.NFeRetAutorizacao4 nFeRetAutorizacao6 = new NFeRetAutorizacao4.NFeRetAutorizacao4
+                            NFeRetAutorizacao4.NFeRetAutorizacao4 nFeRetAutorizacao = new NFeRetAutorizacao4.NFeRetAutorizacao4
                             {
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             };
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'NFeRetAutorizacao4' - Ambiente (" + dados.TipoAmbiente + ")");
-                            nFeRetAutorizacao6.Url = url;
-                            return nFeRetAutorizacao6.nfeRetAutorizacaoLote(msg);
+                            nFeRetAutorizacao.Url = url;
+                            return nFeRetAutorizacao.nfeRetAutorizacaoLote(msg);
                         }
                         else
                         {
-                            BasicHttpBinding binding40 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1455,8 +1455,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress32 = new EndpointAddress(url.Trim());
-                            return new RetAutorizacaoSVRS.NFeRetAutorizacao4SoapClient(binding40, remoteAddress32)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new RetAutorizacaoSVRS.NFeRetAutorizacao4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -1468,10 +1468,10 @@ namespace nfec
                         documentElement.InnerText = "Problemas ao executar a operação. " + url;
                         return documentElement;
                     }
-                    catch (Exception ex3)
+                    catch (Exception ex)
                     {
                         documentElement = xmlDocument.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
-                        documentElement.InnerText = ex3.Message + " " + ex3.InnerException;
+                        documentElement.InnerText = ex.Message + " " + ex.InnerException;
                         return documentElement;
                     }
                     break;
@@ -1482,7 +1482,7 @@ namespace nfec
                         {
                             if (dados.UF == "AC" || dados.UF == "AL" || dados.UF == "DF" || dados.UF == "MG" || dados.UF == "PB" || dados.UF == "RJ" || dados.UF == "RN" || dados.UF == "RO" || dados.UF == "RR" || dados.UF == "RS" || dados.UF == "SC" || dados.UF == "SP" || dados.UF == "TO" || dados.UF == "ES" || dados.UF == "AP" || dados.UF == "SE")
                             {
-                                BasicHttpBinding binding41 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                                BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                                 {
                                     Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                     ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1499,8 +1499,8 @@ namespace nfec
                                 }
                                 if (dados.Trace)
                                     System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress remoteAddress33 = new EndpointAddress(url.Trim());
-                                return new RecepcaoEventoSVCAN.NFeRecepcaoEvento4SoapClient(binding41, remoteAddress33)
+                                EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                                return new RecepcaoEventoSVCAN.NFeRecepcaoEvento4SoapClient(binding, remoteAddress)
                                 {
                                     ClientCredentials =
                                     {
@@ -1510,7 +1510,7 @@ namespace nfec
                             }
                             else if (dados.UF == "AM" || dados.UF == "BA" || dados.UF == "CE" || dados.UF == "GO" || dados.UF == "MA" || dados.UF == "MS" || dados.UF == "MT" || dados.UF == "PA" || dados.UF == "PE" || dados.UF == "PI" || dados.UF == "PR")
                             {
-                                BasicHttpBinding binding42 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                                BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                                 {
                                     Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                     ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1527,8 +1527,8 @@ namespace nfec
                                 }
                                 if (dados.Trace)
                                     System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress remoteAddress34 = new EndpointAddress(url.Trim());
-                                return new RecepcaoEventoSVCRS.NFeRecepcaoEvento4SoapClient(binding42, remoteAddress34)
+                                EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                                return new RecepcaoEventoSVCRS.NFeRecepcaoEvento4SoapClient(binding, remoteAddress)
                                 {
                                     ClientCredentials =
                                     {
@@ -1543,7 +1543,7 @@ namespace nfec
                         }
                         else if (dados.UF == "MA" || dados.UF == "PA")
                         {
-                            BasicHttpBinding binding43 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1568,7 +1568,7 @@ namespace nfec
                         }
                         else if (dados.UF == "BA")
                         {
-                            BasicHttpBinding binding44 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1585,8 +1585,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress35 = new EndpointAddress(url.Trim());
-                            return new RecepcaoEventoBA.NFeRecepcaoEvento4SoapClient(binding44, remoteAddress35)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new RecepcaoEventoBA.NFeRecepcaoEvento4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -1596,7 +1596,7 @@ namespace nfec
                         }
                         else if (dados.UF == "CE")
                         {
-                            BasicHttpBinding binding45 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1613,8 +1613,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress36 = new EndpointAddress(url.Trim());
-                            return new RecepcaoEventoCE.NFeRecepcaoEventoSoapClient(binding45, remoteAddress36)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new RecepcaoEventoCE.NFeRecepcaoEventoSoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -1624,7 +1624,7 @@ namespace nfec
                         }
                         else if (dados.UF == "GO")
                         {
-                            WSHttpBinding binding46 = new WSHttpBinding(SecurityMode.Transport)
+                            WSHttpBinding binding = new WSHttpBinding(SecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1641,8 +1641,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress37 = new EndpointAddress(url.Trim());
-                            return new RecepcaoEventoGO.NFeRecepcaoEvento4ServiceClient(binding46, remoteAddress37)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new RecepcaoEventoGO.NFeRecepcaoEvento4ServiceClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -1652,7 +1652,7 @@ namespace nfec
                         }
                         else if (dados.UF == "MG")
                         {
-                            BasicHttpBinding binding47 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1670,25 +1670,25 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress38 = new EndpointAddress(url.Trim());
-                            RecepcaoEventoMG.NFeRecepcaoEvento4SoapClient nFeRecepcaoEvento4SoapClient = new RecepcaoEventoMG.NFeRecepcaoEvento4SoapClient(binding47, remoteAddress38);
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            RecepcaoEventoMG.NFeRecepcaoEvento4SoapClient nFeRecepcaoEvento4SoapClient = new RecepcaoEventoMG.NFeRecepcaoEvento4SoapClient(binding, remoteAddress);
                             nFeRecepcaoEvento4SoapClient.ClientCredentials.ClientCertificate.Certificate = cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace);
-                            RecepcaoEventoMG.nfeDadosMsg nfeDadosMsg5 = new RecepcaoEventoMG.nfeDadosMsg();
-                            XmlDocument ownerDocument7 = msg.OwnerDocument;
-                            foreach (XmlNode node7 in ownerDocument7)
+                            RecepcaoEventoMG.nfeDadosMsg nfeDadosMsg = new RecepcaoEventoMG.nfeDadosMsg();
+                            XmlDocument ownerDocument = msg.OwnerDocument;
+                            foreach (XmlNode node in ownerDocument)
                             {
-                                if (node7.NodeType == XmlNodeType.XmlDeclaration)
+                                if (node.NodeType == XmlNodeType.XmlDeclaration)
                                 {
-                                    ownerDocument7.RemoveChild(node7);
+                                    ownerDocument.RemoveChild(node);
                                 }
                             }
-                            nfeDadosMsg5.Any = new XmlNode[]
+                            nfeDadosMsg.Any = new XmlNode[]
                             {
-                                ownerDocument7
+                                ownerDocument
                             };
-                            nfeDadosMsg5.Any[0] = ownerDocument7;
-                            XmlNode[] resposta = (XmlNode[])nFeRecepcaoEvento4SoapClient.nfeRecepcaoEvento(nfeDadosMsg5)[0];
-                            XmlNode ret = ownerDocument7.CreateNode("element", "ret", "");
+                            nfeDadosMsg.Any[0] = ownerDocument;
+                            XmlNode[] resposta = (XmlNode[])nFeRecepcaoEvento4SoapClient.nfeRecepcaoEvento(nfeDadosMsg)[0];
+                            XmlNode ret = ownerDocument.CreateNode("element", "ret", "");
                             for (int i = 2; i < resposta.Length; i++)
                             {
                                 if (resposta[i].InnerXml.IndexOf("</") > 0)
@@ -1719,25 +1719,25 @@ namespace nfec
                             RecepcaoEventoMS.NFeRecepcaoEvento4 nFeRecepcaoEvento = new RecepcaoEventoMS.NFeRecepcaoEvento4();
                             nFeRecepcaoEvento.Url = url;
                             nFeRecepcaoEvento.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
-                            RecepcaoEventoMS.nfeResultMsg nfeResultMsg3 = new RecepcaoEventoMS.nfeResultMsg();
-                            XmlDocument ownerDocument8 = msg.OwnerDocument;
-                            foreach (XmlNode node8 in ownerDocument8)
+                            RecepcaoEventoMS.nfeResultMsg nfeResultMsg = new RecepcaoEventoMS.nfeResultMsg();
+                            XmlDocument ownerDocument = msg.OwnerDocument;
+                            foreach (XmlNode node in ownerDocument)
                             {
-                                if (node8.NodeType == XmlNodeType.XmlDeclaration)
+                                if (node.NodeType == XmlNodeType.XmlDeclaration)
                                 {
-                                    ownerDocument8.RemoveChild(node8);
+                                    ownerDocument.RemoveChild(node);
                                 }
                             }
-                            nfeResultMsg3.Any = new XmlNode[]
+                            nfeResultMsg.Any = new XmlNode[]
                             {
-                                ownerDocument8
+                                ownerDocument
                             };
-                            nfeResultMsg3.Any[0] = ownerDocument8;
-                            return (XmlNode)nFeRecepcaoEvento.nfeRecepcaoEvento(nfeResultMsg3).Any[0];
+                            nfeResultMsg.Any[0] = ownerDocument;
+                            return (XmlNode)nFeRecepcaoEvento.nfeRecepcaoEvento(nfeResultMsg).Any[0];
                         }
                         else if (dados.UF == "MT")
                         {
-                            BasicHttpBinding binding48 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1754,8 +1754,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress39 = new EndpointAddress(url.Trim());
-                            return new RecepcaoEventoMT.RecepcaoEvento4SoapClient(binding48, remoteAddress39)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new RecepcaoEventoMT.RecepcaoEvento4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -1765,7 +1765,7 @@ namespace nfec
                         }
                         else if (dados.UF == "PE")
                         {
-                            BasicHttpBinding binding49 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1782,8 +1782,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress40 = new EndpointAddress(url.Trim());
-                            return new RecepcaoEventoPE.NFeRecepcaoEvento4Soap12Client(binding49, remoteAddress40)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new RecepcaoEventoPE.NFeRecepcaoEvento4Soap12Client(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -1793,7 +1793,7 @@ namespace nfec
                         }
                         else if (dados.UF == "PR")
                         {
-                            WSHttpBinding binding50 = new WSHttpBinding(SecurityMode.Transport)
+                            WSHttpBinding binding = new WSHttpBinding(SecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1810,8 +1810,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress41 = new EndpointAddress(url.Trim());
-                            return new RecepcaoEventoPR.NFeRecepcaoEvento4Soap12Client(binding50, remoteAddress41)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new RecepcaoEventoPR.NFeRecepcaoEvento4Soap12Client(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -1821,7 +1821,7 @@ namespace nfec
                         }
                         else if (dados.UF == "RS")
                         {
-                            BasicHttpBinding binding51 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1838,8 +1838,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress42 = new EndpointAddress(url.Trim());
-                            return new RecepcaoEventoRS.NFeRecepcaoEvento4SoapClient(binding51, remoteAddress42)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new RecepcaoEventoRS.NFeRecepcaoEvento4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -1849,7 +1849,7 @@ namespace nfec
                         }
                         else if (dados.UF == "SP")
                         {
-                            BasicHttpBinding binding52 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1883,18 +1883,18 @@ namespace nfec
                             {
                                 url = "https://homnfe.sefaz.am.gov.br/services2/services/RecepcaoEvento4";
                             }
-                            NFeRecepcaoEvento4.NFeRecepcaoEvento4 nFeRecepcaoEvento2 = new NFeRecepcaoEvento4.NFeRecepcaoEvento4
+                            NFeRecepcaoEvento4.NFeRecepcaoEvento4 nFeRecepcaoEvento = new NFeRecepcaoEvento4.NFeRecepcaoEvento4
                             {
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             };
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'NFeRecepcaoEvento4' - Ambiente (" + dados.TipoAmbiente + ")");
-                            nFeRecepcaoEvento2.Url = url;
-                            return nFeRecepcaoEvento2.nfeRecepcaoEventoNF(msg);
+                            nFeRecepcaoEvento.Url = url;
+                            return nFeRecepcaoEvento.nfeRecepcaoEventoNF(msg);
                         }
                         else
                         {
-                            BasicHttpBinding binding53 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1911,8 +1911,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress43 = new EndpointAddress(url.Trim());
-                            return new RecepcaoEventoSVRS.NFeRecepcaoEvento4SoapClient(binding53, remoteAddress43)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new RecepcaoEventoSVRS.NFeRecepcaoEvento4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -1924,10 +1924,10 @@ namespace nfec
                         documentElement.InnerText = "Problemas ao executar a operação. " + url;
                         return documentElement;
                     }
-                    catch (Exception ex4)
+                    catch (Exception ex)
                     {
                         documentElement = xmlDocument.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
-                        documentElement.InnerText = ex4.Message + " " + ex4.InnerException;
+                        documentElement.InnerText = ex.Message + " " + ex.InnerException;
                         return documentElement;
                     }
                     break;
@@ -1938,7 +1938,7 @@ namespace nfec
                         {
                             if (dados.UF == "AC" || dados.UF == "AL" || dados.UF == "DF" || dados.UF == "MG" || dados.UF == "PB" || dados.UF == "RJ" || dados.UF == "RN" || dados.UF == "RO" || dados.UF == "RR" || dados.UF == "RS" || dados.UF == "SC" || dados.UF == "SP" || dados.UF == "TO" || dados.UF == "ES" || dados.UF == "AP" || dados.UF == "SE")
                             {
-                                BasicHttpBinding binding54 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                                BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                                 {
                                     Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                     ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1955,8 +1955,8 @@ namespace nfec
                                 }
                                 if (dados.Trace)
                                     System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress remoteAddress44 = new EndpointAddress(url.Trim());
-                                return new ConsultaSVCAN.NFeConsultaProtocolo4SoapClient(binding54, remoteAddress44)
+                                EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                                return new ConsultaSVCAN.NFeConsultaProtocolo4SoapClient(binding, remoteAddress)
                                 {
                                     ClientCredentials =
                                     {
@@ -1966,7 +1966,7 @@ namespace nfec
                             }
                             else if (dados.UF == "AM" || dados.UF == "BA" || dados.UF == "CE" || dados.UF == "GO" || dados.UF == "MA" || dados.UF == "MS" || dados.UF == "MT" || dados.UF == "PA" || dados.UF == "PE" || dados.UF == "PI" || dados.UF == "PR")
                             {
-                                BasicHttpBinding binding55 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                                BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                                 {
                                     Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                     ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -1983,8 +1983,8 @@ namespace nfec
                                 }
                                 if (dados.Trace)
                                     System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress remoteAddress45 = new EndpointAddress(url.Trim());
-                                return new ConsultaSVCRS.NFeConsultaProtocolo4SoapClient(binding55, remoteAddress45)
+                                EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                                return new ConsultaSVCRS.NFeConsultaProtocolo4SoapClient(binding, remoteAddress)
                                 {
                                     ClientCredentials =
                                     {
@@ -1999,7 +1999,7 @@ namespace nfec
                         }
                         else if (dados.UF == "MA" || dados.UF == "PA")
                         {
-                            BasicHttpBinding binding56 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2024,7 +2024,7 @@ namespace nfec
                         }
                         else if (dados.UF == "BA")
                         {
-                            BasicHttpBinding binding57 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2041,8 +2041,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress46 = new EndpointAddress(url.Trim());
-                            return new ConsultaBA.NFeConsultaProtocolo4SoapClient(binding57, remoteAddress46)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new ConsultaBA.NFeConsultaProtocolo4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -2052,7 +2052,7 @@ namespace nfec
                         }
                         else if (dados.UF == "CE")
                         {
-                            BasicHttpBinding binding58 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2069,8 +2069,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress47 = new EndpointAddress(url.Trim());
-                            return new ConsultaCE.NFeConsultaProtocoloSoapClient(binding58, remoteAddress47)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new ConsultaCE.NFeConsultaProtocoloSoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -2080,7 +2080,7 @@ namespace nfec
                         }
                         else if (dados.UF == "GO")
                         {
-                            WSHttpBinding binding59 = new WSHttpBinding(SecurityMode.Transport)
+                            WSHttpBinding binding = new WSHttpBinding(SecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2097,8 +2097,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress48 = new EndpointAddress(url.Trim());
-                            return new ConsultaGO.NFeConsultaProtocolo4ServiceClient(binding59, remoteAddress48)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new ConsultaGO.NFeConsultaProtocolo4ServiceClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -2108,7 +2108,7 @@ namespace nfec
                         }
                         else if (dados.UF == "MG")
                         {
-                            BasicHttpBinding binding60 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2126,26 +2126,26 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress49 = new EndpointAddress(url.Trim());
-                            ConsultaMG.NFeConsultaProtocolo4SoapClient nFeConsultaProtocolo4SoapClient = new ConsultaMG.NFeConsultaProtocolo4SoapClient(binding60, remoteAddress49);
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            ConsultaMG.NFeConsultaProtocolo4SoapClient nFeConsultaProtocolo4SoapClient = new ConsultaMG.NFeConsultaProtocolo4SoapClient(binding, remoteAddress);
                             nFeConsultaProtocolo4SoapClient.ClientCredentials.ClientCertificate.Certificate = cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace);
-                            ConsultaMG.nfeDadosMsg nfeDadosMsg6 = new ConsultaMG.nfeDadosMsg();
-                            XmlDocument ownerDocument9 = msg.OwnerDocument;
-                            foreach (XmlNode node9 in ownerDocument9)
+                            ConsultaMG.nfeDadosMsg nfeDadosMsg = new ConsultaMG.nfeDadosMsg();
+                            XmlDocument ownerDocument = msg.OwnerDocument;
+                            foreach (XmlNode node in ownerDocument)
                             {
-                                if (node9.NodeType == XmlNodeType.XmlDeclaration)
+                                if (node.NodeType == XmlNodeType.XmlDeclaration)
                                 {
-                                    ownerDocument9.RemoveChild(node9);
+                                    ownerDocument.RemoveChild(node);
                                 }
                             }
-                            nfeDadosMsg6.Any = new XmlNode[]
+                            nfeDadosMsg.Any = new XmlNode[]
                             {
-                                ownerDocument9
+                                ownerDocument
                             };
-                            nfeDadosMsg6.Any[0] = ownerDocument9;
+                            nfeDadosMsg.Any[0] = ownerDocument;
                             // MG protocol lookup reply, flattened below with an extra wrapper.
-                            XmlNode[] resposta = (XmlNode[])nFeConsultaProtocolo4SoapClient.nfeConsultaNF(nfeDadosMsg6)[0];
-                            XmlNode ret = ownerDocument9.CreateNode("element", "ret", "");
+                            XmlNode[] resposta = (XmlNode[])nFeConsultaProtocolo4SoapClient.nfeConsultaNF(nfeDadosMsg)[0];
+                            XmlNode ret = ownerDocument.CreateNode("element", "ret", "");
                             string conteudo = string.Empty;
                             // The nodes from index 2 on are joined as text. The node at index 9 is
                             // wrapped in <protNFe>...</protNFe>, so the result depends on the
@@ -2187,28 +2187,28 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            ConsultaMS.NFeConsultaProtocolo4 nFeConsultaProtocolo5 = new ConsultaMS.NFeConsultaProtocolo4();
-                            nFeConsultaProtocolo5.Url = url;
-                            nFeConsultaProtocolo5.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
-                            ConsultaMS.nfeResultMsg nfeResultMsg4 = new ConsultaMS.nfeResultMsg();
-                            XmlDocument ownerDocument10 = msg.OwnerDocument;
-                            foreach (XmlNode node10 in ownerDocument10)
+                            ConsultaMS.NFeConsultaProtocolo4 nFeConsultaProtocolo = new ConsultaMS.NFeConsultaProtocolo4();
+                            nFeConsultaProtocolo.Url = url;
+                            nFeConsultaProtocolo.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
+                            ConsultaMS.nfeResultMsg nfeResultMsg = new ConsultaMS.nfeResultMsg();
+                            XmlDocument ownerDocument = msg.OwnerDocument;
+                            foreach (XmlNode node in ownerDocument)
                             {
-                                if (node10.NodeType == XmlNodeType.XmlDeclaration)
+                                if (node.NodeType == XmlNodeType.XmlDeclaration)
                                 {
-                                    ownerDocument10.RemoveChild(node10);
+                                    ownerDocument.RemoveChild(node);
                                 }
                             }
-                            nfeResultMsg4.Any = new XmlNode[]
+                            nfeResultMsg.Any = new XmlNode[]
                             {
-                                ownerDocument10
+                                ownerDocument
                             };
-                            nfeResultMsg4.Any[0] = ownerDocument10;
-                            return (XmlNode)nFeConsultaProtocolo5.nfeConsultaNF(nfeResultMsg4).Any[0];
+                            nfeResultMsg.Any[0] = ownerDocument;
+                            return (XmlNode)nFeConsultaProtocolo.nfeConsultaNF(nfeResultMsg).Any[0];
                         }
                         else if (dados.UF == "MT")
                         {
-                            BasicHttpBinding binding61 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2225,8 +2225,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress50 = new EndpointAddress(url.Trim());
-                            return new ConsultaMT.NfeConsulta4SoapClient(binding61, remoteAddress50)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new ConsultaMT.NfeConsulta4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -2236,7 +2236,7 @@ namespace nfec
                         }
                         else if (dados.UF == "PE")
                         {
-                            BasicHttpBinding binding62 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2253,8 +2253,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress51 = new EndpointAddress(url.Trim());
-                            return new ConsultaPE.NFeConsultaProtocolo4Soap12Client(binding62, remoteAddress51)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new ConsultaPE.NFeConsultaProtocolo4Soap12Client(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -2264,7 +2264,7 @@ namespace nfec
                         }
                         else if (dados.UF == "PR")
                         {
-                            WSHttpBinding binding63 = new WSHttpBinding(SecurityMode.Transport)
+                            WSHttpBinding binding = new WSHttpBinding(SecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2281,8 +2281,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress52 = new EndpointAddress(url.Trim());
-                            return new ConsultaPR.NFeConsultaProtocolo4Soap12Client(binding63, remoteAddress52)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new ConsultaPR.NFeConsultaProtocolo4Soap12Client(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -2292,7 +2292,7 @@ namespace nfec
                         }
                         else if (dados.UF == "RS")
                         {
-                            BasicHttpBinding binding64 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2309,8 +2309,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress53 = new EndpointAddress(url.Trim());
-                            return new ConsultaRS.NFeConsultaProtocolo4SoapClient(binding64, remoteAddress53)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new ConsultaRS.NFeConsultaProtocolo4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -2320,7 +2320,7 @@ namespace nfec
                         }
                         else if (dados.UF == "SP")
                         {
-                            BasicHttpBinding binding65 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2354,18 +2354,18 @@ namespace nfec
                             {
                                 url = "https://homnfe.sefaz.am.gov.br/services2/services/NfeConsulta4";
                             }
-                            NFeConsultaProtocolo4.NFeConsultaProtocolo4 nFeConsultaProtocolo6 = new NFeConsultaProtocolo4.NFeConsultaProtocolo4
+                            NFeConsultaProtocolo4.NFeConsultaProtocolo4 nFeConsultaProtocolo = new NFeConsultaProtocolo4.NFeConsultaProtocolo4
                             {
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             };
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'NFeConsultaProtocolo4' - Ambiente (" + dados.TipoAmbiente + ")");
-                            nFeConsultaProtocolo6.Url = url;
-                            return nFeConsultaProtocolo6.nfeConsultaNF(msg);
+                            nFeConsultaProtocolo.Url = url;
+                            return nFeConsultaProtocolo.nfeConsultaNF(msg);
                         }
                         else
                         {
-                            BasicHttpBinding binding66 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2382,8 +2382,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress54 = new EndpointAddress(url.Trim());
-                            return new ConsultaSVRS.NFeConsultaProtocolo4SoapClient(binding66, remoteAddress54)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new ConsultaSVRS.NFeConsultaProtocolo4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -2395,10 +2395,10 @@ namespace nfec
                         documentElement.InnerText = "Problemas ao executar a operação. " + url;
                         return documentElement;
                     }
-                    catch (Exception ex5)
+                    catch (Exception ex)
                     {
                         documentElement = xmlDocument.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
-                        documentElement.InnerText = ex5.Message + " " + ex5.InnerException;
+                        documentElement.InnerText = ex.Message + " " + ex.InnerException;
                         return documentElement;
                     }
                     break;
@@ -2409,7 +2409,7 @@ namespace nfec
                         // checked here.
                         if (dados.UF == "BA")
                         {
-                            BasicHttpBinding binding67 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2426,8 +2426,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress55 = new EndpointAddress(url.Trim());
-                            return new ConsultaCadastroBA.CadConsultaCadastro4SoapClient(binding67, remoteAddress55)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new ConsultaCadastroBA.CadConsultaCadastro4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -2437,7 +2437,7 @@ namespace nfec
                         }
                         else if (dados.UF == "CE")
                         {
-                            BasicHttpBinding binding68 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2449,8 +2449,8 @@ namespace nfec
                             url = "https://nfe.sefaz.ce.gov.br/nfe4/services/CadConsultaCadastro4?WSDL";
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress56 = new EndpointAddress(url.Trim());
-                            return new ConsultaCadastroCE.CadConsultaCadastroSoap12Client(binding68, remoteAddress56)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new ConsultaCadastroCE.CadConsultaCadastroSoap12Client(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -2460,7 +2460,7 @@ namespace nfec
                         }
                         else if (dados.UF == "GO")
                         {
-                            WSHttpBinding binding69 = new WSHttpBinding(SecurityMode.Transport)
+                            WSHttpBinding binding = new WSHttpBinding(SecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2477,8 +2477,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress57 = new EndpointAddress(url.Trim());
-                            return new ConsultaCadastroGO.CadConsultaCadastro4ServiceClient(binding69, remoteAddress57)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new ConsultaCadastroGO.CadConsultaCadastro4ServiceClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -2505,19 +2505,19 @@ namespace nfec
                             cadConsultaCadastro.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             // The declaration is removed from the caller's document, and the
                             // document itself is passed as the request.
-                            XmlDocument ownerDocument11 = msg.OwnerDocument;
-                            foreach (XmlNode node11 in ownerDocument11)
+                            XmlDocument ownerDocument = msg.OwnerDocument;
+                            foreach (XmlNode node in ownerDocument)
                             {
-                                if (node11.NodeType == XmlNodeType.XmlDeclaration)
+                                if (node.NodeType == XmlNodeType.XmlDeclaration)
                                 {
-                                    ownerDocument11.RemoveChild(node11);
+                                    ownerDocument.RemoveChild(node);
                                 }
                             }
-                            return cadConsultaCadastro.consultaCadastro(ownerDocument11);
+                            return cadConsultaCadastro.consultaCadastro(ownerDocument);
                         }
                         else if (dados.UF == "MT")
                         {
-                            BasicHttpBinding binding70 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2534,8 +2534,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress58 = new EndpointAddress(url.Trim());
-                            return new ConsultaCadastroMT.CadConsultaCadastroSoapClient(binding70, remoteAddress58)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new ConsultaCadastroMT.CadConsultaCadastroSoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -2545,7 +2545,7 @@ namespace nfec
                         }
                         else if (dados.UF == "PR")
                         {
-                            WSHttpBinding binding71 = new WSHttpBinding(SecurityMode.Transport)
+                            WSHttpBinding binding = new WSHttpBinding(SecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2562,8 +2562,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress59 = new EndpointAddress(url.Trim());
-                            return new ConsultaCadastroPR.CadConsultaCadastro4Soap12Client(binding71, remoteAddress59)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new ConsultaCadastroPR.CadConsultaCadastro4Soap12Client(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -2577,21 +2577,21 @@ namespace nfec
                             // util.CodUFIBGE and versaoDados is fixed at "2.00". The URL is always
                             // production.
                             url = "https://sef.sefaz.rs.gov.br/ws/cadconsultacadastro/cadconsultacadastro2.asmx";
-                            NFeCadastro2.CadConsultaCadastro2 cadConsultaCadastro2 = new NFeCadastro2.CadConsultaCadastro2();
+                            NFeCadastro2.CadConsultaCadastro2 cadConsultaCadastro = new NFeCadastro2.CadConsultaCadastro2();
                             NFeCadastro2.nfeCabecMsg nfeCabecMsg = new NFeCadastro2.nfeCabecMsg();
                             int cUF = util.CodUFIBGE(dados.UF);
                             nfeCabecMsg.cUF = cUF.ToString();
                             nfeCabecMsg.versaoDados = "2.00";
-                            cadConsultaCadastro2.nfeCabecMsgValue = nfeCabecMsg;
-                            cadConsultaCadastro2.Url = url;
-                            cadConsultaCadastro2.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
+                            cadConsultaCadastro.nfeCabecMsgValue = nfeCabecMsg;
+                            cadConsultaCadastro.Url = url;
+                            cadConsultaCadastro.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
-                            return cadConsultaCadastro2.consultaCadastro2(msg);
+                            return cadConsultaCadastro.consultaCadastro2(msg);
                         }
                         else if (dados.UF == "SP")
                         {
-                            BasicHttpBinding binding72 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2619,17 +2619,17 @@ namespace nfec
                             // MG uses the same version 2 header setup as RS, also with a fixed
                             // production URL.
                             url = "https://nfe.fazenda.mg.gov.br/nfe2/services/cadconsultacadastro2?WSDL";
-                            NFeCadastro2.CadConsultaCadastro2 cadConsultaCadastro3 = new NFeCadastro2.CadConsultaCadastro2();
-                            NFeCadastro2.nfeCabecMsg nfeCabecMsg3 = new NFeCadastro2.nfeCabecMsg();
+                            NFeCadastro2.CadConsultaCadastro2 cadConsultaCadastro = new NFeCadastro2.CadConsultaCadastro2();
+                            NFeCadastro2.nfeCabecMsg nfeCabecMsg = new NFeCadastro2.nfeCabecMsg();
                             int cUF = util.CodUFIBGE(dados.UF);
-                            nfeCabecMsg3.cUF = cUF.ToString();
-                            nfeCabecMsg3.versaoDados = "2.00";
-                            cadConsultaCadastro3.nfeCabecMsgValue = nfeCabecMsg3;
-                            cadConsultaCadastro3.Url = url;
-                            cadConsultaCadastro3.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
+                            nfeCabecMsg.cUF = cUF.ToString();
+                            nfeCabecMsg.versaoDados = "2.00";
+                            cadConsultaCadastro.nfeCabecMsgValue = nfeCabecMsg;
+                            cadConsultaCadastro.Url = url;
+                            cadConsultaCadastro.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
-                            return cadConsultaCadastro3.consultaCadastro2(msg);
+                            return cadConsultaCadastro.consultaCadastro2(msg);
                         }
                         else if (dados.UF == "AM")
                         {
@@ -2643,21 +2643,21 @@ namespace nfec
                             {
                                 url = "https://homnfe.sefaz.am.gov.br/services2/services/cadconsultacadastro2";
                             }
-                            NFeCadastro2.CadConsultaCadastro2 cadConsultaCadastro4 = new NFeCadastro2.CadConsultaCadastro2();
-                            NFeCadastro2.nfeCabecMsg nfeCabecMsg5 = new NFeCadastro2.nfeCabecMsg();
+                            NFeCadastro2.CadConsultaCadastro2 cadConsultaCadastro = new NFeCadastro2.CadConsultaCadastro2();
+                            NFeCadastro2.nfeCabecMsg nfeCabecMsg = new NFeCadastro2.nfeCabecMsg();
                             int cUF = util.CodUFIBGE(dados.UF);
-                            nfeCabecMsg5.cUF = cUF.ToString();
-                            nfeCabecMsg5.versaoDados = "2.00";
-                            cadConsultaCadastro4.nfeCabecMsgValue = nfeCabecMsg5;
-                            cadConsultaCadastro4.Url = url;
-                            cadConsultaCadastro4.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
+                            nfeCabecMsg.cUF = cUF.ToString();
+                            nfeCabecMsg.versaoDados = "2.00";
+                            cadConsultaCadastro.nfeCabecMsgValue = nfeCabecMsg;
+                            cadConsultaCadastro.Url = url;
+                            cadConsultaCadastro.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
-                            return cadConsultaCadastro4.consultaCadastro2(msg);
+                            return cadConsultaCadastro.consultaCadastro2(msg);
                         }
                         else
                         {
-                            BasicHttpBinding binding73 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2669,8 +2669,8 @@ namespace nfec
                             url = "https://cad.svrs.rs.gov.br/ws/cadconsultacadastro/cadconsultacadastro4.asmx?WSDL";
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress60 = new EndpointAddress(url.Trim());
-                            return new ConsultaCadastroSVRS.CadConsultaCadastro4SoapClient(binding73, remoteAddress60)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new ConsultaCadastroSVRS.CadConsultaCadastro4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -2679,10 +2679,10 @@ namespace nfec
                             }.consultaCadastro(msg);
                         }
                     }
-                    catch (Exception ex6)
+                    catch (Exception ex)
                     {
                         documentElement = xmlDocument.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
-                        documentElement.InnerText = ex6.Message + " " + ex6.InnerException;
+                        documentElement.InnerText = ex.Message + " " + ex.InnerException;
                         return documentElement;
                     }
                     break;
@@ -2691,7 +2691,7 @@ namespace nfec
                 case servico.ManifestacaoDestinatario:
                     try
                     {
-                        BasicHttpBinding binding74 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                        BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                         {
                             Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                             ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2711,8 +2711,8 @@ namespace nfec
                         }
                         if (dados.Trace)
                             System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'ManifestacaoDestinatario' - Ambiente (" + dados.TipoAmbiente + ")");
-                        EndpointAddress remoteAddress61 = new EndpointAddress(url.Trim());
-                        return new RecepcaoEventoAN.NFeRecepcaoEvento4SoapClient(binding74, remoteAddress61)
+                        EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                        return new RecepcaoEventoAN.NFeRecepcaoEvento4SoapClient(binding, remoteAddress)
                         {
                             ClientCredentials =
                             {
@@ -2720,10 +2720,10 @@ namespace nfec
                             }
                         }.nfeRecepcaoEventoNF(msg);
                     }
-                    catch (Exception ex7)
+                    catch (Exception ex)
                     {
                         documentElement = xmlDocument.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
-                        documentElement.InnerText = ex7.Message + " " + ex7.InnerException;
+                        documentElement.InnerText = ex.Message + " " + ex.InnerException;
                         return documentElement;
                     }
                     break;
@@ -2738,7 +2738,7 @@ namespace nfec
                         }
                         else if (dados.UF == "MA" || dados.UF == "PA")
                         {
-                            BasicHttpBinding binding75 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2763,7 +2763,7 @@ namespace nfec
                         }
                         else if (dados.UF == "BA")
                         {
-                            BasicHttpBinding binding76 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2780,8 +2780,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress62 = new EndpointAddress(url.Trim());
-                            return new InutilizacaoBA.NFeInutilizacao4SoapClient(binding76, remoteAddress62)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new InutilizacaoBA.NFeInutilizacao4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -2791,7 +2791,7 @@ namespace nfec
                         }
                         else if (dados.UF == "CE")
                         {
-                            BasicHttpBinding binding77 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2808,8 +2808,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress63 = new EndpointAddress(url.Trim());
-                            return new InutilizacaoCE.NFeInutilizacaoSoapClient(binding77, remoteAddress63)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new InutilizacaoCE.NFeInutilizacaoSoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -2819,7 +2819,7 @@ namespace nfec
                         }
                         else if (dados.UF == "GO")
                         {
-                            WSHttpBinding binding78 = new WSHttpBinding(SecurityMode.Transport)
+                            WSHttpBinding binding = new WSHttpBinding(SecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2836,8 +2836,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress64 = new EndpointAddress(url.Trim());
-                            return new InutilizacaoGO.NFeInutilizacao4ServiceClient(binding78, remoteAddress64)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new InutilizacaoGO.NFeInutilizacao4ServiceClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -2847,7 +2847,7 @@ namespace nfec
                         }
                         else if (dados.UF == "MG")
                         {
-                            BasicHttpBinding binding79 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2865,25 +2865,25 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress65 = new EndpointAddress(url.Trim());
-                            InutilizacaoMG.NFeInutilizacao4SoapClient nFeInutilizacao4SoapClient = new InutilizacaoMG.NFeInutilizacao4SoapClient(binding79, remoteAddress65);
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            InutilizacaoMG.NFeInutilizacao4SoapClient nFeInutilizacao4SoapClient = new InutilizacaoMG.NFeInutilizacao4SoapClient(binding, remoteAddress);
                             nFeInutilizacao4SoapClient.ClientCredentials.ClientCertificate.Certificate = cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace);
-                            InutilizacaoMG.nfeDadosMsg nfeDadosMsg7 = new InutilizacaoMG.nfeDadosMsg();
-                            XmlDocument ownerDocument12 = msg.OwnerDocument;
-                            foreach (XmlNode node12 in ownerDocument12)
+                            InutilizacaoMG.nfeDadosMsg nfeDadosMsg = new InutilizacaoMG.nfeDadosMsg();
+                            XmlDocument ownerDocument = msg.OwnerDocument;
+                            foreach (XmlNode node in ownerDocument)
                             {
-                                if (node12.NodeType == XmlNodeType.XmlDeclaration)
+                                if (node.NodeType == XmlNodeType.XmlDeclaration)
                                 {
-                                    ownerDocument12.RemoveChild(node12);
+                                    ownerDocument.RemoveChild(node);
                                 }
                             }
-                            nfeDadosMsg7.Any = new XmlNode[]
+                            nfeDadosMsg.Any = new XmlNode[]
                             {
-                                ownerDocument12
+                                ownerDocument
                             };
-                            nfeDadosMsg7.Any[0] = ownerDocument12;
-                            XmlNode[] resposta = (XmlNode[])nFeInutilizacao4SoapClient.nfeInutilizacao4(nfeDadosMsg7)[0];
-                            XmlNode ret = ownerDocument12.CreateNode("element", "ret", "");
+                            nfeDadosMsg.Any[0] = ownerDocument;
+                            XmlNode[] resposta = (XmlNode[])nFeInutilizacao4SoapClient.nfeInutilizacao4(nfeDadosMsg)[0];
+                            XmlNode ret = ownerDocument.CreateNode("element", "ret", "");
                             // Here the first four reply nodes are skipped, not two as in the other
                             // MG cases.
                             for (int i = 4; i < resposta.Length; i++)
@@ -2913,28 +2913,28 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                            InutilizacaoMS.NFeInutilizacao4 nFeInutilizacao5 = new InutilizacaoMS.NFeInutilizacao4();
-                            nFeInutilizacao5.Url = url;
-                            nFeInutilizacao5.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
-                            InutilizacaoMS.nfeResultMsg nfeResultMsg5 = new InutilizacaoMS.nfeResultMsg();
-                            XmlDocument ownerDocument13 = msg.OwnerDocument;
-                            foreach (XmlNode node13 in ownerDocument13)
+                            InutilizacaoMS.NFeInutilizacao4 nFeInutilizacao = new InutilizacaoMS.NFeInutilizacao4();
+                            nFeInutilizacao.Url = url;
+                            nFeInutilizacao.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
+                            InutilizacaoMS.nfeResultMsg nfeResultMsg = new InutilizacaoMS.nfeResultMsg();
+                            XmlDocument ownerDocument = msg.OwnerDocument;
+                            foreach (XmlNode node in ownerDocument)
                             {
-                                if (node13.NodeType == XmlNodeType.XmlDeclaration)
+                                if (node.NodeType == XmlNodeType.XmlDeclaration)
                                 {
-                                    ownerDocument13.RemoveChild(node13);
+                                    ownerDocument.RemoveChild(node);
                                 }
                             }
-                            nfeResultMsg5.Any = new XmlNode[]
+                            nfeResultMsg.Any = new XmlNode[]
                             {
-                                ownerDocument13
+                                ownerDocument
                             };
-                            nfeResultMsg5.Any[0] = ownerDocument13;
-                            return (XmlNode)nFeInutilizacao5.nfeInutilizacaoNF(nfeResultMsg5).Any[0];
+                            nfeResultMsg.Any[0] = ownerDocument;
+                            return (XmlNode)nFeInutilizacao.nfeInutilizacaoNF(nfeResultMsg).Any[0];
                         }
                         else if (dados.UF == "MT")
                         {
-                            BasicHttpBinding binding80 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2951,8 +2951,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress66 = new EndpointAddress(url.Trim());
-                            return new InutilizacaoMT.NfeInutilizacao4SoapClient(binding80, remoteAddress66)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new InutilizacaoMT.NfeInutilizacao4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -2962,7 +2962,7 @@ namespace nfec
                         }
                         else if (dados.UF == "PE")
                         {
-                            BasicHttpBinding binding81 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -2979,8 +2979,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress67 = new EndpointAddress(url.Trim());
-                            return new InutilizacaoPE.NFeInutilizacao4Soap12Client(binding81, remoteAddress67)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new InutilizacaoPE.NFeInutilizacao4Soap12Client(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -2990,7 +2990,7 @@ namespace nfec
                         }
                         else if (dados.UF == "PR")
                         {
-                            WSHttpBinding binding82 = new WSHttpBinding(SecurityMode.Transport)
+                            WSHttpBinding binding = new WSHttpBinding(SecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -3007,8 +3007,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress68 = new EndpointAddress(url.Trim());
-                            return new InutilizacaoPR.NFeInutilizacao4Soap12Client(binding82, remoteAddress68)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new InutilizacaoPR.NFeInutilizacao4Soap12Client(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -3018,7 +3018,7 @@ namespace nfec
                         }
                         else if (dados.UF == "RS")
                         {
-                            BasicHttpBinding binding83 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -3035,8 +3035,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress69 = new EndpointAddress(url.Trim());
-                            return new InutilizacaoRS.NFeInutilizacao4SoapClient(binding83, remoteAddress69)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new InutilizacaoRS.NFeInutilizacao4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -3046,7 +3046,7 @@ namespace nfec
                         }
                         else if (dados.UF == "SP")
                         {
-                            BasicHttpBinding binding84 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -3080,18 +3080,18 @@ namespace nfec
                             {
                                 url = "https://homnfe.sefaz.am.gov.br/services2/services/NfeInutilizacao4";
                             }
-                            NFeInutilizacao4.NFeInutilizacao4 nFeInutilizacao6 = new NFeInutilizacao4.NFeInutilizacao4
+                            NFeInutilizacao4.NFeInutilizacao4 nFeInutilizacao = new NFeInutilizacao4.NFeInutilizacao4
                             {
                                 ClientCertificates = { cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace) }
                             };
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'NFeInutilizacao4' - Ambiente (" + dados.TipoAmbiente + ")");
-                            nFeInutilizacao6.Url = url;
-                            return nFeInutilizacao6.nfeInutilizacaoNF(msg);
+                            nFeInutilizacao.Url = url;
+                            return nFeInutilizacao.nfeInutilizacaoNF(msg);
                         }
                         else
                         {
-                            BasicHttpBinding binding85 = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
+                            BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                             {
                                 Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Certificate } },
                                 ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut),
@@ -3108,8 +3108,8 @@ namespace nfec
                             }
                             if (dados.Trace)
                                 System.Windows.Forms.MessageBox.Show(url + "\r\n" + documentElement.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress remoteAddress70 = new EndpointAddress(url.Trim());
-                            return new InutilizacaoSVRS.NFeInutilizacao4SoapClient(binding85, remoteAddress70)
+                            EndpointAddress remoteAddress = new EndpointAddress(url.Trim());
+                            return new InutilizacaoSVRS.NFeInutilizacao4SoapClient(binding, remoteAddress)
                             {
                                 ClientCredentials =
                                 {
@@ -3121,10 +3121,10 @@ namespace nfec
                         // the element built after the switch.
                         break;
                     }
-                    catch (Exception ex8)
+                    catch (Exception ex)
                     {
                         documentElement = xmlDocument.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
-                        documentElement.InnerText = ex8.Message + " " + ex8.InnerException;
+                        documentElement.InnerText = ex.Message + " " + ex.InnerException;
                         return documentElement;
                     }
                 // An unknown tipo returns the fixed text with an empty suffix.
