@@ -2,7 +2,6 @@ using System;
 using System.ServiceModel;
 using System.Xml;
 using System.Xml.Serialization;
-using System.Windows.Forms;
 using System.Net;
 
 namespace nfec
