@@ -11,7 +11,7 @@ using System.Xml.Linq;
 namespace servidor
 {
     /// <summary>
-    /// The ABRASF 2.x NFS-e web services that 003_nfseAbrasf calls (Indaiatuba, Bauru, Piratininga
+    /// The ABRASF 2.x NFS-e web services that nfseAbrasf calls (Indaiatuba, Bauru, Piratininga
     /// by Fiorilli; messages in http://www.abrasf.org.br/nfse.xsd). Each operation (GerarNfse,
     /// CancelarNfse, SubstituirNfse, ConsultarNfsePorRps, the local name in either case) takes its
     /// message as escaped text in nfseDadosMsg or as the element itself, and answers the same way in
