@@ -154,13 +154,13 @@ namespace nfseAbrasf
             XmlNodeList nodes = null;
             util util = new util();
 
-            Certificado Serialcert = new Certificado();
-            X509Certificate2 xx509Certificate2Assinatura = new X509Certificate2();
-            xx509Certificate2Assinatura = Serialcert.BuscaNroSerie(noSerieCert);
+            Certificado certificado = new Certificado();
+            X509Certificate2 certificadoAssinatura = new X509Certificate2();
+            certificadoAssinatura = certificado.BuscaNroSerie(noSerieCert);
             pathPrincipal = pathPrincipal.Replace("\r\n", "");
             try
             {
-                if (xx509Certificate2Assinatura.Verify())
+                if (certificadoAssinatura.Verify())
                 {
                     #region Indaiatuba - código -> 3520509 / cód. Int -> 3
                     if (CodMunicipio == 3520509) // código de Indaiatuba - 3520509
@@ -176,7 +176,7 @@ namespace nfseAbrasf
 
                         NfseIndaiatuba.NfseWebServiceService GerarNfse = new NfseIndaiatuba.NfseWebServiceService();
                         GerarNfse.Url = urlWebService;
-                        GerarNfse.ClientCertificates.Add(xx509Certificate2Assinatura);
+                        GerarNfse.ClientCertificates.Add(certificadoAssinatura);
                         GerarNfse.Timeout = 60000;
 
                         try
@@ -198,7 +198,7 @@ namespace nfseAbrasf
                             #region Validar assinatura + validar schema
                             try
                             {
-                                dadosAssinado = util.AssinarXML(pathPrincipal, stringResposta, xx509Certificate2Assinatura, "InfDeclaracaoPrestacaoServico", "Rps", CNPJ, NumeroRPS);
+                                dadosAssinado = util.AssinarXML(pathPrincipal, stringResposta, certificadoAssinatura, "InfDeclaracaoPrestacaoServico", "Rps", CNPJ, NumeroRPS);
                                 if (!util.ValidarXml(dadosAssinado, pathPrincipal, (pathPrincipal == String.Empty ? Application.StartupPath : pathPrincipal) + @"\nfseAbrasf\schemas\Indaiatuba\nfse.xsd", "Rps"))
                                 {
                                     return "";
@@ -296,7 +296,7 @@ namespace nfseAbrasf
                         
                         NfsePiratininga.IssWebWS GerarNfse = new NfsePiratininga.IssWebWS();
                         GerarNfse.Url = urlWebService;
-                        GerarNfse.ClientCertificates.Add(xx509Certificate2Assinatura);
+                        GerarNfse.ClientCertificates.Add(certificadoAssinatura);
                         GerarNfse.Timeout = 60000;
 
                         try
@@ -313,7 +313,7 @@ namespace nfseAbrasf
                             #region Validar assinatura + validar schema
                             try
                             {
-                                dadosAssinado = util.AssinarXML(pathPrincipal, stringResposta, xx509Certificate2Assinatura, "InfDeclaracaoPrestacaoServico", "Rps", CNPJ, NumeroRPS);
+                                dadosAssinado = util.AssinarXML(pathPrincipal, stringResposta, certificadoAssinatura, "InfDeclaracaoPrestacaoServico", "Rps", CNPJ, NumeroRPS);
                                 if (File.Exists(dadosAssinado))
                                 {
                                     if (!util.ValidarXml(dadosAssinado, pathPrincipal, (pathPrincipal == String.Empty ? Application.StartupPath : pathPrincipal) + @"\nfseAbrasf\schemas\Fiorilli\nfse.xsd", "Rps"))
@@ -410,7 +410,7 @@ namespace nfseAbrasf
                         
                         NfseBauru.Abrasf23 GerarNfse = new NfseBauru.Abrasf23();
                         GerarNfse.Url = urlWebService;
-                        GerarNfse.ClientCertificates.Add(xx509Certificate2Assinatura);
+                        GerarNfse.ClientCertificates.Add(certificadoAssinatura);
                         GerarNfse.Timeout = 60000;
 
                         try
@@ -428,7 +428,7 @@ namespace nfseAbrasf
                             #region Validar assinatura + validar schema
                             try
                             {
-                                dadosAssinado = util.AssinarXML(pathPrincipal, stringResposta, xx509Certificate2Assinatura, "InfDeclaracaoPrestacaoServico", "Rps", CNPJ, NumeroRPS);
+                                dadosAssinado = util.AssinarXML(pathPrincipal, stringResposta, certificadoAssinatura, "InfDeclaracaoPrestacaoServico", "Rps", CNPJ, NumeroRPS);
                                 if (!util.ValidarXml(dadosAssinado, pathPrincipal, (pathPrincipal == String.Empty ? Application.StartupPath : pathPrincipal) + @"\nfseAbrasf\schemas\Bauru\nfse.xsd", "Rps"))
                                 {
                                     return "";
@@ -547,13 +547,13 @@ namespace nfseAbrasf
             string urlWebService;
             util util = new util();
 
-            Certificado Serialcert = new Certificado();
-            X509Certificate2 xx509Certificate2Assinatura = new X509Certificate2();
-            xx509Certificate2Assinatura = Serialcert.BuscaNroSerie(noSerieCert);
+            Certificado certificado = new Certificado();
+            X509Certificate2 certificadoAssinatura = new X509Certificate2();
+            certificadoAssinatura = certificado.BuscaNroSerie(noSerieCert);
 
             try
             {
-                if (xx509Certificate2Assinatura.Verify())
+                if (certificadoAssinatura.Verify())
                 {
                     #region Indaiatuba - código -> 3520509 / cód. Int -> 3
                     if (CodMunicipio == 3520509) // código de Indaiatuba - 3520509
@@ -569,7 +569,7 @@ namespace nfseAbrasf
 
                         NfseIndaiatuba.NfseWebServiceService CancelarNfse = new NfseIndaiatuba.NfseWebServiceService();
                         CancelarNfse.Url = urlWebService;
-                        CancelarNfse.ClientCertificates.Add(xx509Certificate2Assinatura);
+                        CancelarNfse.ClientCertificates.Add(certificadoAssinatura);
                         CancelarNfse.Timeout = 60000;
 
                         try
@@ -587,7 +587,7 @@ namespace nfseAbrasf
                             msgRetorno += "</cabecalho>";
 
                             #region Validar assinatura + validar schema
-                            dadosAssinado = util.AssinarXML(pathPrincipal, stringResposta, xx509Certificate2Assinatura, "InfPedidoCancelamento", "Pedido", CNPJ, NumeroRPS);
+                            dadosAssinado = util.AssinarXML(pathPrincipal, stringResposta, certificadoAssinatura, "InfPedidoCancelamento", "Pedido", CNPJ, NumeroRPS);
 
                             StreamReader objReader = System.IO.File.OpenText(dadosAssinado);
                             stringResposta = objReader.ReadToEnd();
@@ -682,7 +682,7 @@ namespace nfseAbrasf
                         
                         NfsePiratininga.IssWebWS CancelarNfse = new NfsePiratininga.IssWebWS();
                         CancelarNfse.Url = urlWebService;
-                        CancelarNfse.ClientCertificates.Add(xx509Certificate2Assinatura);
+                        CancelarNfse.ClientCertificates.Add(certificadoAssinatura);
                         CancelarNfse.Timeout = 60000;
 
                         try
@@ -699,7 +699,7 @@ namespace nfseAbrasf
                             #region Validar assinatura + validar schema
                             try
                             {
-                                dadosAssinado = util.AssinarXML(pathPrincipal, stringResposta, xx509Certificate2Assinatura, "InfPedidoCancelamento", "Pedido", CNPJ, NumeroRPS);
+                                dadosAssinado = util.AssinarXML(pathPrincipal, stringResposta, certificadoAssinatura, "InfPedidoCancelamento", "Pedido", CNPJ, NumeroRPS);
                                 #endregion Validar assinatura + validar schema
 
                                 NfsePiratininga.CancelarNfseEnvio arquivo = util.DeserializarObjeto<NfsePiratininga.CancelarNfseEnvio>(dadosAssinado);
@@ -782,7 +782,7 @@ namespace nfseAbrasf
                         
                         NfseBauru.Abrasf23 CancelarNfse = new NfseBauru.Abrasf23();
                         CancelarNfse.Url = urlWebService;
-                        CancelarNfse.ClientCertificates.Add(xx509Certificate2Assinatura);
+                        CancelarNfse.ClientCertificates.Add(certificadoAssinatura);
                         CancelarNfse.Timeout = 60000;
 
                         try
@@ -796,7 +796,7 @@ namespace nfseAbrasf
                             stringResposta = xDoc.InnerXml;
 
                             #region Validar assinatura + validar schema
-                            dadosAssinado = util.AssinarXML(pathPrincipal, stringResposta, xx509Certificate2Assinatura, "InfPedidoCancelamento", "Pedido", CNPJ, NumeroRPS);
+                            dadosAssinado = util.AssinarXML(pathPrincipal, stringResposta, certificadoAssinatura, "InfPedidoCancelamento", "Pedido", CNPJ, NumeroRPS);
 
                             StreamReader objReader = System.IO.File.OpenText(dadosAssinado);
                             stringResposta = objReader.ReadToEnd();
@@ -918,14 +918,14 @@ namespace nfseAbrasf
             string fileEnvio = string.Empty;
 
             string urlWebService;
-            Certificado Serialcert = new Certificado();
-            X509Certificate2 xx509Certificate2Assinatura = new X509Certificate2();
+            Certificado certificado = new Certificado();
+            X509Certificate2 certificadoAssinatura = new X509Certificate2();
             util util = new util();
-            xx509Certificate2Assinatura = Serialcert.BuscaNroSerie(noSerieCert);
+            certificadoAssinatura = certificado.BuscaNroSerie(noSerieCert);
 
             try
             {
-                if (xx509Certificate2Assinatura.Verify())
+                if (certificadoAssinatura.Verify())
                 {
                     #region Indaiatuba - código -> 3520509 / cód. Int -> 3
                     if (CodMunicipio == 3520509) // código de Indaiatuba - 3520509
@@ -941,7 +941,7 @@ namespace nfseAbrasf
 
                         NfseIndaiatuba.NfseWebServiceService SubstituirNfse = new NfseIndaiatuba.NfseWebServiceService();
                         SubstituirNfse.Url = urlWebService;
-                        SubstituirNfse.ClientCertificates.Add(xx509Certificate2Assinatura);
+                        SubstituirNfse.ClientCertificates.Add(certificadoAssinatura);
                         SubstituirNfse.Timeout = 60000;
 
                         try
@@ -962,7 +962,7 @@ namespace nfseAbrasf
                             xDoc1.LoadXml(stringXMLPedidoCancel);
                             stringResposta = xDoc1.InnerXml;
 
-                            dadosAssinado2 = util.AssinarXMLSubstituido(stringResposta, xx509Certificate2Assinatura, "InfPedidoCancelamento", "Pedido");
+                            dadosAssinado2 = util.AssinarXMLSubstituido(stringResposta, certificadoAssinatura, "InfPedidoCancelamento", "Pedido");
                             fileEnvio += dadosAssinado2;
 
 
@@ -970,14 +970,14 @@ namespace nfseAbrasf
                             xDoc2.LoadXml(stringXMLRpsSubstituir);
                             stringResposta = xDoc2.InnerXml;
                             
-                            dadosAssinado3 = util.AssinarXMLSubstituido(stringResposta, xx509Certificate2Assinatura, "InfDeclaracaoPrestacaoServico", "Rps");
+                            dadosAssinado3 = util.AssinarXMLSubstituido(stringResposta, certificadoAssinatura, "InfDeclaracaoPrestacaoServico", "Rps");
                             fileEnvio += dadosAssinado3;
 
 
                             fileEnvio += "</SubstituicaoNfse>";
                             fileEnvio += "</SubstituirNfseEnvio>";
 
-                            dadosAssinado = util.AssinarXMLSubstituido(fileEnvio, xx509Certificate2Assinatura, "SubstituicaoNfse", "SubstituirNfseEnvio");
+                            dadosAssinado = util.AssinarXMLSubstituido(fileEnvio, certificadoAssinatura, "SubstituicaoNfse", "SubstituirNfseEnvio");
 
                             #endregion Assinar
 
@@ -1070,7 +1070,7 @@ namespace nfseAbrasf
                        
                         NfsePiratininga.IssWebWS SubstituirNfse = new NfsePiratininga.IssWebWS();
                         SubstituirNfse.Url = urlWebService;
-                        SubstituirNfse.ClientCertificates.Add(xx509Certificate2Assinatura);
+                        SubstituirNfse.ClientCertificates.Add(certificadoAssinatura);
                         SubstituirNfse.Timeout = 60000;
 
                         try
@@ -1086,7 +1086,7 @@ namespace nfseAbrasf
                             xDoc1.LoadXml(stringXMLPedidoCancel);
                             stringResposta = xDoc1.InnerXml;
 
-                            dadosAssinado2 = util.AssinarXMLSubstituido(stringResposta, xx509Certificate2Assinatura, "InfPedidoCancelamento", "Pedido");
+                            dadosAssinado2 = util.AssinarXMLSubstituido(stringResposta, certificadoAssinatura, "InfPedidoCancelamento", "Pedido");
                             fileEnvio += dadosAssinado2;
 
 
@@ -1094,7 +1094,7 @@ namespace nfseAbrasf
                             xDoc2.LoadXml(stringXMLRpsSubstituir);
                             stringResposta = xDoc2.InnerXml;
 
-                            dadosAssinado3 = util.AssinarXMLSubstituido(stringResposta, xx509Certificate2Assinatura, "InfDeclaracaoPrestacaoServico", "Rps");
+                            dadosAssinado3 = util.AssinarXMLSubstituido(stringResposta, certificadoAssinatura, "InfDeclaracaoPrestacaoServico", "Rps");
                             fileEnvio += dadosAssinado3;
 
 
@@ -1205,7 +1205,7 @@ namespace nfseAbrasf
                         }
                         NfseBauru.Abrasf23 SubstituirNfse = new NfseBauru.Abrasf23();
                         SubstituirNfse.Url = urlWebService;
-                        SubstituirNfse.ClientCertificates.Add(xx509Certificate2Assinatura);
+                        SubstituirNfse.ClientCertificates.Add(certificadoAssinatura);
                         SubstituirNfse.Timeout = 60000;
 
                         try
@@ -1221,21 +1221,21 @@ namespace nfseAbrasf
                             xDoc1.LoadXml(stringXMLPedidoCancel);
                             stringResposta = xDoc1.InnerXml;
 
-                            dadosAssinado2 = util.AssinarXMLSubstituido(stringResposta, xx509Certificate2Assinatura, "InfPedidoCancelamento", "Pedido");
+                            dadosAssinado2 = util.AssinarXMLSubstituido(stringResposta, certificadoAssinatura, "InfPedidoCancelamento", "Pedido");
                             fileEnvio += dadosAssinado2;
 
                             XmlDocument xDoc2 = new XmlDocument();
                             xDoc2.LoadXml(stringXMLRpsSubstituir);
                             stringResposta = xDoc2.InnerXml;
 
-                            dadosAssinado3 = util.AssinarXMLSubstituido(stringResposta, xx509Certificate2Assinatura, "InfDeclaracaoPrestacaoServico", "Rps");
+                            dadosAssinado3 = util.AssinarXMLSubstituido(stringResposta, certificadoAssinatura, "InfDeclaracaoPrestacaoServico", "Rps");
                             fileEnvio += dadosAssinado3;
 
 
                             fileEnvio += "</SubstituicaoNfse>";
                             fileEnvio += "</SubstituirNfseEnvio>";
 
-                            dadosAssinado = util.AssinarXMLSubstituido(fileEnvio, xx509Certificate2Assinatura, "SubstituicaoNfse", "SubstituirNfseEnvio");
+                            dadosAssinado = util.AssinarXMLSubstituido(fileEnvio, certificadoAssinatura, "SubstituicaoNfse", "SubstituirNfseEnvio");
 
                             #endregion Assinar
 
@@ -1346,13 +1346,13 @@ namespace nfseAbrasf
             string urlWebService;
             util util = new util();
 
-            Certificado Serialcert = new Certificado();
-            X509Certificate2 xx509Certificate2Assinatura = new X509Certificate2();
-            xx509Certificate2Assinatura = Serialcert.BuscaNroSerie(noSerieCert);
+            Certificado certificado = new Certificado();
+            X509Certificate2 certificadoAssinatura = new X509Certificate2();
+            certificadoAssinatura = certificado.BuscaNroSerie(noSerieCert);
 
             try
             {
-                if (xx509Certificate2Assinatura.Verify())
+                if (certificadoAssinatura.Verify())
                 {
 
                     #region Indaiatuba - código -> 3520509 / cód. Int -> 3
@@ -1369,7 +1369,7 @@ namespace nfseAbrasf
 
                         NfseIndaiatuba.NfseWebServiceService ConsultarNfseRps = new NfseIndaiatuba.NfseWebServiceService();
                         ConsultarNfseRps.Url = urlWebService;
-                        ConsultarNfseRps.ClientCertificates.Add(xx509Certificate2Assinatura);
+                        ConsultarNfseRps.ClientCertificates.Add(certificadoAssinatura);
                         ConsultarNfseRps.Timeout = 60000;
 
                         try
@@ -1447,7 +1447,7 @@ namespace nfseAbrasf
                         
                         NfsePiratininga.IssWebWS ConsultarNfseRps = new NfsePiratininga.IssWebWS();
                         ConsultarNfseRps.Url = urlWebService;
-                        ConsultarNfseRps.ClientCertificates.Add(xx509Certificate2Assinatura);
+                        ConsultarNfseRps.ClientCertificates.Add(certificadoAssinatura);
                         ConsultarNfseRps.Timeout = 60000;
 
                         try
@@ -1535,7 +1535,7 @@ namespace nfseAbrasf
                         
                         NfseBauru.Abrasf23 ConsultarNfseRps = new NfseBauru.Abrasf23();
                         ConsultarNfseRps.Url = urlWebService;
-                        ConsultarNfseRps.ClientCertificates.Add(xx509Certificate2Assinatura);
+                        ConsultarNfseRps.ClientCertificates.Add(certificadoAssinatura);
                         ConsultarNfseRps.Timeout = 60000;
 
                         try
@@ -1639,17 +1639,17 @@ namespace nfseAbrasf
         {
             StringBuilder sMsgErro = new StringBuilder();
 
-            Certificado Serialcert = new Certificado();
+            Certificado certificado = new Certificado();
 
             String urlWebService = string.Empty;
-            X509Certificate2 xx509Certificate2Assinatura = new X509Certificate2();
+            X509Certificate2 certificadoAssinatura = new X509Certificate2();
             //pega o certificado com a chave privada
-            xx509Certificate2Assinatura = Serialcert.BuscaNroSerie(noSerieCert);
+            certificadoAssinatura = certificado.BuscaNroSerie(noSerieCert);
 
             try
             {
                 #region valida certificado digital
-                if (xx509Certificate2Assinatura.Verify())
+                if (certificadoAssinatura.Verify())
                 {
                     try
                     {
@@ -1689,7 +1689,7 @@ namespace nfseAbrasf
                         #region teste http
                         HttpWebRequest request = WebRequest.Create(urlWebService) as HttpWebRequest;
                         request.Timeout = 60000;
-                        request.ClientCertificates.Add(xx509Certificate2Assinatura);
+                        request.ClientCertificates.Add(certificadoAssinatura);
                         using (HttpWebResponse resposta = request.GetResponse() as HttpWebResponse)
                         {
                             if (resposta.StatusCode != HttpStatusCode.OK)
