@@ -49,14 +49,14 @@ namespace nfseAbrasf
 
                 if (!bRetorno && File.Exists(PathRetorno))
                 {
-                    StreamReader s = new StreamReader(PathRetorno);
+                    StreamReader leitor = new StreamReader(PathRetorno);
                     StringBuilder sRetorno = new StringBuilder();
 
-                    while (s.Peek() >= 0)
+                    while (leitor.Peek() >= 0)
                     {
-                        sRetorno.Append(s.ReadLine() + "\r\n");
+                        sRetorno.Append(leitor.ReadLine() + "\r\n");
                     }
-                    s.Close();
+                    leitor.Close();
 
                     frmMsg _frmMsg = new frmMsg();
                     _frmMsg.Text = "Validação - Alerta";
@@ -100,23 +100,23 @@ namespace nfseAbrasf
                 using SmtpClient smtp = new SmtpClient(oRegistryKey.GetValue("ServidorSMTP").ToString().Replace("\r\n", ""), porta);
                 smtp.EnableSsl = (oRegistryKey.GetValue("SSL").ToString().Replace("\r\n", "") == "1" ? true : false);
                 smtp.Credentials = new NetworkCredential(oRegistryKey.GetValue("eMail").ToString().Replace("\r\n", ""), oRegistryKey.GetValue("Senha").ToString().Replace("\r\n", ""));
-                using MailMessage m = new MailMessage();
-                m.Sender = new MailAddress(oRegistryKey.GetValue("eMail").ToString().Replace("\r\n", ""), oRegistryKey.GetValue("NomeExibicao").ToString().Replace("\r\n", ""));
-                m.From = new MailAddress(oRegistryKey.GetValue("eMail").ToString().Replace("\r\n", ""), oRegistryKey.GetValue("NomeExibicao").ToString().Replace("\r\n", ""));
-                m.To.Add(new MailAddress(emailDest, emailDest));
-                m.Subject = assunto;
-                m.Body = msg;
-                m.IsBodyHtml = false;
-                m.Priority = MailPriority.Normal;
+                using MailMessage mensagem = new MailMessage();
+                mensagem.Sender = new MailAddress(oRegistryKey.GetValue("eMail").ToString().Replace("\r\n", ""), oRegistryKey.GetValue("NomeExibicao").ToString().Replace("\r\n", ""));
+                mensagem.From = new MailAddress(oRegistryKey.GetValue("eMail").ToString().Replace("\r\n", ""), oRegistryKey.GetValue("NomeExibicao").ToString().Replace("\r\n", ""));
+                mensagem.To.Add(new MailAddress(emailDest, emailDest));
+                mensagem.Subject = assunto;
+                mensagem.Body = msg;
+                mensagem.IsBodyHtml = false;
+                mensagem.Priority = MailPriority.Normal;
                 if ((pathFile != "") && (pathFile != null))
                 {
-                    foreach (String File in AFiles)
+                    foreach (String arquivo in AFiles)
                     {
-                        Attachment anexo = new Attachment(File);
-                        m.Attachments.Add(anexo);
+                        Attachment anexo = new Attachment(arquivo);
+                        mensagem.Attachments.Add(anexo);
                     }
                 }
-                smtp.Send(m);
+                smtp.Send(mensagem);
                 return true;
             }
             catch (Exception e)
