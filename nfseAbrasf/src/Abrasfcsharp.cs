@@ -144,8 +144,8 @@ namespace nfseAbrasf
         public string GerarNfseEnvio(int tpAmb, int CodMunicipio, string pathPrincipal, string stringXML, string noSerieCert, string CNPJ, string NumeroRPS, string usuario = "", string senha = "")
         {
             string msgRetorno = string.Empty;
-            string dadosAssinado = string.Empty;
-            string stringResposta = string.Empty;
+            string pathAssinado = string.Empty;
+            string conteudoXML = string.Empty;
             string retornoNFSe = string.Empty;
             string sMensagemErros = string.Empty;
             string nomeXML = string.Empty;
@@ -189,7 +189,7 @@ namespace nfseAbrasf
                             XmlDocument xDocEnviar = new XmlDocument();
 
                             xDoc.LoadXml(stringXML);
-                            stringResposta = xDoc.InnerXml;
+                            conteudoXML = xDoc.InnerXml;
 
                             msgRetorno = "<cabecalho xmlns=\"http://www.abrasf.org.br/nfse.xsd\" versao=\"1.00\">";
                             msgRetorno += "<versaoDados>1.00</versaoDados>";
@@ -198,17 +198,17 @@ namespace nfseAbrasf
                             #region Validar assinatura + validar schema
                             try
                             {
-                                dadosAssinado = util.AssinarXML(pathPrincipal, stringResposta, certificadoAssinatura, "InfDeclaracaoPrestacaoServico", "Rps", CNPJ, NumeroRPS);
-                                if (!util.ValidarXml(dadosAssinado, pathPrincipal, (pathPrincipal == String.Empty ? Application.StartupPath : pathPrincipal) + @"\nfseAbrasf\schemas\Indaiatuba\nfse.xsd", "Rps"))
+                                pathAssinado = util.AssinarXML(pathPrincipal, conteudoXML, certificadoAssinatura, "InfDeclaracaoPrestacaoServico", "Rps", CNPJ, NumeroRPS);
+                                if (!util.ValidarXml(pathAssinado, pathPrincipal, (pathPrincipal == String.Empty ? Application.StartupPath : pathPrincipal) + @"\nfseAbrasf\schemas\Indaiatuba\nfse.xsd", "Rps"))
                                 {
                                     return "";
                                 }
 
-                                StreamReader objReader = System.IO.File.OpenText(dadosAssinado);
-                                stringResposta = objReader.ReadToEnd();
+                                StreamReader objReader = System.IO.File.OpenText(pathAssinado);
+                                conteudoXML = objReader.ReadToEnd();
                                 objReader.Close();
 
-                                xDocEnviar.LoadXml(stringResposta);
+                                xDocEnviar.LoadXml(conteudoXML);
                                 #endregion Validar assinatura + validar schema
 
                                 #region nfseAbrasf.NfseIndaiatuba.GerarNfse
@@ -308,25 +308,25 @@ namespace nfseAbrasf
                             XmlDocument xDoc = new XmlDocument();
 
                             xDoc.LoadXml(stringXML);
-                            stringResposta = xDoc.InnerXml;
+                            conteudoXML = xDoc.InnerXml;
 
                             #region Validar assinatura + validar schema
                             try
                             {
-                                dadosAssinado = util.AssinarXML(pathPrincipal, stringResposta, certificadoAssinatura, "InfDeclaracaoPrestacaoServico", "Rps", CNPJ, NumeroRPS);
-                                if (File.Exists(dadosAssinado))
+                                pathAssinado = util.AssinarXML(pathPrincipal, conteudoXML, certificadoAssinatura, "InfDeclaracaoPrestacaoServico", "Rps", CNPJ, NumeroRPS);
+                                if (File.Exists(pathAssinado))
                                 {
-                                    if (!util.ValidarXml(dadosAssinado, pathPrincipal, (pathPrincipal == String.Empty ? Application.StartupPath : pathPrincipal) + @"\nfseAbrasf\schemas\Fiorilli\nfse.xsd", "Rps"))
+                                    if (!util.ValidarXml(pathAssinado, pathPrincipal, (pathPrincipal == String.Empty ? Application.StartupPath : pathPrincipal) + @"\nfseAbrasf\schemas\Fiorilli\nfse.xsd", "Rps"))
                                     {
                                         return "";
                                     }
                                     #endregion Validar assinatura + validar schema
 
-                                    NfsePiratininga.GerarNfseEnvio arquivo = util.DeserializarObjeto<NfsePiratininga.GerarNfseEnvio>(dadosAssinado);
+                                    NfsePiratininga.GerarNfseEnvio arquivo = util.DeserializarObjeto<NfsePiratininga.GerarNfseEnvio>(pathAssinado);
 
                                     #region nfseAbrasf.NfsePiratininga.GerarNfse
-                                    NfsePiratininga.GerarNfseResposta enviar = GerarNfse.gerarNfse(arquivo, usuario , senha);
-                                    string sRetorno = util.SerializarObjeto<NfsePiratininga.GerarNfseResposta>(enviar);
+                                    NfsePiratininga.GerarNfseResposta resposta = GerarNfse.gerarNfse(arquivo, usuario , senha);
+                                    string sRetorno = util.SerializarObjeto<NfsePiratininga.GerarNfseResposta>(resposta);
                                     #endregion nfseAbrasf.NfsePiratininga.GerarNfse
 
                                     #region salva xml
@@ -362,7 +362,7 @@ namespace nfseAbrasf
                                             System.IO.File.WriteAllText(pathRetorno + "\\" + String.Format("{00:MMyyyy}", DateTime.Now) + "\\" + nomeXML, sRetorno, Encoding.Unicode);
                                         }
 
-                                        msgRetorno = "processado||" + sRetorno + "||" + pathRetorno + @"\" + String.Format("{00:MMyyyy}", DateTime.Now) + "\\" + nomeXML + "||" + enviar.ListaNfse.CompNfse.Nfse.InfNfse.Numero.ToString() + "||" + enviar.ListaNfse.CompNfse.Nfse.InfNfse.Id.ToString() + "||" + enviar.ListaNfse.CompNfse.Nfse.InfNfse.CodigoVerificacao.ToString();
+                                        msgRetorno = "processado||" + sRetorno + "||" + pathRetorno + @"\" + String.Format("{00:MMyyyy}", DateTime.Now) + "\\" + nomeXML + "||" + resposta.ListaNfse.CompNfse.Nfse.InfNfse.Numero.ToString() + "||" + resposta.ListaNfse.CompNfse.Nfse.InfNfse.Id.ToString() + "||" + resposta.ListaNfse.CompNfse.Nfse.InfNfse.CodigoVerificacao.ToString();
                                     }
                                     else
                                     {
@@ -423,22 +423,22 @@ namespace nfseAbrasf
                             XmlDocument xDocEnviar = new XmlDocument();
 
                             xDoc.LoadXml(stringXML);
-                            stringResposta = xDoc.InnerXml;
+                            conteudoXML = xDoc.InnerXml;
 
                             #region Validar assinatura + validar schema
                             try
                             {
-                                dadosAssinado = util.AssinarXML(pathPrincipal, stringResposta, certificadoAssinatura, "InfDeclaracaoPrestacaoServico", "Rps", CNPJ, NumeroRPS);
-                                if (!util.ValidarXml(dadosAssinado, pathPrincipal, (pathPrincipal == String.Empty ? Application.StartupPath : pathPrincipal) + @"\nfseAbrasf\schemas\Bauru\nfse.xsd", "Rps"))
+                                pathAssinado = util.AssinarXML(pathPrincipal, conteudoXML, certificadoAssinatura, "InfDeclaracaoPrestacaoServico", "Rps", CNPJ, NumeroRPS);
+                                if (!util.ValidarXml(pathAssinado, pathPrincipal, (pathPrincipal == String.Empty ? Application.StartupPath : pathPrincipal) + @"\nfseAbrasf\schemas\Bauru\nfse.xsd", "Rps"))
                                 {
                                     return "";
                                 }
 
-                                StreamReader objReader = System.IO.File.OpenText(dadosAssinado);
-                                stringResposta = objReader.ReadToEnd();
+                                StreamReader objReader = System.IO.File.OpenText(pathAssinado);
+                                conteudoXML = objReader.ReadToEnd();
                                 objReader.Close();
 
-                                xDocEnviar.LoadXml(stringResposta);
+                                xDocEnviar.LoadXml(conteudoXML);
                                 #endregion Validar assinatura + validar schema
 
                                 #region nfseAbrasf.NfseBauru.GerarNfse
@@ -537,8 +537,8 @@ namespace nfseAbrasf
         public string CancelarNfseEnvio(int tpAmb, int CodMunicipio, string pathPrincipal, string stringXML, string noSerieCert, string CNPJ, string NumeroRPS, string usuario = "", string senha = "")
         {
             string msgRetorno = string.Empty;
-            string dadosAssinado = string.Empty;
-            string stringResposta = string.Empty;
+            string pathAssinado = string.Empty;
+            string conteudoXML = string.Empty;
             string retornoCancelado = string.Empty;
             string nomeXML = string.Empty;
             string pathRetorno = string.Empty;
@@ -580,20 +580,20 @@ namespace nfseAbrasf
                             XmlDocument xDocEnviar = new XmlDocument();
 
                             xDoc.LoadXml(stringXML);
-                            stringResposta = xDoc.InnerXml;
+                            conteudoXML = xDoc.InnerXml;
 
                             msgRetorno = "<cabecalho xmlns=\"http://www.abrasf.org.br/nfse.xsd\" versao=\"1.00\">";
                             msgRetorno += "<versaoDados>1.00</versaoDados>";
                             msgRetorno += "</cabecalho>";
 
                             #region Validar assinatura + validar schema
-                            dadosAssinado = util.AssinarXML(pathPrincipal, stringResposta, certificadoAssinatura, "InfPedidoCancelamento", "Pedido", CNPJ, NumeroRPS);
+                            pathAssinado = util.AssinarXML(pathPrincipal, conteudoXML, certificadoAssinatura, "InfPedidoCancelamento", "Pedido", CNPJ, NumeroRPS);
 
-                            StreamReader objReader = System.IO.File.OpenText(dadosAssinado);
-                            stringResposta = objReader.ReadToEnd();
+                            StreamReader objReader = System.IO.File.OpenText(pathAssinado);
+                            conteudoXML = objReader.ReadToEnd();
                             objReader.Close();
 
-                            xDocEnviar.LoadXml(stringResposta);
+                            xDocEnviar.LoadXml(conteudoXML);
                             #endregion Validar assinatura + validar schema
 
                             #region nfseAbrasf.NfseIndaiatuba.GerarNfse
@@ -694,19 +694,19 @@ namespace nfseAbrasf
                             XmlDocument xDoc = new XmlDocument();
 
                             xDoc.LoadXml(stringXML);
-                            stringResposta = xDoc.InnerXml;
+                            conteudoXML = xDoc.InnerXml;
 
                             #region Validar assinatura + validar schema
                             try
                             {
-                                dadosAssinado = util.AssinarXML(pathPrincipal, stringResposta, certificadoAssinatura, "InfPedidoCancelamento", "Pedido", CNPJ, NumeroRPS);
+                                pathAssinado = util.AssinarXML(pathPrincipal, conteudoXML, certificadoAssinatura, "InfPedidoCancelamento", "Pedido", CNPJ, NumeroRPS);
                                 #endregion Validar assinatura + validar schema
 
-                                NfsePiratininga.CancelarNfseEnvio arquivo = util.DeserializarObjeto<NfsePiratininga.CancelarNfseEnvio>(dadosAssinado);
+                                NfsePiratininga.CancelarNfseEnvio arquivo = util.DeserializarObjeto<NfsePiratininga.CancelarNfseEnvio>(pathAssinado);
 
                                 #region nfseAbrasf.NfsePiratininga.GerarNfse
-                                NfsePiratininga.CancelarNfseResposta enviar = CancelarNfse.cancelarNfse(arquivo, usuario, senha);
-                                string sRetorno = util.SerializarObjeto<NfsePiratininga.CancelarNfseResposta>(enviar);
+                                NfsePiratininga.CancelarNfseResposta resposta = CancelarNfse.cancelarNfse(arquivo, usuario, senha);
+                                string sRetorno = util.SerializarObjeto<NfsePiratininga.CancelarNfseResposta>(resposta);
                                 #endregion nfseAbrasf.NfsePiratininga.GerarNfse
 
                                 #region salva xml
@@ -793,16 +793,16 @@ namespace nfseAbrasf
                             XmlDocument xDocEnviar = new XmlDocument();
 
                             xDoc.LoadXml(stringXML);
-                            stringResposta = xDoc.InnerXml;
+                            conteudoXML = xDoc.InnerXml;
 
                             #region Validar assinatura + validar schema
-                            dadosAssinado = util.AssinarXML(pathPrincipal, stringResposta, certificadoAssinatura, "InfPedidoCancelamento", "Pedido", CNPJ, NumeroRPS);
+                            pathAssinado = util.AssinarXML(pathPrincipal, conteudoXML, certificadoAssinatura, "InfPedidoCancelamento", "Pedido", CNPJ, NumeroRPS);
 
-                            StreamReader objReader = System.IO.File.OpenText(dadosAssinado);
-                            stringResposta = objReader.ReadToEnd();
+                            StreamReader objReader = System.IO.File.OpenText(pathAssinado);
+                            conteudoXML = objReader.ReadToEnd();
                             objReader.Close();
 
-                            xDocEnviar.LoadXml(stringResposta);
+                            xDocEnviar.LoadXml(conteudoXML);
                             #endregion Validar assinatura + validar schema
 
                             #region nfseAbrasf.NfseBauru.GerarNfse
@@ -905,9 +905,9 @@ namespace nfseAbrasf
         {
             string msgRetorno = string.Empty;
             string dadosAssinado = string.Empty;
-            string dadosAssinado2 = string.Empty;
-            string dadosAssinado3 = string.Empty;
-            string stringResposta = string.Empty;
+            string pedidoAssinado = string.Empty;
+            string rpsAssinado = string.Empty;
+            string conteudoXML = string.Empty;
             string retornoSubstituir = string.Empty;
             XmlNodeList nodes = null;
             XmlDocument xDocRetorno = new XmlDocument();
@@ -958,20 +958,20 @@ namespace nfseAbrasf
                             fileEnvio += "<SubstituicaoNfse Id=\"SUBS_\">";
 
 
-                            XmlDocument xDoc1 = new XmlDocument();
-                            xDoc1.LoadXml(stringXMLPedidoCancel);
-                            stringResposta = xDoc1.InnerXml;
+                            XmlDocument xDocPedido = new XmlDocument();
+                            xDocPedido.LoadXml(stringXMLPedidoCancel);
+                            conteudoXML = xDocPedido.InnerXml;
 
-                            dadosAssinado2 = util.AssinarXMLSubstituido(stringResposta, certificadoAssinatura, "InfPedidoCancelamento", "Pedido");
-                            fileEnvio += dadosAssinado2;
+                            pedidoAssinado = util.AssinarXMLSubstituido(conteudoXML, certificadoAssinatura, "InfPedidoCancelamento", "Pedido");
+                            fileEnvio += pedidoAssinado;
 
 
-                            XmlDocument xDoc2 = new XmlDocument();
-                            xDoc2.LoadXml(stringXMLRpsSubstituir);
-                            stringResposta = xDoc2.InnerXml;
+                            XmlDocument xDocRps = new XmlDocument();
+                            xDocRps.LoadXml(stringXMLRpsSubstituir);
+                            conteudoXML = xDocRps.InnerXml;
                             
-                            dadosAssinado3 = util.AssinarXMLSubstituido(stringResposta, certificadoAssinatura, "InfDeclaracaoPrestacaoServico", "Rps");
-                            fileEnvio += dadosAssinado3;
+                            rpsAssinado = util.AssinarXMLSubstituido(conteudoXML, certificadoAssinatura, "InfDeclaracaoPrestacaoServico", "Rps");
+                            fileEnvio += rpsAssinado;
 
 
                             fileEnvio += "</SubstituicaoNfse>";
@@ -1082,20 +1082,20 @@ namespace nfseAbrasf
                             fileEnvio += "<SubstituirNfseEnvio xmlns=\"http://www.abrasf.org.br/nfse.xsd\">";
                             fileEnvio += "<SubstituicaoNfse Id=\"Sub" + CNPJ + NumeroRPS + "\">";
 
-                            XmlDocument xDoc1 = new XmlDocument();
-                            xDoc1.LoadXml(stringXMLPedidoCancel);
-                            stringResposta = xDoc1.InnerXml;
+                            XmlDocument xDocPedido = new XmlDocument();
+                            xDocPedido.LoadXml(stringXMLPedidoCancel);
+                            conteudoXML = xDocPedido.InnerXml;
 
-                            dadosAssinado2 = util.AssinarXMLSubstituido(stringResposta, certificadoAssinatura, "InfPedidoCancelamento", "Pedido");
-                            fileEnvio += dadosAssinado2;
+                            pedidoAssinado = util.AssinarXMLSubstituido(conteudoXML, certificadoAssinatura, "InfPedidoCancelamento", "Pedido");
+                            fileEnvio += pedidoAssinado;
 
 
-                            XmlDocument xDoc2 = new XmlDocument();
-                            xDoc2.LoadXml(stringXMLRpsSubstituir);
-                            stringResposta = xDoc2.InnerXml;
+                            XmlDocument xDocRps = new XmlDocument();
+                            xDocRps.LoadXml(stringXMLRpsSubstituir);
+                            conteudoXML = xDocRps.InnerXml;
 
-                            dadosAssinado3 = util.AssinarXMLSubstituido(stringResposta, certificadoAssinatura, "InfDeclaracaoPrestacaoServico", "Rps");
-                            fileEnvio += dadosAssinado3;
+                            rpsAssinado = util.AssinarXMLSubstituido(conteudoXML, certificadoAssinatura, "InfDeclaracaoPrestacaoServico", "Rps");
+                            fileEnvio += rpsAssinado;
 
 
                             fileEnvio += "</SubstituicaoNfse>";
@@ -1125,8 +1125,8 @@ namespace nfseAbrasf
 
                                 NfsePiratininga.SubstituirNfseEnvio arquivo = util.DeserializarObjeto<NfsePiratininga.SubstituirNfseEnvio>(fileEnvio);
 
-                                NfsePiratininga.SubstituirNfseResposta enviar = SubstituirNfse.substituirNfse(arquivo, usuario , senha);
-                                string sRetorno = util.SerializarObjeto<NfsePiratininga.SubstituirNfseResposta>(enviar);
+                                NfsePiratininga.SubstituirNfseResposta resposta = SubstituirNfse.substituirNfse(arquivo, usuario , senha);
+                                string sRetorno = util.SerializarObjeto<NfsePiratininga.SubstituirNfseResposta>(resposta);
 
                                 #region salva xml - retorno
                                 pathRetorno = pathPrincipal + @"\nfseAbrasf\arquivos\retornos";
@@ -1173,7 +1173,7 @@ namespace nfseAbrasf
                                             System.IO.File.WriteAllText(pathRetorno + "\\" + String.Format("{00:MMyyyy}", DateTime.Now) + "\\" + nomeXML, sRetorno, Encoding.Unicode);
                                         }
 
-                                        msgRetorno = "processado||" + sRetorno + "||" + pathRetorno + @"\" + String.Format("{00:MMyyyy}", DateTime.Now) + "\\" + nomeXML + "||" + enviar.RetSubstituicao.NfseSubstituidora.CompNfse.Nfse.InfNfse.Numero.ToString() + "||" + enviar.RetSubstituicao.NfseSubstituidora.CompNfse.Nfse.InfNfse.Id.ToString() + "||" + enviar.RetSubstituicao.NfseSubstituidora.CompNfse.Nfse.InfNfse.CodigoVerificacao.ToString();
+                                        msgRetorno = "processado||" + sRetorno + "||" + pathRetorno + @"\" + String.Format("{00:MMyyyy}", DateTime.Now) + "\\" + nomeXML + "||" + resposta.RetSubstituicao.NfseSubstituidora.CompNfse.Nfse.InfNfse.Numero.ToString() + "||" + resposta.RetSubstituicao.NfseSubstituidora.CompNfse.Nfse.InfNfse.Id.ToString() + "||" + resposta.RetSubstituicao.NfseSubstituidora.CompNfse.Nfse.InfNfse.CodigoVerificacao.ToString();
                                     }
                                 }
                                 #endregion salva xml
@@ -1217,19 +1217,19 @@ namespace nfseAbrasf
                             fileEnvio += "<SubstituirNfseEnvio xmlns=\"http://www.abrasf.org.br/nfse.xsd\">";
                             fileEnvio += "<SubstituicaoNfse Id=\"Sub" + CNPJ + NumeroRPS + "\">";
 
-                            XmlDocument xDoc1 = new XmlDocument();
-                            xDoc1.LoadXml(stringXMLPedidoCancel);
-                            stringResposta = xDoc1.InnerXml;
+                            XmlDocument xDocPedido = new XmlDocument();
+                            xDocPedido.LoadXml(stringXMLPedidoCancel);
+                            conteudoXML = xDocPedido.InnerXml;
 
-                            dadosAssinado2 = util.AssinarXMLSubstituido(stringResposta, certificadoAssinatura, "InfPedidoCancelamento", "Pedido");
-                            fileEnvio += dadosAssinado2;
+                            pedidoAssinado = util.AssinarXMLSubstituido(conteudoXML, certificadoAssinatura, "InfPedidoCancelamento", "Pedido");
+                            fileEnvio += pedidoAssinado;
 
-                            XmlDocument xDoc2 = new XmlDocument();
-                            xDoc2.LoadXml(stringXMLRpsSubstituir);
-                            stringResposta = xDoc2.InnerXml;
+                            XmlDocument xDocRps = new XmlDocument();
+                            xDocRps.LoadXml(stringXMLRpsSubstituir);
+                            conteudoXML = xDocRps.InnerXml;
 
-                            dadosAssinado3 = util.AssinarXMLSubstituido(stringResposta, certificadoAssinatura, "InfDeclaracaoPrestacaoServico", "Rps");
-                            fileEnvio += dadosAssinado3;
+                            rpsAssinado = util.AssinarXMLSubstituido(conteudoXML, certificadoAssinatura, "InfDeclaracaoPrestacaoServico", "Rps");
+                            fileEnvio += rpsAssinado;
 
 
                             fileEnvio += "</SubstituicaoNfse>";
@@ -1476,8 +1476,8 @@ namespace nfseAbrasf
 
                                 NfsePiratininga.ConsultarNfseRpsEnvio arquivo = util.DeserializarObjeto<NfsePiratininga.ConsultarNfseRpsEnvio>(pathRetorno + "\\" + nomeXML);
 
-                                NfsePiratininga.ConsultarNfseRpsResposta enviar = ConsultarNfseRps.consultarNfsePorRps(arquivo,usuario,senha);
-                                string sRetorno = util.SerializarObjeto<NfsePiratininga.ConsultarNfseRpsResposta>(enviar);
+                                NfsePiratininga.ConsultarNfseRpsResposta resposta = ConsultarNfseRps.consultarNfsePorRps(arquivo,usuario,senha);
+                                string sRetorno = util.SerializarObjeto<NfsePiratininga.ConsultarNfseRpsResposta>(resposta);
 
                                 #region salva xml do retorno
                                 pathRetorno = pathPrincipal + @"\nfseAbrasf\arquivos\retornos";
@@ -1499,7 +1499,7 @@ namespace nfseAbrasf
 
                                 if (xDoc.GetElementsByTagName("ConsultarNfseRpsResposta").Count > 0)
                                 {
-                                    msgRetorno = "processado||" + pathRetorno + @"\" + String.Format("{00:MMyyyy}", DateTime.Now) + "\\" + nomeXML + "||" + enviar.CompNfse.Nfse.InfNfse.Numero.ToString() + "||" + enviar.CompNfse.Nfse.InfNfse.Id.ToString() + "||" + enviar.CompNfse.Nfse.InfNfse.CodigoVerificacao.ToString();
+                                    msgRetorno = "processado||" + pathRetorno + @"\" + String.Format("{00:MMyyyy}", DateTime.Now) + "\\" + nomeXML + "||" + resposta.CompNfse.Nfse.InfNfse.Numero.ToString() + "||" + resposta.CompNfse.Nfse.InfNfse.Id.ToString() + "||" + resposta.CompNfse.Nfse.InfNfse.CodigoVerificacao.ToString();
                                 }
                                 else
                                 {
