@@ -31,7 +31,6 @@ namespace nfseAbrasf
             util util = new util();
             RegistryKey oRegistryKey = Registry.CurrentUser.OpenSubKey(@"nfseAbrasf", true);
             String PathPrincipal = oRegistryKey.GetValue("PathPrincipal").ToString().Trim().Replace("\r\n", "");
-            String nomeSchema = schema;
             oRegistryKey.Close();
 
             Boolean bRetorno = false;
@@ -155,8 +154,7 @@ namespace nfseAbrasf
             util util = new util();
 
             Certificado certificado = new Certificado();
-            X509Certificate2 certificadoAssinatura = new X509Certificate2();
-            certificadoAssinatura = certificado.BuscaNroSerie(noSerieCert);
+            X509Certificate2 certificadoAssinatura = certificado.BuscaNroSerie(noSerieCert);
             pathPrincipal = pathPrincipal.Replace("\r\n", "");
             try
             {
@@ -548,8 +546,7 @@ namespace nfseAbrasf
             util util = new util();
 
             Certificado certificado = new Certificado();
-            X509Certificate2 certificadoAssinatura = new X509Certificate2();
-            certificadoAssinatura = certificado.BuscaNroSerie(noSerieCert);
+            X509Certificate2 certificadoAssinatura = certificado.BuscaNroSerie(noSerieCert);
 
             try
             {
@@ -919,9 +916,8 @@ namespace nfseAbrasf
 
             string urlWebService;
             Certificado certificado = new Certificado();
-            X509Certificate2 certificadoAssinatura = new X509Certificate2();
             util util = new util();
-            certificadoAssinatura = certificado.BuscaNroSerie(noSerieCert);
+            X509Certificate2 certificadoAssinatura = certificado.BuscaNroSerie(noSerieCert);
 
             try
             {
@@ -1347,8 +1343,7 @@ namespace nfseAbrasf
             util util = new util();
 
             Certificado certificado = new Certificado();
-            X509Certificate2 certificadoAssinatura = new X509Certificate2();
-            certificadoAssinatura = certificado.BuscaNroSerie(noSerieCert);
+            X509Certificate2 certificadoAssinatura = certificado.BuscaNroSerie(noSerieCert);
 
             try
             {
@@ -1642,9 +1637,8 @@ namespace nfseAbrasf
             Certificado certificado = new Certificado();
 
             String urlWebService = string.Empty;
-            X509Certificate2 certificadoAssinatura = new X509Certificate2();
             //pega o certificado com a chave privada
-            certificadoAssinatura = certificado.BuscaNroSerie(noSerieCert);
+            X509Certificate2 certificadoAssinatura = certificado.BuscaNroSerie(noSerieCert);
 
             try
             {
