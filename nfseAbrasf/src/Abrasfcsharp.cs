@@ -87,17 +87,17 @@ namespace nfseAbrasf
             try
             {
 
-                string[] vFilesAttach = pathFile.Split(new char[] { ';' });
+                string[] vFilesAttach = pathFile.Split(';');
                 ArrayList AFiles = new ArrayList();
                 for (int iArray = 0; iArray < vFilesAttach.Length; iArray++)
                 {
-                    if (!string.IsNullOrEmpty(vFilesAttach[iArray].ToString().Trim()))
-                        AFiles.Add((vFilesAttach[iArray].ToString().Trim()));
+                    if (!string.IsNullOrEmpty(vFilesAttach[iArray].Trim()))
+                        AFiles.Add((vFilesAttach[iArray].Trim()));
                 }
 
                 porta = int.Parse(oRegistryKey.GetValue("Porta").ToString().Replace("\r\n", ""));
                 using SmtpClient smtp = new SmtpClient(oRegistryKey.GetValue("ServidorSMTP").ToString().Replace("\r\n", ""), porta);
-                smtp.EnableSsl = (oRegistryKey.GetValue("SSL").ToString().Replace("\r\n", "") == "1" ? true : false);
+                smtp.EnableSsl = (oRegistryKey.GetValue("SSL").ToString().Replace("\r\n", "") == "1");
                 smtp.Credentials = new NetworkCredential(oRegistryKey.GetValue("eMail").ToString().Replace("\r\n", ""), oRegistryKey.GetValue("Senha").ToString().Replace("\r\n", ""));
                 using MailMessage mensagem = new MailMessage();
                 mensagem.Sender = new MailAddress(oRegistryKey.GetValue("eMail").ToString().Replace("\r\n", ""), oRegistryKey.GetValue("NomeExibicao").ToString().Replace("\r\n", ""));
