@@ -269,13 +269,13 @@ namespace nfseAbrasf
                             }
                             catch (Exception e)
                             {
-                                msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                                msgRetorno = "erro|| - Mensagem: " + e.Message;
                             }
 
                         }
                         catch (Exception e)
                         {
-                            msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                            msgRetorno = "erro|| - Mensagem: " + e.Message;
                         }
                     }
                     #endregion Indaiatuba
@@ -383,13 +383,13 @@ namespace nfseAbrasf
                             }
                             catch (Exception e)
                             {
-                                msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                                msgRetorno = "erro|| - Mensagem: " + e.Message;
                             }
 
                         }
                         catch (Exception e)
                         {
-                            msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                            msgRetorno = "erro|| - Mensagem: " + e.Message;
                         }
                     }
                     #endregion Fiorilli
@@ -498,13 +498,13 @@ namespace nfseAbrasf
                             }
                             catch (Exception e)
                             {
-                                msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                                msgRetorno = "erro|| - Mensagem: " + e.Message;
                             }
 
                         }
                         catch (Exception e)
                         {
-                            msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                            msgRetorno = "erro|| - Mensagem: " + e.Message;
                         }
                     }
                     #endregion Bauru                    
@@ -516,7 +516,7 @@ namespace nfseAbrasf
             }
             catch(Exception e)
             {
-                msgRetorno = "erro|| - Mensagem: O certificado digital é inválido ou está vencido. \n\n" + e.Message.ToString() + "\n\n Favor verificar.";
+                msgRetorno = "erro|| - Mensagem: O certificado digital é inválido ou está vencido. \n\n" + e.Message + "\n\n Favor verificar.";
             }
             return msgRetorno;
         }
@@ -653,14 +653,14 @@ namespace nfseAbrasf
                             }
                             catch (Exception e)
                             {
-                                msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                                msgRetorno = "erro|| - Mensagem: " + e.Message;
                             }
                             #endregion nfseAbrasf.NfseIndaiatuba.GerarNfse
 
                         }
                         catch (Exception e)
                         {
-                            msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                            msgRetorno = "erro|| - Mensagem: " + e.Message;
                         }
                     }
                     #endregion Indaiatuba
@@ -754,13 +754,13 @@ namespace nfseAbrasf
                             }
                             catch (Exception e)
                             {
-                                msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                                msgRetorno = "erro|| - Mensagem: " + e.Message;
                             }
 
                         }
                         catch (Exception e)
                         {
-                            msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                            msgRetorno = "erro|| - Mensagem: " + e.Message;
                         }
                     }
                     #endregion Fiorilli
@@ -862,14 +862,14 @@ namespace nfseAbrasf
                             }
                             catch (Exception e)
                             {
-                                msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                                msgRetorno = "erro|| - Mensagem: " + e.Message;
                             }
                             #endregion nfseAbrasf.NfseBauru.GerarNfse
 
                         }
                         catch (Exception e)
                         {
-                            msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                            msgRetorno = "erro|| - Mensagem: " + e.Message;
                         }
                     }
                     #endregion Bauru
@@ -882,7 +882,7 @@ namespace nfseAbrasf
             }
             catch (Exception e)
             {
-                msgRetorno = "erro|| - Mensagem: " + e.Message.ToString() + "\n\n Favor verificar.";
+                msgRetorno = "erro|| - Mensagem: " + e.Message + "\n\n Favor verificar.";
             }
             return msgRetorno;
         }
@@ -1040,14 +1040,14 @@ namespace nfseAbrasf
                             }
                             catch (Exception e)
                             {
-                                msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                                msgRetorno = "erro|| - Mensagem: " + e.Message;
                             }
                             #endregion nfseAbrasf.NfseIndaiatuba.GerarNfse
 
                         }
                         catch (Exception e)
                         {
-                            msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                            msgRetorno = "erro|| - Mensagem: " + e.Message;
                         }
                     }
                     #endregion Indaiatuba
@@ -1176,14 +1176,14 @@ namespace nfseAbrasf
                             }
                             catch (Exception e)
                             {
-                                msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                                msgRetorno = "erro|| - Mensagem: " + e.Message;
                             }
                             #endregion nfseAbrasf.NfsePiratininga.GerarNfse
 
                         }
                         catch (Exception e)
                         {
-                            msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                            msgRetorno = "erro|| - Mensagem: " + e.Message;
                         }
                     }
                     #endregion Fiorilli
@@ -1298,14 +1298,14 @@ namespace nfseAbrasf
                             }
                             catch (Exception e)
                             {
-                                msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                                msgRetorno = "erro|| - Mensagem: " + e.Message;
                             }
                             #endregion nfseAbrasf.NfseBauru.GerarNfse
 
                         }
                         catch (Exception e)
                         {
-                            msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                            msgRetorno = "erro|| - Mensagem: " + e.Message;
                         }
                     }
                     #endregion Bauru
@@ -1317,7 +1317,7 @@ namespace nfseAbrasf
             }
             catch (Exception e)
             {
-                msgRetorno = "erro|| - Mensagem: " + e.Message.ToString() + "\n\n Favor verificar.";
+                msgRetorno = "erro|| - Mensagem: " + e.Message + "\n\n Favor verificar.";
             }
             return msgRetorno;
         }
@@ -1416,14 +1416,14 @@ namespace nfseAbrasf
                             }
                             catch (Exception e)
                             {
-                                msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                                msgRetorno = "erro|| - Mensagem: " + e.Message;
                             }
                             #endregion nfseAbrasf.NfseIndaiatuba.ConsultarNfseRps
 
                         }
                         catch (Exception e)
                         {
-                            msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                            msgRetorno = "erro|| - Mensagem: " + e.Message;
                         }
                     }
                     #endregion Indaiatuba
@@ -1504,14 +1504,14 @@ namespace nfseAbrasf
                             }
                             catch (Exception e)
                             {
-                                msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                                msgRetorno = "erro|| - Mensagem: " + e.Message;
                             }
                             #endregion nfseAbrasf.NfsePiratininga.ConsultarNfseRps
 
                         }
                         catch (Exception e)
                         {
-                            msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                            msgRetorno = "erro|| - Mensagem: " + e.Message;
                         }
                     }
                     #endregion Fiorilli
@@ -1577,14 +1577,14 @@ namespace nfseAbrasf
                             }
                             catch (Exception e)
                             {
-                                msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                                msgRetorno = "erro|| - Mensagem: " + e.Message;
                             }
                             #endregion nfseAbrasf.NfseBauru.GerarNfse
 
                         }
                         catch (Exception e)
                         {
-                            msgRetorno = "erro|| - Mensagem: " + e.Message.ToString();
+                            msgRetorno = "erro|| - Mensagem: " + e.Message;
                         }
                     }
                     #endregion Bauru
@@ -1596,7 +1596,7 @@ namespace nfseAbrasf
             }
             catch (Exception e)
             {
-                msgRetorno = "erro|| - Mensagem: O certificado digital é inválido ou está vencido. \n\n" + e.Message.ToString() + "\n\n Favor verificar.";
+                msgRetorno = "erro|| - Mensagem: O certificado digital é inválido ou está vencido. \n\n" + e.Message + "\n\n Favor verificar.";
             }
             return msgRetorno;
         }
@@ -1618,7 +1618,7 @@ namespace nfseAbrasf
             }
             catch (Exception e)
             {
-                MessageBox.Show("Mensagem: " + e.Message.ToString() + "\n\n Favor verificar.", "Erro");
+                MessageBox.Show("Mensagem: " + e.Message + "\n\n Favor verificar.", "Erro");
             }
         }
 
@@ -1715,7 +1715,7 @@ namespace nfseAbrasf
                         #region Exibe alerta
                         frmMsg _frmMsg = new frmMsg();
                         _frmMsg.Text = "Conexão com a Prefeitura - Alerta";
-                        sMsgErro.Append("Mensagem: " + webex.Message.ToString() + "\r\n");
+                        sMsgErro.Append("Mensagem: " + webex.Message + "\r\n");
                         sMsgErro.Append("Erro: " + webex.InnerException?.ToString() + "\r\n");
                         _frmMsg.txtMsg.Text = sMsgErro.ToString();
                         _frmMsg.txtMsg.SelectionLength = 0;
@@ -1730,7 +1730,7 @@ namespace nfseAbrasf
                         #region Exibe alerta
                         frmMsg _frmMsg = new frmMsg();
                         _frmMsg.Text = "Conexão com a Prefeitura - Alerta";
-                        sMsgErro.Append("Mensagem: " + ex.Message.ToString() + "\r\n");
+                        sMsgErro.Append("Mensagem: " + ex.Message + "\r\n");
                         sMsgErro.Append("Erro: " + ex.InnerException?.ToString() + "\r\n");
                         _frmMsg.txtMsg.Text = sMsgErro.ToString();
                         _frmMsg.txtMsg.SelectionLength = 0;
@@ -1761,7 +1761,7 @@ namespace nfseAbrasf
                 #region Exibe alerta
                 frmMsg _frmMsg = new frmMsg();
                 _frmMsg.Text = "Conexão com a Prefeitura - Alerta";
-                sMsgErro.Append("Mensagem: " + e.Message.ToString() + "\r\n");
+                sMsgErro.Append("Mensagem: " + e.Message + "\r\n");
                 _frmMsg.txtMsg.Text = sMsgErro.ToString();
                 _frmMsg.txtMsg.SelectionLength = 0;
                 _frmMsg.ShowDialog();
