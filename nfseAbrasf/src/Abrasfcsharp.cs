@@ -5,7 +5,6 @@ using Microsoft.Win32;
 using System.Text;
 using System.IO;
 using System.Collections;
-using System.Security.Cryptography.Xml;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Net;
