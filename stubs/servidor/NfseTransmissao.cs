@@ -7,7 +7,7 @@ using System.Xml.Linq;
 namespace servidor
 {
     /// <summary>
-    /// The municipal NFS-e transmission service (wsNotaFiscal) that 004_nfsec calls: it checks the
+    /// The municipal NFS-e transmission service (wsNotaFiscal) that nfsec calls: it checks the
     /// inscription and hash it was started with, numbers each note it generates, gives it a
     /// verification code, remembers it, and cancels a note it issued (the request names it in
     /// NumeroNota). What it refuses is answered with &lt;Erros&gt;.
