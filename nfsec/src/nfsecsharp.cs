@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Text;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -114,9 +113,9 @@ namespace nfsec
 
                 for (int i = 0; i < arquivos.Length; i++)
                 {
-                    if (!String.IsNullOrEmpty(arquivos[i].ToString().Trim()))
+                    if (!String.IsNullOrEmpty(arquivos[i].Trim()))
                     {
-                        arrayArquivos.Add(arquivos[i].ToString().Trim());
+                        arrayArquivos.Add(arquivos[i].Trim());
                     }
                 }
 
@@ -128,7 +127,7 @@ namespace nfsec
 
                 // Only the exact string "1" turns SSL on; any other value, including "true",
                 // leaves it off.
-                smtp.EnableSsl = key.GetValue("SSL").ToString().Replace("\r\n", "") == "1" ? true : false;
+                smtp.EnableSsl = key.GetValue("SSL").ToString().Replace("\r\n", "") == "1";
                 smtp.Credentials = new NetworkCredential(key.GetValue("eMail").ToString().Replace("\r\n", ""), key.GetValue("Senha").ToString().Replace("\r\n", ""));
 
                 using MailMessage mail = new MailMessage();
@@ -243,7 +242,7 @@ namespace nfsec
             {
                 // On an exception the raw part holds whatever reply had arrived, which is empty
                 // when the call itself failed.
-                retorno = "erro|| - Mensagem: " + ex.Message.ToString() + "||" + strResposta;
+                retorno = "erro|| - Mensagem: " + ex.Message + "||" + strResposta;
             }
 
             return retorno;
@@ -309,7 +308,7 @@ namespace nfsec
             }
             catch (Exception ex)
             {
-                retorno = "erro|| - Mensagem: " + ex.Message.ToString() + "||" + strResposta;
+                retorno = "erro|| - Mensagem: " + ex.Message + "||" + strResposta;
             }
             return (retorno);
         }
@@ -412,7 +411,7 @@ namespace nfsec
             }
             catch (Exception ex)
             {
-                retorno = "erro|| - Mensagem: " + ex.Message.ToString();
+                retorno = "erro|| - Mensagem: " + ex.Message;
             }
             return (retorno);
         }
@@ -503,7 +502,7 @@ namespace nfsec
             }
             catch (Exception ex)
             {
-                retorno = "erro|| - Mensagem: " + ex.Message.ToString();
+                retorno = "erro|| - Mensagem: " + ex.Message;
             }
             return (retorno);
         }
@@ -554,7 +553,7 @@ namespace nfsec
                 using frmMsg msgForm = new frmMsg();
                 msgForm.Text = "Conexão com a Prefeitura - Alerta";
                 
-                msgRetorno.Append("Mensagem: " + ex.Message.ToString() + "\r\n");
+                msgRetorno.Append("Mensagem: " + ex.Message + "\r\n");
                 msgRetorno.Append("Erro: " + (ex.InnerException != null ? ex.InnerException.ToString() : string.Empty) + "\r\n");
 
                 msgForm.txtMsg.Text = msgRetorno.ToString();
@@ -567,7 +566,7 @@ namespace nfsec
                 using frmMsg msgForm = new frmMsg();
                 msgForm.Text = "Conexão com a Prefeitura - Alerta";
                 
-                msgRetorno.Append("Mensagem: " + ex.Message.ToString() + "\r\n");
+                msgRetorno.Append("Mensagem: " + ex.Message + "\r\n");
                 msgRetorno.Append("Erro: " + (ex.InnerException != null ? ex.InnerException.ToString() : string.Empty) + "\r\n");
 
                 msgForm.txtMsg.Text = msgRetorno.ToString();
