@@ -67,8 +67,15 @@ EXT
     -name localhost -passout "pass:$senha" "${pfx_legado[@]}"
 fi
 
+# Mono hands the store's private key to BTLS with its numbers padded with zero bytes to the
+# modulus' length (D) or half of it (the others), and BTLS refuses a shorter number so padded: the
+# certificate then comes without its key. The client key is made again until every number is whole.
+inteira() { [ "$(openssl rsa -in client.key -traditional -outform DER 2>/dev/null | openssl asn1parse -inform DER |
+  awk -F: '/INTEGER/ { printf "%d ", length($NF) / 2 }')" = "1 256 3 256 128 128 128 128 128 " ]; }
+[ ! -f client.key ] || inteira || rm -f client.*
 if [ ! -f client.pfx ]; then
-  openssl req -newkey rsa:2048 -nodes -keyout client.key -out client.csr \
+  until [ -f client.key ] && inteira; do openssl genrsa -out client.key 2048 2>/dev/null; done
+  openssl req -new -key client.key -out client.csr \
     -subj "/C=BR/O=ICP-Brasil/OU=Certificado PJ A1/CN=$cn_cliente" 2>/dev/null
   # 2.16.76.1.3.3: the CNPJ field that ICP-Brasil puts in the subject alternative name.
   cat > client.ext <<EXT
